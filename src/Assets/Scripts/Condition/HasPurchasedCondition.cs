@@ -1,0 +1,19 @@
+public class HasPurchasedCondition : Condition
+{
+    public const string ConfigKey = "HasPurchased";
+
+    public HasPurchasedCondition(string packageName, bool purchased)
+    {
+        PackageName = packageName;
+        Purchased = purchased;
+    }
+
+    public string PackageName { get; private set; }
+
+    public bool Purchased { get; private set; }
+
+    public override bool IsValid()
+    {
+        return (Purchased == PurchasePackage.HasPurchased(PackageName));
+    }
+}

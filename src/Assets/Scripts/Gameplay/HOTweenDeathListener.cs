@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class HOTweenDeathListener : MonoBehaviour
+{
+    private void Die()
+    {
+        Destroy(gameObject);
+    }
+}

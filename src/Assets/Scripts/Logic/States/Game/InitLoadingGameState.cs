@@ -1,0 +1,7 @@
+// The game state when the game is initialized and loading all the assets needed.
+public class InitLoadingGameState : GameState
+{
+    public InitLoadingGameState()
+    {
+    }
+}

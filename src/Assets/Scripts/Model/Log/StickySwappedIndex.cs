@@ -1,0 +1,5 @@
+public class StickySwappedIndex
+{
+    public int Source;
+    public Engine.Symbol SwappedSymbol;
+}

@@ -1,0 +1,19 @@
+using UnityEngine;
+
+public class NetworkIssuesDialog : DialogView
+{
+    public tk2dUIItem OKButton;
+
+    public event System.Action OnClose;
+
+    private void Start()
+    {
+        OKButton.OnClick += OKButton_OnClick;
+    }
+
+    private void OKButton_OnClick()
+    {
+        if ( OnClose != null ) { OnClose(); }
+        base.Close();
+    }
+}

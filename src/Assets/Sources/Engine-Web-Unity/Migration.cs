@@ -1,0 +1,9 @@
+namespace Engine
+{
+	public class Migration
+	{
+		public static void Migrate(string oldVersion, string newVersion, User user)
+		{
+		}
+	}
+}

@@ -1,0 +1,32 @@
+using UnityEngine;
+using System.Collections;
+using Engine;
+using Engine.Utility;
+
+public class MapDot : MonoBehaviour
+{
+	public int Level;
+
+	private void Start()
+	{
+		StartCoroutine(AnimateDelay());
+	}
+	
+	private IEnumerator AnimateDelay()
+	{
+		float timescale = 0.5f;
+		if(UserManager.Instance.User.Level.LevelNum > 5)
+        {
+			timescale = 5f / UserManager.Instance.User.Level.LevelNum;
+        }
+
+		yield return new WaitForSeconds(Level * timescale);
+
+		if (UserManager.Instance.User.Level.LevelNum >= Level)
+		{
+			GetComponent<tk2dSprite>().SetSprite("lobby_pin_light");
+		}
+
+		yield return null;
+	}
+}

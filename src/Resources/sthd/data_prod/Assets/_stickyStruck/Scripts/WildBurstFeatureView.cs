@@ -1,0 +1,8 @@
+using UnityEngine;
+using Engine;
+
+public class WildBurstFeatureView : MonoBehaviour
+{
+    public SimpleTransition BurstTransition;
+    public float SpawnInterval;
+}

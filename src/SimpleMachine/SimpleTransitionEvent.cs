@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class SimpleTransitionEvent : MonoBehaviour 
+{
+    public string EventName;
+}

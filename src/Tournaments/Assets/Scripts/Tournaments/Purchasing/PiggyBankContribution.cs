@@ -1,0 +1,5 @@
+public class PiggyBankContribution
+{
+    public double Cutoff;
+    public double Percentage; 
+}

@@ -1,0 +1,16 @@
+using System.Collections;
+using Lib.Events;
+using UnityEngine;
+
+public class UpdateExpOperation : MachineViewOperation
+{
+	public UpdateExpOperation( SimpleMachineView view ) : base( view )
+	{}
+	
+	protected override IEnumerator Process()
+	{
+        View.Root.UI.CurrentSlotMachineUI.UpdateExp(UserManager.Instance.User.Exp, false, 0);
+        View.Root.UI.CurrentSlotMachineUI.ShowMessage("Good Luck!");
+		yield break;
+    }
+}

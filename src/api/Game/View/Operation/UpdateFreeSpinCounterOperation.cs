@@ -1,0 +1,28 @@
+using System.Collections;
+
+using System.Collections.Generic;
+
+using Lib.Events;
+
+using Assets.SlotMachineLogic;
+using Engine;
+using QMDriver.Common.Model;
+using UnityEngine;
+
+public class UpdateFreeSpinCounterOperation : MachineViewOperation
+{
+	public UpdateFreeSpinCounterOperation( SimpleMachineView view ) : base( view )
+	{
+		Skippable = true;
+	}
+	
+	private UILogic UI { get; set; }
+	private tk2dTextMesh FreeSpinCounter { get; set; }
+	
+	protected override IEnumerator Process()
+	{
+		int freespinsRemaining = (int)UserManager.Instance.User.GetResource( View.Machine.Config.BetResource ).Count;
+		View.UpdateFreespinCount( freespinsRemaining );
+		yield return null;
+	}
+}

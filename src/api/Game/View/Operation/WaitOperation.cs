@@ -1,0 +1,17 @@
+using System.Collections;
+
+public class WaitOperation : MachineOperation
+{
+	public WaitOperation( float seconds, bool skippable = true )
+	{
+		Seconds = seconds;
+		Skippable = skippable;
+	}
+	
+	private float Seconds { get; set; }
+	
+	protected override IEnumerator Process()
+	{
+		yield return new UnityEngine.WaitForSeconds( Seconds );
+	}
+}

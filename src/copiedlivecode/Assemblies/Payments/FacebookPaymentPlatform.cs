@@ -1,0 +1,26 @@
+using UnityEngine;
+using BridaFen.Utility;
+using Engine;
+
+namespace Assets.Payments
+{
+    public class FacebookPaymentPlatform : PaymentPlatform
+    {
+        public FacebookPaymentPlatform()
+        {
+        }
+
+        public override void InitPackages(string[] packageIds)
+        {
+            DidInit = true;
+        }
+
+        public override void DoGameStartActions()
+        {
+        }
+
+        public override void Purchase(PurchaseAttempt attempt)
+        {
+        }
+    }
+}

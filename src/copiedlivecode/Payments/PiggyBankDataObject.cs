@@ -1,0 +1,9 @@
+public class PiggyBankDataObject : IModuleDataObject
+{
+    public const string Type = "PiggyBank";
+
+    // Empty constructor
+    public PiggyBankDataObject() 
+    {
+    }
+}
