@@ -1,18 +1,82 @@
 using System;
+using System.IO;
+using UnityEngine;
 
-// The host's part of Unity: reads commands from standard input and drives the stand-in engine.
+// The host's part of Unity: registers the scenes, loads the first one, then reads commands from standard input
+// (or a redirected command file) and drives the stand-in engine frame by frame.
 public static class Program
 {
+	const string FirstScene = "PreLobby";
+
 	public static int Main(string[] args)
 	{
+		EngineHost.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
+		RegisterScenes();
+		EngineHost.LoadScene(FirstScene);
 		string line;
-		while ((line = Console.ReadLine()) != null)
+		while (!EngineHost.HasQuit && (line = Console.ReadLine()) != null)
 		{
-			if (line.Trim() == "quit")
+			string[] parts = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+			if (parts.Length == 0 || parts[0].StartsWith("#"))
 			{
-				break;
+				continue;
+			}
+			string arg = parts.Length > 1 ? parts[1].Trim() : "";
+			int frames;
+			switch (parts[0])
+			{
+				case "frames":
+					if (!int.TryParse(arg, out frames) || frames < 0)
+					{
+						Usage();
+						break;
+					}
+					EngineHost.RunFrames(frames);
+					Console.WriteLine("ran " + frames + " frames (frame " + Time.frameCount + ", time " + Time.time.ToString("F2") + ")");
+					break;
+				case "click":
+					Click(arg);
+					break;
+				case "screen":
+					Console.Write(EngineHost.DumpScreen());
+					break;
+				case "quit":
+					EngineHost.Quit();
+					break;
+				default:
+					Usage();
+					break;
 			}
 		}
 		return 0;
+	}
+
+	// The scene builders: one per scene name the game loads, creating that scene's root objects.
+	static void RegisterScenes()
+	{
+		EngineHost.RegisterScene(FirstScene, () => { });
+	}
+
+	static void Click(string nameOrPath)
+	{
+		GameObject target = EngineHost.Find(nameOrPath);
+		if (target == null)
+		{
+			Console.WriteLine("click: no active object '" + nameOrPath + "'");
+			return;
+		}
+		Console.WriteLine("click: found " + nameOrPath);
+		tk2dUIItem item = target.GetComponent<tk2dUIItem>();
+		if (item == null)
+		{
+			Console.WriteLine("click: '" + nameOrPath + "' has no tk2dUIItem");
+			return;
+		}
+		item.SimulateClick();
+	}
+
+	static void Usage()
+	{
+		Console.WriteLine("commands: frames N | click <object name or path> | screen | quit");
 	}
 }

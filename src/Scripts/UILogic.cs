@@ -763,7 +763,7 @@ public class UILogic : MonoBehaviour {
         oocDialog.Init(onPurchaseComplete);
         DialogManager.Queue(oocDialog);
 
-        SlotsAudioManager.Instance.PlaySound("VO_BuyCredits");
+        SlotsAudioManager.Instance.PlaySound("VO_BuyCredits", null);
 
         // Show the Ad
         AdManager.Instance.TriggerAdHook("sale_out_of_credits");

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Assets.Payments;
 using Holoville.HOTween;
 using UnityEngine;
+using Engine;
 
     public class SaleDialog : DialogView
     {

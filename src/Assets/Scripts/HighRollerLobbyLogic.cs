@@ -77,7 +77,7 @@ public class HighRollerLobbyLogic : MonoBehaviour
                                            Util.CreditFormat(config.CreditAmount,
                                                              abbreviate: false,
                                                              addPrefix: false,
-                                                             decimalFormat: Util.DecimalFormat.NoDecimals));
+                                                             decimals: Util.DecimalFormat.NoDecimals));
             UI.ShowGenericTextDialog(message, null, null, true, true, false);
         }
     }

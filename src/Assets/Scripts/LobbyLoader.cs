@@ -1,5 +1,4 @@
 using Engine;
-using Engine.Runtime;
 using UnityEngine;
 using RTTournaments;
 using System;

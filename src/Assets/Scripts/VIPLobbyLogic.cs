@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using RTTournaments;
+using Engine;
 using UnityEngine;
 
 public class VIPLobbyLogic : MonoBehaviour
@@ -97,7 +98,7 @@ public class VIPLobbyLogic : MonoBehaviour
       else
       {
         var uiLogic = FindObjectOfType<UILogic>();
-        uiLogic.ShowVIPMemberDialog(false, new Vector3(-340f, 220f, 0.0f));
+        uiLogic.ShowVIPMemberDialog(false, new Vector3(-340f, 220f, 0.0f), "lobby");
       }
     }
     else
@@ -119,7 +120,7 @@ public class VIPLobbyLogic : MonoBehaviour
       else
       {
         var uiLogic = FindObjectOfType<UILogic>();
-        uiLogic.ShowVIPMemberDialog(false, new Vector3(-340f, 220f, 0.0f));
+        uiLogic.ShowVIPMemberDialog(false, new Vector3(-340f, 220f, 0.0f), "lobby");
       }
     }
   }

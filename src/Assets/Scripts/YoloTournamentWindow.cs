@@ -4,7 +4,6 @@ using Engine;
 using Holoville.HOTween;
 using RTTournaments;
 using UnityEngine;
-using UnityEngine.UI;
 
 public class YoloTournamentWindow : MonoBehaviour
 {
@@ -619,7 +618,7 @@ public class YoloTournamentWindow : MonoBehaviour
         }
         else
         {
-            List<TournamentEntrant> playersToShow = tournament.LocalPlayers;
+            List<RTTournaments.TournamentEntrant> playersToShow = tournament.LocalPlayers;
             int localPlayerSlot = 2;
             int currPosition = tournament.PlayerPosition - (PlayerCards.Length - 1);
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Engine;
 
 public class SpendEnergyDialog : DialogView 
 {
@@ -75,7 +76,7 @@ public class SpendEnergyDialog : DialogView
                 );
             if (UI != null)
             {
-                UI.ShowPurchaseDialog(m_statKey, "", m_onPurchaseComplete, pageName: rc.PurchasePageName);
+                UI.ShowPurchaseDialog(m_statKey, "", m_onPurchaseComplete, page: rc.PurchasePageName);
             }
         }
         this.Close();

@@ -1,6 +1,7 @@
 using System;
 using Holoville.HOTween;
 using UnityEngine;
+using Engine;
 
 public class PurchaseCelebrationDialog : MonoBehaviour {
 	public tk2dUIItem CloseButton;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Engine;
 
 /// <summary>
 ///	Star rating dialog that grants a credit incentive and leads to the follow-up dialogs

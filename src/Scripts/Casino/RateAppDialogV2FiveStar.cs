@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Engine;
 
 /// <summary>
 /// Modal dialog that is shown immediately after the user gave

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Engine;
 
 /// <summary>
 /// Class that represents the chain of dialogs/for the Rate this app system

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using Engine;
 
 /// <summary>
 /// Group of packages that may be valid for the user. Most of these packages are actually the same package just at

@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using ClassLibC;
 using Engine;
 using Parse;
 using ICSharpCode.SharpZipLib.Zip;
@@ -183,7 +182,7 @@ public class GameLogic : MonoBehaviour
 
 		// the user now has the same achievement set for all HR machines, so clear it on load in case the last bundle got updated with new ones
 		UserManager.Instance.ResetBonuses (CurrentSlotMachine.Config);
-		UserManager.Instance.Save(forceSkipHash:true);
+		UserManager.Instance.Save(true);
 
 	}
 	
@@ -552,7 +551,7 @@ public class GameLogic : MonoBehaviour
 		UI.CancelBigWin();
 		UI.ClearLevelAnimation();
 		
-		UserManager.Instance.Save (forceSkipHash:true);
+		UserManager.Instance.Save (true);
 		UntieFromUI();
 		Screen.sleepTimeout = SleepTimeout.SystemSetting;		
 		SymbolViewPool.Instance.FlushAvailable();

@@ -39,7 +39,7 @@ public class TournamentResultsDialog : DialogView
 		set
 		{
 			prizeRewardValue = value;
-			PrizeValue.text = "+" + Util.CreditFormat(prizeRewardValue, commaFormat: false, shortFormat: false, decimalFormat: Util.DecimalFormat.NoDecimals);
+			PrizeValue.text = "+" + Util.CreditFormat(prizeRewardValue, false, false, Util.DecimalFormat.NoDecimals);
 			PrizeValue.Commit();
 		}
 	}

@@ -5,7 +5,6 @@ using Holoville.HOTween;
 
 using System;
 using System.Linq;
-using DoozyUI;
 
 public class LobbyWheel : MonoBehaviour {
 	private const float TwoPI = (float)(Mathf.PI * 2.0f);

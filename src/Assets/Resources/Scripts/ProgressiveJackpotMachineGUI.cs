@@ -1,4 +1,3 @@
-using com.evrorel.util;
 using Engine;
 using Holoville.HOTween.Core;
 using System;

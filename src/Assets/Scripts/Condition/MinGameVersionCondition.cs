@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Engine;
 
 public class MinGameVersionCondition : Condition
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Holoville.HOTween;
+using Engine;
 using UnityEngine;
 
 public class MFSDialog : MonoBehaviour

@@ -586,7 +586,7 @@ public class MultiSlotView : MonoBehaviour
             UI.CurrentSlotMachineUI.SetSpinButtonState("default");
 
             // Show the level-up dialog
-            UI.ShowLevelUpDialog(user.Level);
+            UI.ShowLevelUpDialog(user.Level, false, 0);
 
             // If there's an active sale, let's show the "new levelup" sale dialog
             Sale sale = SaleManager.Instance.ActiveSale;

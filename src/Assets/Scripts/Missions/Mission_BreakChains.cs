@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Engine;
+namespace MissionApi;
 
 public class BreakChainsMission : Mission
 {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Engine;
 using UnityEngine;
+namespace MissionApi;
 
 public class CollectSymbolsMission : Mission
 {

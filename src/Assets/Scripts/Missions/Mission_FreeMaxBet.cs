@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Engine;
+namespace MissionApi;
 
 public class FreeMaxBetMission : Mission
 {

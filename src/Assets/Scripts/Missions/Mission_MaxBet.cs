@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+namespace MissionApi;
 
 public class MaxBetMission : Mission
 {

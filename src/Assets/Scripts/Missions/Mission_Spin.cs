@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+namespace MissionApi;
 
 public class SpinMission : Mission
 {

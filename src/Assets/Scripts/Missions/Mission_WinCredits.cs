@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Engine;
+namespace MissionApi;
 
 public class WinCreditsMission : Mission
 {

@@ -20,7 +20,7 @@ public class ShowCreditsOperation : MachineViewOperation
 	{
 		if (ManualTime > 0f)
 		{
-			View.Root.UI.CurrentSlotMachineUI.UpdateCreditsManual((SpecificAmount > 0.0) ? SpecificAmount : UserManager.Instance.User.Credits, ManualTime, skipUpdates: false);
+			View.Root.UI.CurrentSlotMachineUI.UpdateCreditsManual((SpecificAmount > 0.0) ? SpecificAmount : UserManager.Instance.User.Credits, ManualTime, isSpeedBased: false);
 		}
 		else
 		{

@@ -30,7 +30,7 @@ public class ShowLevelUpOperation : MachineViewOperation
 			yield break;
 		}
 		UI.OnLevelUpDialogClosed += OnLevelUpDialogClosed;
-		UI.ShowLevelUpDialog(user.Level);
+		UI.ShowLevelUpDialog(user.Level, false, 0);
 		RocketCardManager.Instance.GrantLevelUpRocketCards();
 	}
 

@@ -89,7 +89,7 @@ public class ShowMysteryReveal : MachineViewOperation
 			tempReel.OnReelStopped += delegate
 			{
 				sound.Play("Mystery_Stop");
-				tempReel.FollowCurve(View.ReelStopCurve);
+				tempReel.FollowCurve(View.ReelStopCurve, null);
 			};
 			tempReel.StopAt(stopIndex);
 			while (tempReel.IsSpinning)

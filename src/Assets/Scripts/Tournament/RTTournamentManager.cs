@@ -5,6 +5,8 @@ using Facebook.Unity;
 using UnityEngine;
 using RTTournaments;
 using Timer = System.Timers.Timer;
+using Spin = Engine.Spin;
+using PlatformConstants = Engine.PlatformConstants;
 
 /// <summary>
 /// Manages the live tournament connection.

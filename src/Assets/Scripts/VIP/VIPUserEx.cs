@@ -1,3 +1,4 @@
+using Engine;
 using UnityEngine;
 
 public static class VIPUserEx

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AdMob;
 using Talvirio.Api;
-using Engine.Utility;
 using UnityEngine;
 
 namespace Engine
@@ -81,14 +79,14 @@ namespace Engine
 					Economy = 0,
 					Tiers = new VIPTier[]
 					{
-						new VIPTier{Name="Bronze", CreditBonusPercent=0f, DailyBonusPercent=0f, PointRequirement=0, TierColor=Util.GetColor(117, 62, 33, 255)},
-						new VIPTier{Name="Silver", CreditBonusPercent=0.1f, DailyBonusPercent=1.5f, PointRequirement=500, TierColor=Util.GetColor(104, 104, 104, 255)},
-						new VIPTier{Name="Gold", CreditBonusPercent=0.3f, DailyBonusPercent=2f, PointRequirement=2500, TierColor=Util.GetColor(180, 134, 20, 255)},
-						new VIPTier{Name="Sapphire", CreditBonusPercent=0.5f, DailyBonusPercent=3f, PointRequirement=12500, TierColor=Util.GetColor(0, 50, 95, 255)},
-						new VIPTier{Name="Emerald", CreditBonusPercent=0.75f, DailyBonusPercent=5f, PointRequirement=40000, TierColor=Util.GetColor(1, 66, 13, 255)},
-						new VIPTier{Name="Ruby", CreditBonusPercent=1, DailyBonusPercent=7f, PointRequirement=100000, TierColor=Util.GetColor(102, 0, 0, 255)},
-						new VIPTier{Name="Diamond", CreditBonusPercent=1.5f, DailyBonusPercent=10, PointRequirement=500000, TierColor=Util.GetColor(74, 161, 154, 255)},
-						new VIPTier{Name="Black", CreditBonusPercent=2.0f, DailyBonusPercent=15, PointRequirement=1000000, TierColor=Util.GetColor(57, 37, 85, 255)},
+						new VIPTier{Name="Bronze", CreditBonusPercent=0f, DailyBonusPercent=0f, PointRequirement=0, TierColor=global::Util.GetColor(117, 62, 33, 255)},
+						new VIPTier{Name="Silver", CreditBonusPercent=0.1f, DailyBonusPercent=1.5f, PointRequirement=500, TierColor=global::Util.GetColor(104, 104, 104, 255)},
+						new VIPTier{Name="Gold", CreditBonusPercent=0.3f, DailyBonusPercent=2f, PointRequirement=2500, TierColor=global::Util.GetColor(180, 134, 20, 255)},
+						new VIPTier{Name="Sapphire", CreditBonusPercent=0.5f, DailyBonusPercent=3f, PointRequirement=12500, TierColor=global::Util.GetColor(0, 50, 95, 255)},
+						new VIPTier{Name="Emerald", CreditBonusPercent=0.75f, DailyBonusPercent=5f, PointRequirement=40000, TierColor=global::Util.GetColor(1, 66, 13, 255)},
+						new VIPTier{Name="Ruby", CreditBonusPercent=1, DailyBonusPercent=7f, PointRequirement=100000, TierColor=global::Util.GetColor(102, 0, 0, 255)},
+						new VIPTier{Name="Diamond", CreditBonusPercent=1.5f, DailyBonusPercent=10, PointRequirement=500000, TierColor=global::Util.GetColor(74, 161, 154, 255)},
+						new VIPTier{Name="Black", CreditBonusPercent=2.0f, DailyBonusPercent=15, PointRequirement=1000000, TierColor=global::Util.GetColor(57, 37, 85, 255)},
 					}
 				});
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using ServerShared;
+using Engine;
 
 public class SaleManager
 {

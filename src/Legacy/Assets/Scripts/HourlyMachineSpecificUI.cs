@@ -6,7 +6,6 @@ using Holoville.HOTween;
 using Holoville.HOTween.Core;
 using Holoville.HOTween.Plugins.Core;
 using UnityEngine;
-using AssemblyCSharp;
 
 public class HourlyMachineSpecificUI : BaseMachineSpecificUI
 {

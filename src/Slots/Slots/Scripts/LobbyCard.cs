@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Holoville.HOTween;
+using Engine;
 using UnityEngine;
 
 public class LobbyCard : DownloadableLobbyCard

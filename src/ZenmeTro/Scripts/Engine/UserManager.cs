@@ -1172,7 +1172,7 @@ public class UserManager {
 
 				foreach (var card in cardsMatching)
 				{
-					card.PlayUnlockAnimation(animateGlow: false);
+					card.PlayUnlockAnimation(false);
 				}
 			};
 		}

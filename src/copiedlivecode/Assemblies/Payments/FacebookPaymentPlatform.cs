@@ -1,5 +1,4 @@
 using UnityEngine;
-using BridaFen.Utility;
 using Engine;
 
 namespace Assets.Payments

@@ -1,5 +1,4 @@
 using UnityEngine;
-using BridaFen.Utility;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

@@ -44,7 +44,7 @@ namespace Assets.Payments
 
             DateTime timeout = DateTime.UtcNow + TimeSpan.FromSeconds(30);
             bool timedOut = false;
-            while (attempt.State == PurchaseAttempt.PurchaseState.Pending)
+            while (attempt.State == PurchaseAttempt.PurchaseState.Processing)
             {
                 // Timeout?
                 if (DateTime.UtcNow >= timeout && !timedOut)

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Engine;
 using UnityEngine;
-using Assets.Code;
-using Assets.Code.VIP;
 using Holoville.HOTween;
 using Parse;
 

@@ -126,11 +126,11 @@ public class LobbyPage : MonoBehaviour
 			LobbyCard.CardState c;
 			if (lobbycard.VIPTier > 0)
 			{
-				c = lobbycard.IsNew ? LobbyCard.CardState.VipNew : LobbyCard.CardState.Vip;
+				c = lobbycard.IsNew ? LobbyCard.CardState.NewVIP : LobbyCard.CardState.VIP;
 			}
 			else
 			{
-				c = lobbycard.IsNew ? LobbyCard.CardState.New : LobbyCard.CardState.Normal;
+				c = lobbycard.IsNew ? LobbyCard.CardState.New : LobbyCard.CardState.Standard;
 			}
 			
 			LobbyCard card = AddCard(col, lobbycard, bundle, row, c);

@@ -2,9 +2,6 @@ using UnityEngine;
 using System;
 using Random = UnityEngine.Random;
 using System.Collections.Generic;
-using Engine.SharedLogic;
-using Engine.MessageBeans;
-using Engine.ClientCore;
 using RTTournaments;
 
 public class TempleGatesFreespinTransition : MonoBehaviour {

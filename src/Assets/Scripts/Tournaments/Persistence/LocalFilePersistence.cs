@@ -286,8 +286,8 @@ public class LocalFilePersistence : IPersistence
 					//credits and exp were saved together... 
 					//if exp is higher than what we've got and we're pre-max level... we may have saved
 					//but failed to save. 
-					if (exp > user.Exp && user.Level.LevelNum < GameConfig.Instance.HighestLevel().LevelNum) {
-						Engine.Level nextLevel = GameConfig.Instance.Levels.Find((Engine.Level l) => {return l.LevelNum == user.Level.LevelNum + 1;});
+					if (exp > user.Exp && user.Level.LevelNum < Engine.GameConfig.Instance.HighestLevel().LevelNum) {
+						Engine.Level nextLevel = Engine.GameConfig.Instance.Levels.Find((Engine.Level l) => {return l.LevelNum == user.Level.LevelNum + 1;});
 						double expDelta = nextLevel.RequiredExp - user.Level.RequiredExp;
 						double badSaveExpDelta = exp - user.Exp;
 						//We should fix the loaded credits if it's: Greater than our tracked amount and less than the expected amount after a level up

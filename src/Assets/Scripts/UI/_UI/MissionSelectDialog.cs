@@ -115,17 +115,17 @@ public class MissionSelectDialog : DialogView
                     case "Energy":
                         EnergyReward.gameObject.SetActive( true );
                         EnergyRewardSprite.gameObject.SetActive( true );
-                        EnergyReward.text = "+" + Engine.Util.CreditFormat( reward.Count, decimalFormat: Engine.Util.DecimalFormat.NoDecimals );
+                        EnergyReward.text = "+" + Util.CreditFormat( reward.Count, decimals: Util.DecimalFormat.NoDecimals );
                         break;
                     case "UpgradeTokens":
                         UpgradeTokenReward.gameObject.SetActive( true );
                         UpgradeTokenRewardSprite.gameObject.SetActive( true );
-                        UpgradeTokenReward.text = "+" + Engine.Util.CreditFormat( reward.Count, decimalFormat: Engine.Util.DecimalFormat.NoDecimals );
+                        UpgradeTokenReward.text = "+" + Util.CreditFormat( reward.Count, decimals: Util.DecimalFormat.NoDecimals );
                         break;
                     case "Credits":
                         CreditReward.gameObject.SetActive( true );
                         CreditRewardSprite.gameObject.SetActive( true );
-                        CreditReward.text = "+" + Engine.Util.CreditFormat( reward.Count, decimalFormat: Engine.Util.DecimalFormat.NoDecimals ); 
+                        CreditReward.text = "+" + Util.CreditFormat( reward.Count, decimals: Util.DecimalFormat.NoDecimals ); 
                         break;
                 }
             }

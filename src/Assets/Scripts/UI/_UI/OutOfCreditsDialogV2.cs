@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Assets.Payments;
 using UnityEngine;
+using Engine;
 
 public class OutOfCreditsDialogV2 : DialogView
 {

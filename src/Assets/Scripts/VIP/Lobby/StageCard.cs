@@ -2,7 +2,6 @@ using UnityEngine;
 using Holoville.HOTween;
 using System;
 using System.Collections.Generic;
-using UI;
 using Holoville.HOTween.Core;
 
 public class StageCard : DownloadableLobbyCard

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using Engine;
-using Engine.Utility;
 
 public class MapDot : MonoBehaviour
 {

@@ -7,7 +7,6 @@ using Assets.SlotMachineLogic;
 using UnityEngine;
 
 using Engine;
-using QMDriver.Common;
 
 public class StopAllReelsOperation : MachineViewOperation
 {

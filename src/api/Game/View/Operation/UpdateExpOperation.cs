@@ -1,5 +1,4 @@
 using System.Collections;
-using Lib.Events;
 using UnityEngine;
 
 public class UpdateExpOperation : MachineViewOperation

@@ -2,11 +2,9 @@ using System.Collections;
 
 using System.Collections.Generic;
 
-using Lib.Events;
 
 using Assets.SlotMachineLogic;
 using Engine;
-using QMDriver.Common.Model;
 using UnityEngine;
 
 public class UpdateFreeSpinCounterOperation : MachineViewOperation

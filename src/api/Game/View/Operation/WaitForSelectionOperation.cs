@@ -1,7 +1,4 @@
 using Assets.SlotMachineLogic;
-using QMDriver;
-using QMDriver.Common;
-using QMDriver.Common.Model;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -769,7 +769,7 @@ public class SimpleMachineRoot : MonoBehaviour
         MissionManager.Instance.OnBet(User.BetAmount, MachineName, Logic.IsInFreeSpin(), Logic.CurrentMachine != Logic.PrimaryMachine && !Logic.IsInFreeSpin());
         PiggyBankManager.Instance.OnBet(User.BetAmount);
 
-        UI.CurrentSlotMachineUI.SpinBetDoober();
+        UI.CurrentSlotMachineUI.SpinBetDoober(5);
 
         double creditsBeforeSpin = User.Credits;
 

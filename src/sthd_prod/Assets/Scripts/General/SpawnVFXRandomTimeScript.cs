@@ -1,7 +1,6 @@
 using UnityEngine;
 using Engine;
 using Engine.Util;
-using UnityEngine.UI;
 
 public class SpawnVFXRandomTimeScript : MonoBehaviour {
     public GameObject VFX;

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-using RenmerioUtil;
 using System.Collections.Generic;
 using Engine;
 using System.Linq;

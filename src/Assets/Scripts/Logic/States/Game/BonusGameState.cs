@@ -73,7 +73,7 @@ public class BonusGameState : GameState
         Game.TransitionMidway += Game_TransitionMidway;
     	AdManager.Instance.TriggerAdHook("during_bonus_end_transition", true);
     	AdManager.Instance.WaitingForPostBonusAd = true;
-        StatsManager.Instance.AppendHeartbeatStatsData("Bonus", Game.CurrentSlotMachine.Config.Name);
+        StatsManager.Instance.AppendHeartbeatStatsData("Bonus", Game.CurrentSlotMachine.Config.Name, 1);
     }
 
     private void Game_TransitionMidway(object sender, System.EventArgs e)

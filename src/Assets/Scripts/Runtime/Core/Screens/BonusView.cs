@@ -1,9 +1,5 @@
-using Tournaments;
 using UnityEngine;
 using Engine;
-using RTUtil;
-using Rocket.Unity;
-using RTSocial;
 using Facebook.Unity;
 using Talvirio.Api;
 

@@ -1,6 +1,5 @@
 using Talvirio.Api;
 using Talvirio.Api.Responses;
-using RTLocalization;
 using UnityEngine;
 
 namespace Talvirio

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using Holoville.HOTween;
 using Holoville.HOTween.Core;
-using Engine.Utility;
 
 public class BetTooltip : MonoBehaviour
 {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Engine;
 
 public class PurchaseAttempt
 {

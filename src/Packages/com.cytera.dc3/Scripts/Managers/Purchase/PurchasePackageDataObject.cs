@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Cytera.Kelowna.Common;
 using Engine;
 using UnityEngine;
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Engine;
 
 /// <summary>
 /// The Piggy bank needs to be reset after purchasing from the Piggy bank.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Engine;
 using UnityEngine;
 
 public class VIPPurchaseDialogWithPages : VIPPurchaseDialog

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Parse;
+using Engine;
 
 public class DynamicParseInitializeBehaviour : ParseInitializeBehaviour
 {

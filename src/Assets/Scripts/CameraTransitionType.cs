@@ -1,0 +1,7 @@
+using UnityEngine;
+
+// Names the camera move of a transition prefab ("FlyUp" for the high roller room).
+public class CameraTransitionType : MonoBehaviour
+{
+	public string TransitionType;
+}

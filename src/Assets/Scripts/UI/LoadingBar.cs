@@ -1,0 +1,34 @@
+using UnityEngine;
+
+/// <summary>
+/// A progress bar: Value (0 to 1) sets the width of the fill against the background, Text its label.
+/// </summary>
+public class LoadingBar : MonoBehaviour
+{
+	public tk2dSlicedSprite Fill;
+	public tk2dSlicedSprite Background;
+	public tk2dTextMesh Label;
+
+	public float Value
+	{
+		set
+		{
+			if (Fill != null && Background != null)
+			{
+				Fill.dimensions = new Vector2(Background.dimensions.x * Mathf.Clamp01(value), Fill.dimensions.y);
+			}
+		}
+	}
+
+	public string Text
+	{
+		set
+		{
+			if (Label != null)
+			{
+				Label.text = value;
+				Label.Commit();
+			}
+		}
+	}
+}

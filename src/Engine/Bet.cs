@@ -1,0 +1,8 @@
+namespace Engine
+{
+	public class Bet
+	{
+		public double BetAmount { get; set; }
+		public int MinLevel { get; set; }
+	}
+}

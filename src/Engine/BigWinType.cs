@@ -1,0 +1,10 @@
+namespace Engine
+{
+	public enum BigWinType
+	{
+		BigWin,
+		MegaWin,
+		EpicWin,
+		FiveOfAKind
+	}
+}

@@ -1,0 +1,10 @@
+namespace Engine
+{
+	public enum DDEconStatus
+	{
+		Off,
+		Original,
+		ProgAndTournaments,
+		Overhaul
+	}
+}

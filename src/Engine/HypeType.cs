@@ -1,0 +1,11 @@
+namespace Engine
+{
+	public enum HypeType
+	{
+		RespinSingle,
+		RespinAll,
+		SuperSpin,
+		SlowTease,
+		AntPlusMinus,
+	}
+}

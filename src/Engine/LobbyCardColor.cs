@@ -1,0 +1,12 @@
+namespace Engine
+{
+	/// <summary>Border tint of a machine's lobby card, components 0..1.</summary>
+	public class LobbyCardColor
+	{
+		public string MachineName { get; set; }
+		public float RedPercent { get; set; }
+		public float GreenPercent { get; set; }
+		public float BluePercent { get; set; }
+		public float AlphaPercent { get; set; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace Engine
+{
+	/// <summary>Pays when Count symbols appear anywhere on a payline (wilds do not count).</summary>
+	public class UnorderedLinePayout : Payout
+	{
+	}
+}

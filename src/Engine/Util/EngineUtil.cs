@@ -1,0 +1,5 @@
+// The namespace Engine.Util: first-commit files import it (`using Engine.Util;`, e.g. MachineOperation.cs)
+// while the helpers they call live in the global static class Util. It declares no types.
+namespace Engine.Util
+{
+}

@@ -1,0 +1,33 @@
+// Moments at which the background manager plays its effect prefabs (BGManager.TriggerEffects).
+public enum TriggerPoint
+{
+	StartFreeSpinEntrance,
+	MidFreeSpinEntrance,
+	EndFreeSpinEntrance,
+	StartBonusEntrance,
+	MidBonusEntrance,
+	EndBonusEntrance,
+	StartProgressiveEntrance,
+	MidProgressiveEntrance,
+	EndProgressiveEntrance,
+	StartFreeSpinExit,
+	MidFreeSpinExit,
+	EndFreeSpinExit,
+	StartBonusExit,
+	MidBonusExit,
+	EndBonusExit,
+	StartProgressiveExit,
+	MidProgressiveExit,
+	EndProgressiveExit,
+	AnticipationStart,
+	AnticipationSuccess,
+	AnticipationFail,
+	StandardWin,
+	BigWin,
+	MegaWin,
+	EpicWin,
+	FiveOfAKindWin,
+	BonusWin,
+	LevelUp,
+	AchievementComplete
+}

@@ -1,0 +1,14 @@
+// Stand-in for the Branch deep-link SDK's settings (BranchData): the game only lists it among its
+// platform settings; no link is ever opened through Branch here.
+public class BranchData
+{
+	public BranchData(string linkScheme, string branchKey)
+	{
+		LinkScheme = linkScheme;
+		BranchKey = branchKey;
+	}
+
+	public string LinkScheme { get; private set; }
+
+	public string BranchKey { get; private set; }
+}

@@ -1,0 +1,57 @@
+// Stand-in for 2D Toolkit (tk2d): a pressable UI item. There is no touch input headless: the host (or a
+// test) presses it with SimulateClick, which raises the events in Unity's order.
+using System;
+using UnityEngine;
+
+public class tk2dUIItem : MonoBehaviour, IScreenText
+{
+	public event Action OnDown;
+	public event Action OnUp;
+	public event Action OnClick;
+	public event Action OnRelease;
+	public event Action<tk2dUIItem> OnDownUIItem;
+	public event Action<tk2dUIItem> OnUpUIItem;
+	public event Action<tk2dUIItem> OnClickUIItem;
+	public event Action<tk2dUIItem> OnReleaseUIItem;
+
+	public string ScreenText
+	{
+		get { return "[button]"; }
+	}
+
+	public void ClearEvents()
+	{
+		OnDown = null;
+		OnUp = null;
+		OnClick = null;
+		OnRelease = null;
+		OnDownUIItem = null;
+		OnUpUIItem = null;
+		OnClickUIItem = null;
+		OnReleaseUIItem = null;
+	}
+
+	public void SimulateClick()
+	{
+		if (!isActiveAndEnabled)
+		{
+			return;
+		}
+		Raise(OnDown, OnDownUIItem);
+		Raise(OnUp, OnUpUIItem);
+		Raise(OnClick, OnClickUIItem);
+		Raise(OnRelease, OnReleaseUIItem);
+	}
+
+	void Raise(Action handler, Action<tk2dUIItem> itemHandler)
+	{
+		if (handler != null)
+		{
+			handler();
+		}
+		if (itemHandler != null)
+		{
+			itemHandler(this);
+		}
+	}
+}

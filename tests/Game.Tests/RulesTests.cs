@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Engine;
+using Xunit;
+
+/// <summary>The game's rules: conditions, incentives, challenges (parsed from config as RemoteConfig passes it).</summary>
+public class RulesTests
+{
+	static List<object> Config(string json)
+	{
+		return (List<object>)MiniJSON.Json.Deserialize(json.Replace('\'', '"'));
+	}
+
+	[Fact]
+	public void ConditionsParseByConfigKeyAndHoldOnlyTogether()
+	{
+		string otherDays = string.Join(",", Enum.GetNames(typeof(DayOfWeek)).Where(d => d != DateTime.Now.DayOfWeek.ToString()).Select(d => "'" + d + "'"));
+		List<Condition> conditions = Condition.ParseConditions(Config(
+			"[{'Type':'DateRange','StartDate':'2000-01-01T00:00:00','EndDate':'2999-01-01T00:00:00'}," +
+			" {'Type':'Cooldown','Hours':24,'UseLocalTime':true}," +
+			" {'Type':'NoSuchRule'}," +
+			" {'Type':'DayOfTheWeek','Days':[" + otherDays + "]}]"), "test");
+
+		Assert.Equal(new[] { typeof(DateRangeCondition), typeof(CooldownCondition), typeof(DayOfTheWeekCondition) }, conditions.Select(c => c.GetType()));
+		Assert.True(Condition.AreConditionsValid(conditions.Take(2)));
+		Assert.False(Condition.AreConditionsValid(conditions));
+
+		var symbols = Condition.ParseConditions(Config("[{'Type':'Symbol','Symbol':'Seven:RedSeven','Count':3}]")).Cast<SpinResultCondition>().ToList();
+		Func<string[], SpinResult> result = names => new SpinResult { Winnings = new List<Winning> { new WinningLine {
+			Symbols = names.Select((n, x) => new SymbolWithPosition(new Symbol { Name = n }, x, 1)).ToList() } } };
+		Assert.True(SpinResultCondition.AreConditionsValid(symbols, result(new[] { "Seven", "RedSeven", "Seven" }), null));
+		Assert.False(SpinResultCondition.AreConditionsValid(symbols, result(new[] { "Seven", "Bar", "Seven" }), null));
+	}
+
+	[Fact]
+	public void IncentivesPayDueRewardsOnceAndTriggeredNotificationsFollowTheirTrigger()
+	{
+		var user = new User();
+		user.SetFlag("IncentivesCleaned");
+		DateTime now = DateTime.UtcNow;
+		Func<double, double, double, Incentive> retention = (fromHours, toHours, credits) => new RetentionIncentive {
+			TargetTime = now.AddHours(fromHours), ExpireTime = now.AddHours(toHours),
+			Reward = new List<Resource> { new Resource { Name = "Credits", Count = credits }, new Resource { Name = "RetentionD1Collect", Count = 1 } } };
+		user.PendingIncentives.AddRange(new[] { retention(-1, 23, 500000), retention(-48, -24, 700000), retention(23, 47, 900000) });
+		IncentiveManager manager = IncentiveManager.Instance;
+		manager.Init(user);
+
+		manager.CheckCleanIncentives();
+		List<Incentive> paid = manager.CollectRewards();
+
+		Assert.Single(paid);
+		Assert.Equal(500000, user.Credits);
+		Assert.Equal(1, user.GetResource("RetentionD1Collect").Count);
+		Assert.Empty(manager.CollectRewards());
+		Assert.Equal(500000, user.Credits);
+		Assert.Equal(900000, user.PendingIncentives.Single().Reward[0].Count);
+
+		manager.NotificationConfigs = NotificationConfig.ParseNotificationConfigs(Config(
+			"[{'ID':3003,'Trigger':{'Type':'VIPLevelUp','MinTier':2},'Delay':12,'Title':'New tier','Subtitle':'Bigger bonuses'}]"));
+		manager.ScheduleTriggeredNotifications<VIPLevelUpTrigger, VIPLevelUpTriggerParams>(new VIPLevelUpTriggerParams(1));
+		Assert.Single(user.PendingIncentives);
+		manager.ScheduleTriggeredNotifications<VIPLevelUpTrigger, VIPLevelUpTriggerParams>(new VIPLevelUpTriggerParams(2));
+		manager.ScheduleTriggeredNotifications<VIPLevelUpTrigger, VIPLevelUpTriggerParams>(new VIPLevelUpTriggerParams(3));
+		var notification = (NotifIncentive)user.PendingIncentives.Last();
+		Assert.Equal(2, user.PendingIncentives.Count);
+		Assert.Equal(3003, notification.Notif.ForcedID);
+		Assert.InRange(notification.TargetTime, now.AddHours(11.9), now.AddHours(12.1));
+	}
+
+	[Fact]
+	public void ChallengeParsedFromConfigProgressesThroughChallengeManagerAndRedeemsOnce()
+	{
+		var user = new User { Level = new Level { LevelNum = 10 } };
+		UserManager.Instance.User = user;
+		List<Challenge> challenges = Challenge.ParseChallenges(Config(
+			"[{'Key':'Later','Type':'Win','Title':'Win {0} spins','Target':'All Games','ChallengeName':'Later','Goals':[5]," +
+			"  'Rewards':[{'Name':'Credits','Count':1}],'Conditions':[{'Type':'DateRange','StartDate':'2998-01-01T00:00:00','EndDate':'2999-01-01T00:00:00'}]}," +
+			" {'Key':'SpinSprint','Type':'Spin','Title':'Spin {0} times','Target':'Classic Sevens','ChallengeName':'Spin Sprint'," +
+			"  'TargetMachines':['ClassicSevens'],'Goals':[3,5,8],'MinBets':[100,500,1000],'StartProgress':[0,0,0]," +
+			"  'Rewards':[{'Name':'Credits','Count':25000},{'Name':'Credits','Count':50000},{'Name':'Credits','Count':90000}]," +
+			"  'Conditions':[{'Type':'Cooldown','Hours':48}]}]"));
+		ChallengeManager challengeManager = ChallengeManager.Instance;
+		challengeManager.SetChallenges(challenges, true);
+
+		Assert.IsType<SpinChallenge>(challengeManager.ActiveChallenge);
+		Assert.Same(challenges[0], challengeManager.NextChallenge);
+
+		challengeManager.OnEnterMachine("TempleGates");
+		challengeManager.OnBet(1000);
+		challengeManager.OnEnterMachine("ClassicSevens");
+		challengeManager.OnBet(50);
+		Assert.Equal(0, challengeManager.GetProgress(user, challenges[1]));
+
+		for (int i = 0; i < 3; i++)
+		{
+			challengeManager.OnBet(100);
+		}
+		Assert.True(challengeManager.IsCompleted(challenges[1]));
+		Assert.True(user.Challenges["SpinSprint"].NextCoolTimeDate > DateTime.UtcNow.AddHours(47));
+
+		Assert.Equal(25000, challengeManager.Redeem(user, challenges[1]).Count);
+		Assert.Null(challengeManager.Redeem(user, challenges[1]));
+		Assert.Equal(25000, user.Credits);
+	}
+}
