@@ -54,7 +54,7 @@ public static class Program
 	// The scene builders: one per scene name the game loads, creating that scene's root objects.
 	static void RegisterScenes()
 	{
-		EngineHost.RegisterScene(FirstScene, () => { });
+		Scenes.RegisterAll();
 	}
 
 	static void Click(string nameOrPath)

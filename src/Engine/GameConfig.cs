@@ -30,7 +30,6 @@ namespace Engine
 		}
 
 		public bool Loaded { get; private set; }
-		public int Version { get; private set; }
 
 		public Variants<ManagedGameConfig> ManagedGameConfigVariants { get; private set; }
 		public Variants<List<Level>> LevelVariants { get; private set; }
@@ -60,7 +59,6 @@ namespace Engine
 			JObject root = Read(stream);
 			experimentVariants.Clear();
 
-			Version = (int)root["Version"];
 			ManagedGameConfigVariants = ReadVariants<ManagedGameConfig>(root, "ManagedGameConfig");
 			LevelVariants = ReadVariants<List<Level>>(root, "Levels");
 			BetVariants = ReadVariants<List<Bet>>(root, "Bets");
@@ -76,7 +74,7 @@ namespace Engine
 			TournamentConfigs = ReadValue<List<TournamentConfig>>(root["TournamentConfigs"]);
 
 			Loaded = true;
-			Logger.Log("GameConfig version " + Version + " loaded: " + Levels.Count + " levels");
+			Logger.Log("GameConfig version " + (int)root["Version"] + " loaded: " + Levels.Count + " levels");
 		}
 
 		public static int FindVersionNumber(Stream stream)
@@ -187,7 +185,7 @@ namespace Engine
 			}
 
 			string experiment = (string)set["Experiment"];
-			Variants<T> variants = new Variants<T>(set["Variants"].Select(v => v.ToObject<T>()).ToList(), experiment);
+			Variants<T> variants = new Variants<T>(set["Variants"].Select(v => v.ToObject<T>()).ToList());
 			if (experiment != null)
 			{
 				experimentVariants.Add(new KeyValuePair<string, Action<int>>(experiment, variants.SetVariant));

@@ -10,22 +10,17 @@ namespace Engine
 	{
 		private readonly List<T> items;
 
-		public Variants(List<T> items, string experiment = null)
+		public Variants(List<T> items)
 		{
 			this.items = items;
-			Experiment = experiment;
 			Current = items.Count > 0 ? items[0] : default(T);
 		}
 
-		/// <summary>Name of the experiment that selects the variant (GameConfig.SetExperimentValues), or null.</summary>
-		public string Experiment { get; private set; }
-		public int Variant { get; private set; }
 		public T Current { get; private set; }
 
 		public void SetVariant(int variant)
 		{
-			Variant = variant >= 0 && variant < items.Count ? variant : 0;
-			Current = items.Count > 0 ? items[Variant] : default(T);
+			Current = items.Count > 0 ? items[variant >= 0 && variant < items.Count ? variant : 0] : default(T);
 		}
 	}
 }

@@ -9,8 +9,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The framework's rules: experiment variants from the user id hash, the start-up pipeline's order,
-/// SlotLogic charging spins and moving to the free-spin machine and back.
+/// The framework's rules: config files (gzip, BOM, versions), experiment variants from the user id hash,
+/// the start-up pipeline's order, SlotLogic charging spins and moving to the free-spin machine and back.
 /// </summary>
 public class FrameworkRulesTests
 {
@@ -117,6 +117,45 @@ public class FrameworkRulesTests
 		Assert.Same(logic.PrimaryMachine, result.ChangedMachine);
 		Assert.Same(logic.PrimaryMachine, logic.CurrentMachine);
 		Assert.Equal(0, user.GetResource(freeSpins).Count);
+	}
+
+	[Fact]
+	public void CompressedWebConfigIsUnzippedKeptOnDiskAndWinsWhenNewer()
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "framework-tests-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dir);
+		string previousDataDir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
+		try
+		{
+			string served = Path.Combine(dir, "served.gz");
+			using (var gzip = new ICSharpCode.SharpZipLib.GZip.GZipOutputStream(File.Create(served)))
+			{
+				byte[] json = new byte[] { 0xEF, 0xBB, 0xBF }.Concat(System.Text.Encoding.UTF8.GetBytes("{\"FileVersion\": 7, \"Sales\": [1, 2]}")).ToArray();
+				gzip.Write(json, 0, json.Length);
+			}
+
+			var www = new WWW("file://" + served);
+			while (!www.isDone)
+			{
+				System.Threading.Thread.Sleep(5);
+			}
+
+			Dictionary<string, object> web = Util.LoadCompressedConfigObjectFromWeb(www, "TestConfig.txt");
+			Assert.Equal(7, Util.GetVersionFromObject(web));
+			Assert.Equal(2, ((List<object>)web["Sales"]).Count);
+
+			Dictionary<string, object> disk = Util.LoadDeserializedConfigObjectFromDisk("TestConfig.txt");
+			Assert.Equal(7, Util.GetVersionFromObject(disk));
+			Assert.True(Util.IsNewerVersionThan(disk, new Dictionary<string, object> { { "FileVersion", 6L } }));
+			Assert.False(Util.IsNewerVersionThan(disk, new Dictionary<string, object> { { "FileVersion", 7L } }));
+			Assert.Null(Util.LoadDeserializedConfigObjectFromDisk("Missing.txt"));
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("GAME_DATA_DIR", previousDataDir);
+			Directory.Delete(dir, true);
+		}
 	}
 
 	[Fact]

@@ -213,9 +213,10 @@ public static class Util
 		return date.Kind == DateTimeKind.Local ? date : DateTime.SpecifyKind(date, DateTimeKind.Utc).ToLocalTime();
 	}
 
+	// Times of unspecified kind are taken as UTC, as the game keeps its dates.
 	public static DateTime ConvertToUTC(DateTime date)
 	{
-		return date.Kind == DateTimeKind.Utc ? date : date.ToUniversalTime();
+		return date.Kind == DateTimeKind.Local ? date.ToUniversalTime() : DateTime.SpecifyKind(date, DateTimeKind.Utc);
 	}
 
 	public static DateTime FromUnixTimestamp(double seconds, DateTimeKind kind)

@@ -31,6 +31,7 @@ public class LocalFilePersistence : IPersistence
 		UnityRunner.QueueActionStatic(()=>{
 			SaveLock = new object();
 			SaveThread = new Thread(new ThreadStart(SaveThreadLogic));
+			SaveThread.IsBackground = true;
 			SaveThread.Start();
 		});
 	}
