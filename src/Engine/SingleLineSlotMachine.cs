@@ -136,6 +136,18 @@ namespace Engine
 				user.UpdateResource(new Resource { Name = Config.Name + "_BonusWins", Count = 1 });
 			}
 			user.Stats.TrackSpin(Config.Name, paid, spin.GetCreditsAwarded(), user.GetResource("isFeatured").Count == 1);
+
+			// The running ghost tournament of the bet's range scores the spin (bonus views record their own totals).
+			if (user.TournamentCollection.Tournaments.Count == 0)
+			{
+				return;
+			}
+			string tournament = TournamentManger.GenerateTournamentName();
+			if (user.HasTournamentStarted(tournament) && !user.HasTournamantExpired(tournament))
+			{
+				double win = spin.GetCreditsAwarded();
+				user.RecordSpin(tournament, paid, win, win >= Config.BigWinThreshold * spin.BetAmount);
+			}
 		}
 
 		private Resource GetCost(double bet, SpinOptions options, bool respin)

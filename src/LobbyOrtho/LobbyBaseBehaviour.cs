@@ -44,6 +44,12 @@ public class LobbyBaseBehaviour : MonoBehaviour
 		{
 			ScrollRightButton.OnClick += () => ScrollBy(ScrollButtonInterval);
 		}
+
+		// the map's cards name the machine to open
+		foreach (MapCard card in FindObjectsOfType<MapCard>())
+		{
+			card.OnPlayClicked += (sender, e) => TransitionToSlot(e.MachineName, e.LoadType, (DownloadableLobbyCard)sender);
+		}
 	}
 
 	public virtual void Update()

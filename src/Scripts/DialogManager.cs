@@ -146,6 +146,8 @@ public class DialogManager
 		}
 	}
 
+	// The dialog opens on the next frame: callers queue a dialog and then Init it (CreateAndQueueDialog + Init),
+	// and Open starts what reads that data (timers, lists).
 	private void Open(DialogView dialog)
 	{
 		Current.Add(dialog);
@@ -154,6 +156,12 @@ public class DialogManager
 			UI.ShowModalBG();
 		}
 
-		dialog.Open();
+		UnityRunner.Instance.QueueAction(() =>
+		{
+			if (dialog != null && Current.Contains(dialog))
+			{
+				dialog.Open();
+			}
+		});
 	}
 }

@@ -657,7 +657,7 @@ public class UILogic : MonoBehaviour {
         // The bet didn't appear as a part of the level up dialog, double check if we need to reopen the dialog
         if(UserManager.Instance.User.Level.DialogType == "Bet") {
             GameLogic gl = (GameLogic)FindObjectOfType(typeof(GameLogic));
-            CurrentSlotMachineUI.ShowBetReminder(false, gl.Bet);
+            CurrentSlotMachineUI.ShowBetReminder(false, gl != null ? gl.Bet : CurrentSlotMachineUI.Bet);
         }
 
         if(OnLevelUpDialogClosed != null) {

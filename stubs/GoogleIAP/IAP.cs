@@ -1,7 +1,8 @@
 // Stand-in for the Prime31-style Google Play billing plugin (IAP, IAPProduct, GooglePurchase,
 // GoogleIABManager). It answers unpaid: the products asked for are listed, and every purchase fails as
 // cancelled by the user, on the next frame. Only a test's call to IAP.SucceedNextPurchase() makes the
-// next purchase succeed (then the purchase is reported for verification and consumed).
+// next purchase succeed: the product is owned at once and, on the next frame, reported for verification and
+// consumed; a game that ends before then finds it among androidPurchasedItems at its next start.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -40,6 +41,11 @@ public static class IAP
 		bool succeed = s_SucceedNextPurchase;
 		s_SucceedNextPurchase = false;
 		TransactionResult result = new TransactionResult { ProductId = productId };
+		GooglePurchase owned = succeed ? new GooglePurchase { productId = productId } : null;
+		if (owned != null)
+		{
+			androidPurchasedItems.Add(owned);
+		}
 		NextFrame.Post(() =>
 		{
 			if (!succeed)
@@ -47,6 +53,7 @@ public static class IAP
 				completionHandler(false, result, "User canceled");
 				return;
 			}
+			androidPurchasedItems.Remove(owned);
 			string data = "{\"productId\":\"" + productId + "\",\"orderId\":\"" + Guid.NewGuid().ToString("N") + "\",\"purchaseState\":0}";
 			GoogleIABManager.RaisePurchaseCompleteAwaitingVerification(data, "");
 			completionHandler(true, result, null);

@@ -29,6 +29,11 @@ namespace StandIns
 		{
 			if (s_Runner == null)
 			{
+				// A runner destroyed by an engine restart: answers still on their way to that run are lost with it.
+				if (!ReferenceEquals(s_Runner, null))
+				{
+					s_Queue.Clear();
+				}
 				GameObject go = new GameObject("StandInServices");
 				UnityEngine.Object.DontDestroyOnLoad(go);
 				s_Runner = go.AddComponent<NextFrameRunner>();

@@ -25,6 +25,11 @@ namespace UnityEngine
 
 		public static Vector3 MousePosition { get; set; }
 
+		// Where every http(s) request the game makes to an address it names goes instead (path and query kept):
+		// this machine. Env GAME_SERVER: "http://host:port" or a "file:///folder" read as the server's files.
+		// The default port has no server, so such requests fail as offline.
+		public static string ServerAddress { get; set; } = Environment.GetEnvironmentVariable("GAME_SERVER") ?? "http://127.0.0.1:9";
+
 		public static readonly List<string> OpenedUrls = new List<string>();
 
 		public static readonly List<string> Errors = new List<string>();

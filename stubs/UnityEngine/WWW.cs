@@ -1,5 +1,6 @@
 // Stand-in for Unity's WWW and WWWForm: real HTTP through HttpClient (a few seconds' timeout) and file:// reads;
-// without a network the request ends with an error, as on a phone offline.
+// without a network the request ends with an error, as on a phone offline. Requests to the addresses the game
+// names go to this machine (EngineHost.ServerAddress) instead.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -71,13 +72,26 @@ namespace UnityEngine
 			return Uri.EscapeDataString(s).Replace("%20", "+");
 		}
 
+		// An address the game names (not this machine) is sent to EngineHost.ServerAddress.
+		static string Target(string url)
+		{
+			Uri uri;
+			if (!Uri.TryCreate(url, UriKind.Absolute, out uri) || (uri.Scheme != "http" && uri.Scheme != "https") || uri.IsLoopback)
+			{
+				return url;
+			}
+			string server = EngineHost.ServerAddress.TrimEnd('/');
+			return server.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? server + uri.AbsolutePath : server + uri.PathAndQuery;
+		}
+
 		void Start(byte[] postData, Dictionary<string, string> headers)
 		{
-			if (m_Url.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
+			string target = Target(m_Url);
+			if (target.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
 			{
 				try
 				{
-					m_Bytes = File.ReadAllBytes(new Uri(m_Url).LocalPath);
+					m_Bytes = File.ReadAllBytes(new Uri(target).LocalPath);
 				}
 				catch (Exception e)
 				{
@@ -86,7 +100,7 @@ namespace UnityEngine
 				m_Done = true;
 				return;
 			}
-			HttpRequestMessage message = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, m_Url);
+			HttpRequestMessage message = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, target);
 			if (postData != null)
 			{
 				message.Content = new ByteArrayContent(postData);

@@ -72,6 +72,11 @@ public class tk2dUIToggleButton : MonoBehaviour
 
 	public event Action<tk2dUIToggleButton> OnToggle;
 
+	// What the inspector wires: a press on the toggle also sends this message, with the toggle, to the target object.
+	// (Properties, so that placeholder wiring leaves them empty.)
+	public GameObject sendMessageTarget { get; set; }
+	public string SendMessageOnToggleMethodName { get; set; }
+
 	public bool IsOn
 	{
 		get { return m_IsOn; }
@@ -93,7 +98,14 @@ public class tk2dUIToggleButton : MonoBehaviour
 		tk2dUIItem item = GetComponent<tk2dUIItem>();
 		if (item != null)
 		{
-			item.OnClick += () => IsOn = !IsOn;
+			item.OnClick += () =>
+			{
+				IsOn = !IsOn;
+				if (sendMessageTarget != null && !string.IsNullOrEmpty(SendMessageOnToggleMethodName))
+				{
+					sendMessageTarget.SendMessage(SendMessageOnToggleMethodName, this, SendMessageOptions.RequireReceiver);
+				}
+			};
 		}
 	}
 }

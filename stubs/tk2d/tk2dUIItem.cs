@@ -14,6 +14,11 @@ public class tk2dUIItem : MonoBehaviour, IScreenText
 	public event Action<tk2dUIItem> OnClickUIItem;
 	public event Action<tk2dUIItem> OnReleaseUIItem;
 
+	// What the inspector wires: a press also sends this message to the target object. (Properties, so that
+	// placeholder wiring leaves them empty.)
+	public GameObject sendMessageTarget { get; set; }
+	public string SendMessageOnClickMethodName { get; set; }
+
 	public string ScreenText
 	{
 		get { return "[button]"; }
@@ -40,6 +45,10 @@ public class tk2dUIItem : MonoBehaviour, IScreenText
 		Raise(OnDown, OnDownUIItem);
 		Raise(OnUp, OnUpUIItem);
 		Raise(OnClick, OnClickUIItem);
+		if (sendMessageTarget != null && !string.IsNullOrEmpty(SendMessageOnClickMethodName))
+		{
+			sendMessageTarget.SendMessage(SendMessageOnClickMethodName, SendMessageOptions.RequireReceiver);
+		}
 		Raise(OnRelease, OnReleaseUIItem);
 	}
 

@@ -1,19 +1,29 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using com.adjust.sdk;
+using Engine;
 using UnityEngine;
 
 // Starts the game as start/ does, each test on a fresh data folder and a fresh engine: the player loop, the
-// scenes and the game's singletons and static events are reset (nothing else in the game is).
+// scenes, the game's singletons and static events, the cross-game account and what the stand-ins cached from
+// the data folder are reset (nothing else in the game is).
 public static class GameHost
 {
+	const BindingFlags AnyStatic = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+	const BindingFlags AnyInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
 	static bool s_Registered;
 
 	public static string DataDir { get; private set; }
 
+	// firstScene null: no scene (rule tests that build what they need).
 	public static void Start(string firstScene = "PreLobby", bool newDataDir = true)
 	{
+		FinishSave(!newDataDir);
 		EngineHost.Reset();
 		EngineHost.Quiet = true;
 		ResetStatics();
@@ -23,18 +33,27 @@ public static class GameHost
 			Directory.CreateDirectory(DataDir);
 			Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
 		}
+		ResetDataFolderCaches();
 		if (!s_Registered)
 		{
 			Scenes.RegisterAll();
 			s_Registered = true;
 		}
-		EngineHost.LoadScene(firstScene);
+		if (firstScene != null)
+		{
+			EngineHost.LoadScene(firstScene);
+		}
 	}
 
 	// Boots from the first scene until the lobby has run its first frames.
 	public static void BootToLobby(bool newDataDir = true)
 	{
 		Start("PreLobby", newDataDir);
+		RunToLobby();
+	}
+
+	public static void RunToLobby()
+	{
 		if (!EngineHost.RunUntil(() => EngineHost.SceneName == "LobbyLoader", 1800))
 		{
 			throw new InvalidOperationException("the lobby was not reached: " + string.Join("\n", EngineHost.Errors));
@@ -58,7 +77,7 @@ public static class GameHost
 		Assembly game = typeof(UILogic).Assembly;
 		foreach (Type type in game.GetTypes().Where(t => !t.ContainsGenericParameters))
 		{
-			foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			foreach (FieldInfo field in type.GetFields(AnyStatic))
 			{
 				if (field.IsLiteral || field.IsInitOnly)
 				{
@@ -70,6 +89,65 @@ public static class GameHost
 					field.SetValue(null, null);
 				}
 			}
+		}
+		// The cross-game account and network experiments (static classes): not signed in, nothing pending.
+		foreach (Type type in new[] { typeof(Talvirio.RocketNetwork), typeof(Talvirio.NetworkConfig) })
+		{
+			foreach (FieldInfo field in type.GetFields(AnyStatic).Where(f => !f.IsLiteral))
+			{
+				if (field.IsInitOnly)
+				{
+					field.FieldType.GetMethod("Clear").Invoke(field.GetValue(null), null);
+				}
+				else
+				{
+					field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+				}
+			}
+		}
+	}
+
+	// What the game and the stand-ins read once from the data folder (as a new process would read it again),
+	// and the analytics records.
+	static void ResetDataFolderCaches()
+	{
+		LocalFilePersistence.DataPath = Application.persistentDataPath;
+		typeof(Talvirio.Api.TalvirioCore).GetField("s_Cache", AnyStatic).SetValue(null, null);
+		typeof(RocketAmplitude).GetField("m_DeviceId", AnyInstance).SetValue(RocketAmplitude.Instance, null);
+		RocketAmplitude.Instance.Events.Clear();
+		Adjust.TrackedEvents.Clear();
+		Singular.Instance.Events.Clear();
+	}
+
+	// Waits until the player's save (UserManager.Save) is on disk.
+	public static void WaitForSave()
+	{
+		FinishSave(true);
+	}
+
+	// LocalFilePersistence writes on its own thread up to a second (real time) after Save: what it still holds
+	// is written before a second start on the same data folder, or dropped before a run on a new one.
+	static void FinishSave(bool keep)
+	{
+		LocalFilePersistence persistence = PlatformConstants.Persistence[0] as LocalFilePersistence;
+		FieldInfo pending = typeof(LocalFilePersistence).GetField("UserToSave", AnyInstance);
+		object saveLock = typeof(LocalFilePersistence).GetField("SaveLock", AnyInstance).GetValue(persistence);
+		Thread thread = (Thread)typeof(LocalFilePersistence).GetField("SaveThread", AnyInstance).GetValue(persistence);
+		if (saveLock == null || thread == null)
+		{
+			return;
+		}
+		if (!keep)
+		{
+			lock (saveLock)
+			{
+				pending.SetValue(persistence, null);
+			}
+		}
+		Stopwatch waited = Stopwatch.StartNew();
+		while ((pending.GetValue(persistence) != null || (thread.ThreadState & System.Threading.ThreadState.WaitSleepJoin) == 0) && waited.Elapsed < TimeSpan.FromSeconds(5))
+		{
+			Thread.Sleep(5);
 		}
 	}
 }

@@ -23,6 +23,8 @@ public static class Util
 	}
 
 	public const string SLOT_LOADER_SCENE = "SlotLoader";
+	public const string MULTI_SLOT_LOADER_SCENE = "MultiSlotLoader";
+	public const string MULTI_LOAD_TYPE = "Multi";
 	private const string VERSION_KEY = "FileVersion";
 
 	private static readonly string[] CreditSuffixes = { "K", "M", "B", "T" };
@@ -355,9 +357,21 @@ public static class Util
 
 	#region Scenes, lobby and objects
 
+	/// <summary>
+	/// Loads the machine scene; a multi-slot machine (LoadType "Multi") goes to the multi-slot loader instead,
+	/// which takes its machine from MultiSlotLoader.TargetMachine.
+	/// </summary>
 	public static void LoadSlotLevel(string machineName)
 	{
 		StatsManager.Instance.GameLocation = machineName;
+		LoadTarget target = Object.FindObjectOfType<LoadTarget>();
+		if (target != null && target.LoadType == MULTI_LOAD_TYPE)
+		{
+			Object.Destroy(target.gameObject);
+			MultiSlotLoader.TargetMachine = machineName;
+			Application.LoadLevel(MULTI_SLOT_LOADER_SCENE);
+			return;
+		}
 		Application.LoadLevel(SLOT_LOADER_SCENE);
 	}
 

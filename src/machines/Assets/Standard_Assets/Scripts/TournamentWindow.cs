@@ -303,6 +303,7 @@ public class TournamentWindow : MonoBehaviour
 		}
 		else
 		{
+			WindowScreen.Init(machineName);
 			ui.Modal = ModalMode.Dialog;
 			HOTween.To(WindowScreen.transform, 0.2f, new TweenParms().Prop("localPosition", WindowScreenOpenPosition));
 			WindowScreen.Open = true;
