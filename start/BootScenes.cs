@@ -25,7 +25,10 @@ public static class BootScenes
 			EngineHost.CreateRoot<ChallengeConfigTracker>("ChallengeConfigTracker");
 			GameObject manager = new GameObject("PersistedLogicManager");
 			manager.SetActive(false);
-			manager.AddComponent<PersistedLogicManager>().UI = CreateUI(manager.transform);
+			PersistedLogicManager logic = manager.AddComponent<PersistedLogicManager>();
+			logic.UI = CreateUI(manager.transform);
+			logic.profilePicYou = new Texture2D(2, 2) { name = "ProfilePicYou" };
+			logic.profilePicLoading = new Texture2D(2, 2) { name = "ProfilePicLoading" };
 			manager.SetActive(true);
 			EngineHost.CreateRoot<PushHandler>("PushHandler");
 			EngineHost.CreateRoot<PersistenceSceneLogic>("PersistenceSceneLogic");
@@ -40,6 +43,7 @@ public static class BootScenes
 		go.transform.SetParent(manager, false);
 		UILogic ui = go.AddComponent<UILogic>();
 		ui.ModalBG = Sprite(go.transform, "ModalBG");
+		ui.ModalBG.AddComponent<tk2dUIItem>(); // the dimmed background is clickable (tournament windows close on it)
 		ui.ModalPrefab = Sprite(go.transform, "ModalPrefab");
 		ui.ModalPrefab.SetActive(false);
 		ProgressPrefabs.TournamentWindows(ui);

@@ -11,6 +11,9 @@ public static class EconomyPrefabs
 		EngineHost.RegisterPrefab("OutOfCreditsDialogV2", () => OutOfCredits<OutOfCreditsDialogV2>("OutOfCreditsDialogV2"));
 		EngineHost.RegisterPrefab("OutOfCreditsDialogXPromo", () => OutOfCredits<OutOfCreditsDialogXPromo>("OutOfCreditsDialogXPromo"));
 		EngineHost.RegisterPrefab("PiggyBankCollectDialog", PiggyBankCollect);
+		EngineHost.RegisterPrefab("SpecialDealDialog", SpecialDeal);
+		EngineHost.RegisterPrefab("RocketCard_GrantCards", RocketCardGrant);
+		EngineHost.RegisterPrefab("RocketCard_Album", RocketCardAlbum);
 	}
 
 	// VIPPurchaseDialogWithPages.Populate needs one row per package of a page (6).
@@ -68,6 +71,51 @@ public static class EconomyPrefabs
 		GameObject root = new GameObject("PiggyBankCollectDialog");
 		PiggyBankCollectDialog dialog = root.AddComponent<PiggyBankCollectDialog>();
 		dialog.OkButton = Button(root, "OkButton");
+		return root;
+	}
+
+	// The deal's dialog counts down on its own timer.
+	static GameObject SpecialDeal()
+	{
+		GameObject root = new GameObject("SpecialDealDialog");
+		SpecialDealDialog dialog = root.AddComponent<SpecialDealDialog>();
+		dialog.Timer = Child<CountdownTimer>(root, "Timer");
+		dialog.Timer.Text = Child<tk2dTextMesh>(dialog.Timer.gameObject, "Text");
+		return root;
+	}
+
+	// A card pack: the closed pack (Pane1) opens onto the pane holding the cards and the buttons that follow.
+	static GameObject RocketCardGrant()
+	{
+		GameObject root = new GameObject("RocketCard_GrantCards");
+		RocketCardGrantDialog dialog = root.AddComponent<RocketCardGrantDialog>();
+		dialog.Pane1 = Child<tk2dUIItem>(root, "Pane1");
+		dialog.OpenButton = Child<tk2dUIItem>(dialog.Pane1.gameObject, "OpenButton");
+		dialog.Pane2 = Child<tk2dUIItem>(root, "Pane2");
+		GameObject pane = dialog.Pane2.gameObject;
+		dialog.RocketCard1 = Child<RocketCard>(pane, "RocketCard1");
+		dialog.RocketCard2 = Child<RocketCard>(pane, "RocketCard2");
+		dialog.RocketCard3 = Child<RocketCard>(pane, "RocketCard3");
+		dialog.RocketCard4 = Child<RocketCard>(pane, "RocketCard4");
+		dialog.RocketCard5 = Child<RocketCard>(pane, "RocketCard5");
+		dialog.OpenMoreButton = Child<tk2dUIItem>(pane, "OpenMoreButton");
+		dialog.AlbumButton = Child<tk2dUIItem>(pane, "AlbumButton");
+		dialog.CloseButton = Child<tk2dUIItem>(pane, "CloseButton");
+		return root;
+	}
+
+	// The album page has ten card places; the data's collections have five cards, so places 6-10 stay hidden
+	// (PopulateCards fills only a collection's cards).
+	static GameObject RocketCardAlbum()
+	{
+		GameObject root = new GameObject("RocketCard_Album");
+		RocketCardAlbumDialog dialog = root.AddComponent<RocketCardAlbumDialog>();
+		for (int i = 1; i <= 10; i++)
+		{
+			RocketCard card = Child<RocketCard>(root, "RocketCard" + i);
+			card.gameObject.SetActive(i <= 5);
+			typeof(RocketCardAlbumDialog).GetField("RocketCard" + i).SetValue(dialog, card);
+		}
 		return root;
 	}
 

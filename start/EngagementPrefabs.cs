@@ -15,8 +15,8 @@ public static class EngagementPrefabs
 		EngineHost.RegisterPrefab("CarouselPrefabs/XPromoBanner", PromoBanner);
 	}
 
-	// The lobby's Facebook corner: the friends panel opened (MFSDialog.Init) by its button, and the jewel on the
-	// menu button that a press hides for some days (NotifJewel.Trigger), both as the prefab's messages wire them.
+	// The lobby's friends panel opened (MFSDialog.Init) by its button, the jewel on the menu button that a press
+	// hides for some days (NotifJewel.Trigger), both as the prefab's messages wire them, and the rate-us button's text.
 	public static void LobbyObjects(LobbyOrthoLogic lobby)
 	{
 		GameObject panel = new GameObject("FriendsDialog");
@@ -38,6 +38,9 @@ public static class EngagementPrefabs
 		tk2dUIItem open = new GameObject("FriendsButton").AddComponent<tk2dUIItem>();
 		open.sendMessageTarget = panel;
 		open.SendMessageOnClickMethodName = "Init";
+
+		// the rate-us button that takes the bonus button's place during its cooldown shows the cooldown
+		Child<tk2dTextMesh>(lobby.RateAppPostBonusUI.gameObject, "Text");
 
 		NotifJewel jewel = Child<NotifJewel>(lobby.MenuButtonSM.gameObject, "MenuJewel");
 		jewel.DateTimeKey = "MenuJewel";

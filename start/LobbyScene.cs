@@ -15,7 +15,7 @@ public static class LobbyScene
 			string name = (string)bundle["Name"];
 			EngineHost.RegisterPrefab("LobbyCards/" + name + "LobbyCard", () => LobbyCardPrefab(name));
 		}
-		EngineHost.RegisterPrefab("Lobby/FlyupText", () => Text(new GameObject("FlyupText"), "Text").transform.parent.gameObject.AddComponent<FlyupText>().gameObject);
+		EngineHost.RegisterPrefab("Lobby/FlyupText", FlyupTextPrefab);
 		EngineHost.RegisterPrefab("DialogPrefabs/ExpBadge", () => new GameObject("ExpBadge").AddComponent<ExpBadge>().gameObject);
 		EngineHost.RegisterPrefab("CarouselPrefabs/MachineBanner", () => Banner<MachineCarouselLogic>("MachineBanner").gameObject);
 		EngineHost.RegisterPrefab("CarouselPrefabs/ChallengeBanner", () => Banner<ChallengesCarouselLogic>("ChallengeBanner").gameObject);
@@ -26,11 +26,12 @@ public static class LobbyScene
 	static void Build()
 	{
 		Scenes.CreateCamera().gameObject.AddComponent<tk2dCamera>();
-		TempFixUI();
 
 		GameObject lobby = Inactive("LobbyOrthoLogic");
 		LobbyOrthoLogic logic = lobby.AddComponent<LobbyOrthoLogic>();
-		lobby.AddComponent<HighRollerLobbyLogic>();
+		HighRollerLobbyLogic highRoller = lobby.AddComponent<HighRollerLobbyLogic>();
+		highRoller.HighRollerButton = Child<tk2dUIItem>(lobby, "HighRollerButton");
+		Child<tk2dSlicedSprite>(highRoller.HighRollerButton.gameObject, "Background");
 		lobby.AddComponent<VIPLobbyLogic>();
 		lobby.AddComponent<PurchaseUILogic>();
 		WireAndActivate(lobby);
@@ -54,16 +55,21 @@ public static class LobbyScene
 
 		GameObject dailyBonus = Inactive("DailyBonus");
 		DailyBonusLobbyLogic bonus = dailyBonus.AddComponent<DailyBonusLobbyLogic>();
-		bonus.CollectButton = Button(dailyBonus, "CollectButton");
-		Sliced(bonus.CollectButton.gameObject, "Background");
-		Text(bonus.CollectButton.gameObject, "Timer");
+		bonus.CollectButton = Child<tk2dUIItem>(dailyBonus, "CollectButton");
+		Child<tk2dSlicedSprite>(bonus.CollectButton.gameObject, "Background");
+		Child<tk2dTextMesh>(bonus.CollectButton.gameObject, "Timer");
 		bonus.FlyupTextPrefab = Resources.Load<FlyupText>("Lobby/FlyupText");
+		bonus.CoinEmitter = Child<DooberEmitter>(dailyBonus, "CoinEmitter");
 		WireAndActivate(dailyBonus);
 
 		EngineHost.CreateRoot<PiggyBankLobbyLogic>("PiggyBank");
 		EngineHost.CreateRoot<RocketCardLobbyLogic>("RocketCards");
-		EngineHost.CreateRoot<SaleLobbyLogic>("Sale");
-		EngineHost.CreateRoot<WeeklyLeadersLobbyLogic>("WeeklyLeaders");
+
+		GameObject weekly = Inactive("WeeklyLeaders");
+		WeeklyLeadersLobbyLogic leaders = weekly.AddComponent<WeeklyLeadersLobbyLogic>();
+		leaders.WeeklyLeadersTimer = Child<CountdownTimer>(weekly, "WeeklyLeadersTimer");
+		leaders.WeeklyLeadersTimer.Text = Child<tk2dTextMesh>(leaders.WeeklyLeadersTimer.gameObject, "Text");
+		WireAndActivate(weekly);
 		BuildMap();
 		ProgressPrefabs.LobbyObjects();
 		EngagementPrefabs.LobbyObjects(logic);
@@ -80,7 +86,7 @@ public static class LobbyScene
 		manager.ActionButtons = new MapButton[machines.Length];
 		for (int i = 0; i < machines.Length; i++)
 		{
-			tk2dUIItem item = Button(map, "MapButton" + (i + 1));
+			tk2dUIItem item = Child<tk2dUIItem>(map, "MapButton" + (i + 1));
 			manager.MapButtons[i] = item.gameObject.AddComponent<MapButton>();
 			item.sendMessageTarget = item.gameObject;
 			item.SendMessageOnClickMethodName = "RaiseClicked";
@@ -88,35 +94,16 @@ public static class LobbyScene
 			GameObject area = new GameObject("Area" + (i + 1));
 			area.transform.SetParent(map.transform, false);
 			manager.ActionButtons[i] = area.AddComponent<MapButton>();
-			GameObject cardObject = new GameObject(machines[i] + "MapCard");
-			cardObject.transform.SetParent(area.transform, false);
-			MapCard card = cardObject.AddComponent<MapCard>();
+			MapCard card = Child<MapCard>(area, machines[i] + "MapCard");
+			GameObject cardObject = card.gameObject;
 			card.MachineName = machines[i];
 			card.MachineLevel = levels[i];
 			card.LoadType = "Local";
+			card.DownloadProgressBar = Child<LoadingBar>(cardObject, "DownloadProgressBar");
+			card.ButtonLevelVFX = Child<ActiveOnLevelScript>(cardObject, "ButtonLevelVFX");
 			EngineHost.Wire(card);
 		}
 		WireAndActivate(map);
-	}
-
-	// TEMP(jobs-B): the persistent UILogic under PersistedLogicManager, until jobs-A builds it in PersistedElements
-	static void TempFixUI()
-	{
-		if (Object.FindObjectOfType<UILogic>() != null)
-		{
-			return;
-		}
-		GameObject go = new GameObject("UI");
-		go.SetActive(false);
-		go.transform.SetParent(PersistedLogicManager.Instance.transform, false);
-		UILogic ui = go.AddComponent<UILogic>();
-		ui.ModalBG = new GameObject("ModalBG");
-		ui.ModalBG.transform.SetParent(go.transform, false);
-		ui.ModalBG.AddComponent<tk2dSprite>();
-		EngineHost.Wire(ui);
-		ui.ModalPrefab.AddComponent<tk2dSprite>();
-		PersistedLogicManager.Instance.UI = ui;
-		go.SetActive(true);
 	}
 
 	static GameObject Inactive(string name)
@@ -149,40 +136,32 @@ public static class LobbyScene
 		card.ProgressiveTag = Sprite(root, "ProgressiveTag", "lobby_progressive", false).gameObject;
 		card.HighRollerTag = Sprite(root, "HighRollerTag", "lobby_highroller", false).gameObject;
 		card.VIPLockFront = Sprite(root, "VIPLockFront", "lobby_vip_lock", false).gameObject;
-		card.VIPLockBack = new GameObject("VIPLockBack");
-		card.VIPLockBack.transform.SetParent(root.transform, false);
-		card.VIPLockBack.SetActive(false);
+		card.VIPLockBack = Sprite(root, "VIPLockBack", "", false).gameObject;
+		card.DownloadProgressBar = Child<LoadingBar>(root, "DownloadProgressBar");
 		return root;
 	}
 
-	static tk2dUIItem Button(GameObject parent, string name)
+	// A fly-up text: the text mesh it finds in its children.
+	static GameObject FlyupTextPrefab()
 	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
-		return go.AddComponent<tk2dUIItem>();
+		GameObject root = new GameObject("FlyupText");
+		Child<tk2dTextMesh>(root, "Text");
+		root.AddComponent<FlyupText>();
+		return root;
 	}
 
-	static tk2dSlicedSprite Sliced(GameObject parent, string name)
+	static T Child<T>(GameObject parent, string name) where T : Component
 	{
 		GameObject go = new GameObject(name);
 		go.transform.SetParent(parent.transform, false);
-		return go.AddComponent<tk2dSlicedSprite>();
-	}
-
-	static tk2dTextMesh Text(GameObject parent, string name)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
-		return go.AddComponent<tk2dTextMesh>();
+		return go.AddComponent<T>();
 	}
 
 	static tk2dSprite Sprite(GameObject parent, string name, string sprite, bool active)
 	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
-		tk2dSprite s = go.AddComponent<tk2dSprite>();
+		tk2dSprite s = Child<tk2dSprite>(parent, name);
 		s.SetSprite(sprite);
-		go.SetActive(active);
+		s.gameObject.SetActive(active);
 		return s;
 	}
 

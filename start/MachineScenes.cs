@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -10,10 +11,6 @@ public static class MachineScenes
 		EngineHost.RegisterScene("SlotLoader", () =>
 		{
 			Scenes.CreateCamera();
-			if (Object.FindObjectOfType<UILogic>() == null)
-			{
-				CreateUILogic();
-			}
 			LevelUpToaster();
 			EngineHost.CreateRoot<SlotLoader>("SlotLoader");
 		});
@@ -33,17 +30,11 @@ public static class MachineScenes
 		});
 
 		EngineHost.RegisterPrefab("ClassicSevensMachine", ClassicSevens);
-	}
-
-	// The UILogic a scene with slot machines holds: the modal backgrounds carry their sprite.
-	public static UILogic CreateUILogic()
-	{
-		UILogic ui = EngineHost.CreateRoot<UILogic>("UILogic");
-		ui.ModalBG.AddComponent<tk2dSprite>();
-		ui.ModalPrefab = Child(ui.transform, "ModalPrefab");
-		ui.ModalPrefab.AddComponent<tk2dSprite>();
-		ui.ModalPrefab.SetActive(false);
-		return ui;
+		EngineHost.RegisterPrefab("TempleGatesMachine", TempleGates);
+		EngineHost.RegisterPrefab("ClassicSevens_reward", () => Paytable("ClassicSevens_reward",
+			"Wild_3", "Seven_3", "RedSeven_3", "BlueSeven_3", "Bar3_3", "Bar2_3", "Bar1_3", "Cherry_2", "Cherry_1"));
+		EngineHost.RegisterPrefab("TempleGates_reward_physical", () => Paytable("TempleGates_reward_physical",
+			"Wild_5", "Idol_5", "Scarab_5", "Ankh_5", "Eye_5", "A_5", "K_5", "Q_5", "J_5", "Gate_5"));
 	}
 
 	// The level-up toaster UILogic.ShowLevelUpDialog finds in the scene: its content shows while it counts up.
@@ -70,10 +61,25 @@ public static class MachineScenes
 		hud.gameObject.AddComponent<PiggyBankLobbyLogic>();
 		hud.gameObject.AddComponent<SaleBadge>();
 		hud.SpinButton = Child(hud.transform, "SpinButton").AddComponent<tk2dUIItem>();
+		hud.BetAddButton = BetButton(hud.transform, "BetAddButton", "button_bet_add");
+		hud.BetSubtractButton = BetButton(hud.transform, "BetSubtractButton", "button_bet_subtract");
 		hud.SpinDooberEmitter = Emitter(hud.transform, "SpinDooberEmitter");
 		hud.BetDooberEmitter = Emitter(hud.transform, "BetDooberEmitter");
 		hud.MachineCreditEmitter = Emitter(hud.transform, "MachineCreditEmitter");
 		return hud;
+	}
+
+	// A bet button: its image, and a background the HUD turns blue or gray as the bet can go that way.
+	static tk2dUIItem BetButton(Transform parent, string name, string image)
+	{
+		tk2dUIItem item = Child(parent, name).AddComponent<tk2dUIItem>();
+		ImageButton button = item.gameObject.AddComponent<ImageButton>();
+		button.ButtonObject = item;
+		button.ImageSprite = Child(item.transform, "Image").AddComponent<tk2dSprite>();
+		button.DefaultImage = image;
+		button.OnDownImage = image + "_down";
+		Child(item.transform, "Background").AddComponent<tk2dSlicedSprite>();
+		return item;
 	}
 
 	// Doobers fly from the emitter to its target.
@@ -104,10 +110,53 @@ public static class MachineScenes
 		return image;
 	}
 
+	// ClassicSevens: 3 reels on a centre line; its bonus is the Hi-Lo card game.
 	static GameObject ClassicSevens()
 	{
 		SimpleMachineRoot root = Root<SimpleMachineRoot>("ClassicSevensMachine");
-		root.MainMachineView = View<DeluxeMachine>(root, "SlotMachine", 3, 3, 1);
+		DeluxeMachine main = View<DeluxeMachine>(root.transform, "SlotMachine", 3, 3, 1);
+		root.MainMachineView = main;
+		SimpleHiLoMachine hiLo = HiLo(root.transform);
+		Secondary(root, "_bonus_config", hiLo);
+		root.Transitions = new[]
+		{
+			Transition(root.transform, "EnterBonus", false, new[] { main.gameObject }, new[] { hiLo.gameObject }),
+			Transition(root.transform, "ExitBonus", true, new[] { hiLo.gameObject }, new[] { main.gameObject })
+		};
+		return root.gameObject;
+	}
+
+	// TempleGates: 5 reels, 10 lines, chains and a wild burst; Gates start the pre-free-spin wheel and then the free
+	// spins (sticky wilds), Masks the timed pick (3) and the pick-N bonus (4).
+	static GameObject TempleGates()
+	{
+		SimpleMachineRoot root = Root<SimpleMachineRoot>("TempleGatesMachine");
+		DeluxeMachine main = View<DeluxeMachine>(root.transform, "SlotMachine", 5, 3, 10);
+		Chains(main);
+		WildBurstFeatureView burst = main.gameObject.AddComponent<WildBurstFeatureView>();
+		burst.BurstTransition = Transition(main.transform, "WildBurst", null, new GameObject[0], new GameObject[0]);
+		root.MainMachineView = main;
+
+		HypeMachine freeSpins = View<HypeMachine>(root.transform, "FreeSpins", 5, 3, 10);
+		freeSpins.gameObject.AddComponent<StickyWildsFeatureView>();
+		PreFSWheelMachine wheel = Wheel(root.transform, freeSpins, 12);
+		SimpleTimedPickMachine pick = TimedPick(root.transform);
+		SimplePickNMachineView pickN = PickN(root.transform, "Credits", "Credits", "Credits", "Credits");
+		Secondary(root, "_freespin_config", freeSpins);
+		Secondary(root, "_wheel_config", wheel);
+		Secondary(root, "_pick_config", pick);
+		Secondary(root, "_pickn_config", pickN);
+
+		GameObject[] none = new GameObject[0];
+		root.Transitions = new[]
+		{
+			Transition(root.transform, "EnterBonus", null, new[] { main.gameObject }, new[] { pick.gameObject }),
+			Transition(root.transform, "ExitBonus", true, new[] { pick.gameObject, pickN.gameObject }, new[] { main.gameObject }),
+			Transition(root.transform, "EnterFreeSpin", true, new[] { main.gameObject, wheel.gameObject, pick.gameObject }, new[] { freeSpins.gameObject }),
+			Transition(root.transform, "RetriggerFreeSpin", null, none, none),
+			Transition(root.transform, "EnterTempleGatesWheel", null, none, none),
+			Transition(root.transform, "ExitFreeSpin", true, new[] { freeSpins.gameObject }, new[] { main.gameObject })
+		};
 		return root.gameObject;
 	}
 
@@ -118,10 +167,44 @@ public static class MachineScenes
 		return root;
 	}
 
-	// A reel view: reels of symbols one unit high, one payline object per line (shown by its sprite name).
-	static T View<T>(SimpleMachineRoot root, string name, int reels, int rows, int lines) where T : SimpleMachineView
+	static void Secondary(SimpleMachineRoot root, string configSuffix, SimpleMachineFeature view)
 	{
-		T view = Child(root.transform, name).AddComponent<T>();
+		root.SecondaryMachines.Add(new SimpleMachineRoot.SecondaryMachine { ConfigSuffix = configSuffix, View = view });
+	}
+
+	// A transition of one step whose spawned effect switches views off and on (SetActiveScript) and shows or hides
+	// the HUD (ShowMachineUIScript), as the animation prefabs of the machine's transitions do.
+	static SimpleTransition Transition(Transform parent, string name, bool? showHud, GameObject[] hide, GameObject[] show)
+	{
+		SimpleTransition transition = Child(parent, name).AddComponent<SimpleTransition>();
+		GameObject effect = Child(transition.transform, name + "Effect");
+		foreach (GameObject target in hide)
+		{
+			SetActiveScript off = effect.AddComponent<SetActiveScript>();
+			off.Target = target;
+		}
+		foreach (GameObject target in show)
+		{
+			SetActiveScript on = effect.AddComponent<SetActiveScript>();
+			on.Target = target;
+			on.IsActive = true;
+		}
+		if (showHud.HasValue)
+		{
+			effect.AddComponent<ShowMachineUIScript>().Visible = showHud.Value;
+		}
+		effect.SetActive(false);
+		transition.Steps = new List<SimpleTransition.TransitionStep>
+		{
+			new SimpleTransition.TransitionStep { DurationSeconds = 1f, PrefabToSpawn = new[] { effect } }
+		};
+		return transition;
+	}
+
+	// A reel view: reels of symbols one unit high, one payline object per line (shown by its sprite name).
+	static T View<T>(Transform parent, string name, int reels, int rows, int lines) where T : SimpleMachineView
+	{
+		T view = Child(parent, name).AddComponent<T>();
 		view.Reels = new List<SimpleReelView>();
 		for (int i = 0; i < reels; i++)
 		{
@@ -142,10 +225,167 @@ public static class MachineScenes
 		return view;
 	}
 
+	// Chains over the symbols: one chain prefab per chain level, and the breaking transitions.
+	static void Chains(SimpleMachineView view)
+	{
+		ChainsMachineFeatureView chains = view.gameObject.AddComponent<ChainsMachineFeatureView>();
+		chains.ChainLevelPrefabs = new[] { Asset("Chain1", "chain_1"), Asset("Chain2", "chain_2") };
+		chains.BreakGeneric = Transition(view.transform, "BreakChain", null, new GameObject[0], new GameObject[0]);
+		chains.BreakFinal = Transition(view.transform, "BreakLastChain", null, new GameObject[0], new GameObject[0]);
+	}
+
+	// The Hi-Lo card game: the ladder of rewards, the current and the revealed card, Hi and Lo.
+	static SimpleHiLoMachine HiLo(Transform parent)
+	{
+		SimpleHiLoMachine hiLo = Child(parent, "HiLo").AddComponent<SimpleHiLoMachine>();
+		hiLo.RewardsList = new List<tk2dTextMesh>();
+		hiLo.RewardBackings = new List<tk2dSprite>();
+		for (int i = 0; i < 7; i++)
+		{
+			GameObject step = Child(hiLo.transform, "Step" + (i + 1));
+			hiLo.RewardsList.Add(step.AddComponent<tk2dTextMesh>());
+			hiLo.RewardBackings.Add(Sprite(step.transform, "Backing", "hilo_step_lit").GetComponent<tk2dSprite>());
+		}
+		hiLo.HiButton = Child(hiLo.transform, "HiButton").AddComponent<tk2dUIItem>();
+		hiLo.LoButton = Child(hiLo.transform, "LoButton").AddComponent<tk2dUIItem>();
+		hiLo.CurrentCard = Card(hiLo.transform, "CurrentCard");
+		hiLo.RevealCard = Card(hiLo.transform, "RevealCard");
+		hiLo.CardPrefab = Asset("PlayingCard", () => Card(null, "PlayingCard").gameObject).GetComponent<SimplePlayingCard>();
+		return hiLo;
+	}
+
+	static SimplePlayingCard Card(Transform parent, string name)
+	{
+		SimplePlayingCard card = Child(parent, name).AddComponent<SimplePlayingCard>();
+		card.Values = new List<tk2dBaseSprite> { Sprite(card.transform, "Value", "").GetComponent<tk2dSprite>() };
+		card.Suits = new List<tk2dBaseSprite> { Sprite(card.transform, "Suit", "").GetComponent<tk2dSprite>() };
+		return card;
+	}
+
+	// The pre-free-spin wheel: one selection box (sprite and amount) with its two highlights per wheel slot.
+	static PreFSWheelMachine Wheel(Transform parent, SimpleMachineFeature freeSpins, int slots)
+	{
+		PreFSWheelMachine wheel = Child(parent, "Wheel").AddComponent<PreFSWheelMachine>();
+		wheel.SelectionBoxes = new List<GameObject>();
+		wheel.SelectionVFXSelect = new List<GameObject>();
+		wheel.SelectionVFXSelected = new List<GameObject>();
+		for (int i = 0; i < slots; i++)
+		{
+			GameObject box = Child(wheel.transform, "Slot" + (i + 1));
+			box.AddComponent<tk2dSprite>().SetSprite("wheel_slot");
+			Child(box.transform, "Amount").AddComponent<tk2dTextMesh>();
+			wheel.SelectionBoxes.Add(box);
+			wheel.SelectionVFXSelect.Add(Sprite(box.transform, "Select", "wheel_select"));
+			wheel.SelectionVFXSelected.Add(Sprite(box.transform, "Selected", "wheel_selected"));
+		}
+		wheel.SelectWinVFX = Sprite(wheel.transform, "SelectWinVFX", "wheel_win");
+		wheel.FreeSpinView = freeSpins.gameObject;
+		return wheel;
+	}
+
+	// The timed pick: targets fly from a spawn point over some waypoints to an end point; a click picks one.
+	static SimpleTimedPickMachine TimedPick(Transform parent)
+	{
+		SimpleTimedPickMachine pick = Child(parent, "TimedPick").AddComponent<SimpleTimedPickMachine>();
+		pick.PickablePrefab = Asset("Pickable", () =>
+		{
+			TimedPickableItem item = Sprite(null, "Pickable", "pick_target").AddComponent<TimedPickableItem>();
+			item.ClickableElement = item.gameObject.AddComponent<tk2dUIItem>();
+			item.RewardVFXPrefab = Asset("PickReward", () =>
+			{
+				GameObject reward = new GameObject("PickReward");
+				Child(reward.transform, "Multiplier").AddComponent<tk2dTextMesh>();
+				return reward;
+			});
+			return item.gameObject;
+		}).GetComponent<TimedPickableItem>();
+		pick.PickableRoot = Child(pick.transform, "Pickables").transform;
+		pick.SpawnPoints = Points(pick.transform, "Spawn", new Vector3(-8, -4, 0), new Vector3(8, -4, 0));
+		pick.Waypoints = Points(pick.transform, "Waypoint", new Vector3(-4, 2, 0), new Vector3(0, 3, 0), new Vector3(4, 2, 0));
+		pick.EndPoints = Points(pick.transform, "End", new Vector3(-8, 6, 0), new Vector3(8, 6, 0));
+		pick.BonusDuration = 5f;
+		pick.TotalToSpawn = 5;
+		pick.MinMultiplierPerSpawn = 0.5;
+		pick.MaxMultiplierPerSpawn = 5;
+		pick.MoveSpeed = 2f;
+		pick.MinWaypoints = 1;
+		pick.MaxWaypoints = 2;
+		pick.MultiplierTotalDisplay = Child(pick.transform, "MultiplierTotal").AddComponent<CreditAmountTarget>();
+		pick.MultiplierTotalDisplay.TextField = pick.MultiplierTotalDisplay.gameObject.AddComponent<tk2dTextMesh>();
+		pick.BetAmountTarget = Child(pick.transform, "Bet").AddComponent<CreditAmountTarget>();
+		pick.BetAmountTarget.TextField = pick.BetAmountTarget.gameObject.AddComponent<tk2dTextMesh>();
+		pick.MultiplierCountUpTime = 0.5f;
+		return pick;
+	}
+
+	static List<Transform> Points(Transform parent, string name, params Vector3[] positions)
+	{
+		List<Transform> points = new List<Transform>();
+		for (int i = 0; i < positions.Length; i++)
+		{
+			Transform point = Child(parent, name + (i + 1)).transform;
+			point.localPosition = positions[i];
+			points.Add(point);
+		}
+		return points;
+	}
+
+	// The pick-N bonus: one item per prize (named for the resource it pays), lit, dark or picked.
+	static SimplePickNMachineView PickN(Transform parent, params string[] resources)
+	{
+		SimplePickNMachineView pickN = Child(parent, "PickN").AddComponent<SimplePickNMachineView>();
+		for (int i = 0; i < resources.Length; i++)
+		{
+			PickNBonusItem item = Child(pickN.transform, "Item" + (i + 1)).AddComponent<PickNBonusItem>();
+			item.ResourceName = resources[i];
+			item.Enabled = Sprite(item.transform, "Enabled", "pickn_item");
+			item.Disabled = Sprite(item.transform, "Disabled", "pickn_item_dark");
+			item.Selected = Sprite(item.transform, "Selected", "pickn_item_picked");
+			pickN.Items.Add(item);
+		}
+		return pickN;
+	}
+
+	// A machine's paytable for IndividualMachineInfoDialog: the payout of each listed key, and the play button.
+	static GameObject Paytable(string name, params string[] keys)
+	{
+		IndividualMachineInfoPanel panel = new GameObject(name).AddComponent<IndividualMachineInfoPanel>();
+		Child(panel.transform, "PlayButton").AddComponent<tk2dUIItem>();
+		panel.PayoutTextMeshes = keys.Select(key => new IndividualMachineInfoPanel.PayoutEntry
+		{
+			Key = key,
+			TextMeshes = Child(panel.transform, key).AddComponent<tk2dTextMesh>()
+		}).ToArray();
+		return panel.gameObject;
+	}
+
+	// A prefab of its own (an asset the machine refers to, outside the machine's hierarchy).
+	static GameObject Asset(string name, Func<GameObject> build)
+	{
+		string path = "MachineEffects/" + name;
+		EngineHost.RegisterPrefab(path, build);
+		return Resources.Load<GameObject>(path);
+	}
+
+	static GameObject Asset(string name, string sprite)
+	{
+		return Asset(name, () => Sprite(null, name, sprite));
+	}
+
+	static GameObject Sprite(Transform parent, string name, string sprite)
+	{
+		GameObject go = Child(parent, name);
+		go.AddComponent<tk2dSprite>().SetSprite(sprite);
+		return go;
+	}
+
 	static GameObject Child(Transform parent, string name)
 	{
 		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent, false);
+		if (parent != null)
+		{
+			go.transform.SetParent(parent, false);
+		}
 		return go;
 	}
 }

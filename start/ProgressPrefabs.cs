@@ -29,14 +29,20 @@ public static class ProgressPrefabs
 		missions.SetActive(true);
 	}
 
-	// The persistent UI's tournament panels: the ghost tournament window (shown by a machine) and the live one's prefab.
+	// The persistent UI's tournament panel (machines hide and show it whole: PreFSWheelBonus, ShowMachineUIScript)
+	// with the ghost tournament window (a machine activates it) and the live one's prefab.
 	public static void TournamentWindows(UILogic ui)
 	{
-		GameObject go = Inactive("TournamentWindow", ui.transform);
+		GameObject panel = new GameObject("TournamentPanel");
+		panel.transform.SetParent(ui.transform, false);
+		GameObject go = Inactive("TournamentWindow", panel.transform);
 		TournamentWindow window = go.AddComponent<TournamentWindow>();
 		window.TournamentPlayerCardPrefab = Resources.Load<GameObject>("Tournament/TournamentPlayerCard");
 		window.WindowScreen = MoreInfoWindow(go.transform);
-		EngineHost.Wire(window);
+		foreach (Component c in go.GetComponentsInChildren<Component>(true))
+		{
+			EngineHost.Wire(c);
+		}
 		ui.TournamentWindow = window;
 		ui.YoloTournamentWindowPrefab = Resources.Load<YoloTournamentWindow>("Tournament/YoloTournamentWindow");
 	}
@@ -125,6 +131,7 @@ public static class ProgressPrefabs
 			winners.Cards[i] = Child<YoloTournamentPlayerCard>(winners.gameObject, "Winner" + (i + 1));
 		}
 		window.WinnersPanel = winners;
+		window.FakeCardCollectionData = FakePlayers(window.gameObject);
 		return window.gameObject;
 	}
 
@@ -136,9 +143,7 @@ public static class ProgressPrefabs
 		info.TabSet.Tabs = new List<Tab>();
 		foreach (string name in new[] { "CurrentTab", "HistoryTab", "RulesTab" })
 		{
-			Tab tab = Child<Tab>(info.TabSet.gameObject, name);
-			EngineHost.Wire(tab);
-			info.TabSet.Tabs.Add(tab);
+			info.TabSet.Tabs.Add(Child<Tab>(info.TabSet.gameObject, name));
 		}
 		info.CurrentPage = Child<Transform>(info.gameObject, "CurrentPage").gameObject;
 		info.TournamentStandingCards = Cards<TournamentStandingCard>(info.CurrentPage, "Standing", 5);
@@ -152,7 +157,6 @@ public static class ProgressPrefabs
 		{
 			info.RulePages.Add(Child<Transform>(info.RulesPage, "Rule" + (i + 1)).gameObject);
 		}
-		EngineHost.Wire(info);
 		return info;
 	}
 
@@ -169,6 +173,7 @@ public static class ProgressPrefabs
 		dialog.OKButton = Button(dialog.gameObject, "OKButton");
 		dialog.TopRanks = Cards<LeadersPlayerCard>(dialog.gameObject, "Rank", 3).ToArray();
 		dialog.TopPrizes = Cards<tk2dTextMesh>(dialog.gameObject, "TopPrize", 3).ToArray();
+		dialog.FakeCardCollectionData = FakePlayers(dialog.gameObject);
 		return dialog.gameObject;
 	}
 
@@ -183,7 +188,20 @@ public static class ProgressPrefabs
 		dialog.InfoPage = Child<Transform>(dialog.gameObject, "InfoPage");
 		dialog.TopPrizes = Cards<tk2dTextMesh>(dialog.InfoPage.gameObject, "TopPrize", 3).ToArray();
 		dialog.InfoPrizeRanges = Cards<tk2dTextMesh>(dialog.InfoPage.gameObject, "RangePrize", 2).ToArray();
+		dialog.FakeCardCollectionData = FakePlayers(dialog.gameObject);
 		return dialog.gameObject;
+	}
+
+	// The art of players without a Facebook picture.
+	static tk2dSpriteCollectionData FakePlayers(GameObject parent)
+	{
+		tk2dSpriteCollectionData icons = Child<tk2dSpriteCollectionData>(parent, "FakePlayerIcons");
+		icons.spriteDefinitions = new tk2dSpriteDefinition[8];
+		for (int i = 0; i < icons.spriteDefinitions.Length; i++)
+		{
+			icons.spriteDefinitions[i] = new tk2dSpriteDefinition { name = "fake_player_" + (i + 1) };
+		}
+		return icons;
 	}
 
 	static tk2dUIItem Button(GameObject parent, string name)

@@ -9,6 +9,8 @@ public static class Scenes
 		LobbyScene.Register();
 		MachineScenes.Register();
 		LegacyMachineScenes.Register();
+		EconomyPrefabs.Register();
+		ProgressPrefabs.Register();
 	}
 
 	// A scene's main camera, as Camera.main finds it.

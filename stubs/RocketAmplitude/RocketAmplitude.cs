@@ -1,6 +1,7 @@
 // Stand-in for the RocketAmplitude analytics wrapper (Amplitude): sessions, user properties, events and
-// revenue are recorded in Events and printed; nothing is sent. The device id is made once and kept in
-// a file under Application.persistentDataPath, as the SDK keeps it on the device.
+// revenue are recorded in Events (what each carried in Parameters, same index) and printed; nothing is sent.
+// The device id is made once and kept in a file under Application.persistentDataPath, as the SDK keeps it on
+// the device.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,6 +12,8 @@ public class RocketAmplitude
 	public static readonly RocketAmplitude Instance = new RocketAmplitude();
 
 	public readonly List<string> Events = new List<string>();
+
+	public readonly List<Dictionary<string, object>> Parameters = new List<Dictionary<string, object>>();
 
 	string m_DeviceId;
 
@@ -77,6 +80,7 @@ public class RocketAmplitude
 	void Record(string e, Dictionary<string, object> parameters)
 	{
 		Events.Add(e);
+		Parameters.Add(parameters != null ? new Dictionary<string, object>(parameters) : null);
 		if (logging)
 		{
 			Debug.Log("Amplitude: " + e + (parameters != null ? " " + parameters.Count + " parameters" : ""));

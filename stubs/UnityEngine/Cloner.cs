@@ -173,6 +173,22 @@ namespace UnityEngine
 				}
 				return copy;
 			}
+			if (value != null && !(value is string) && value.GetType().IsClass && !IsStandIn(value.GetType()) && Serialized(value.GetType(), false))
+			{
+				// a [Serializable] class of the game is serialized by value, as Unity does: each copy gets its own
+				object copy = Activator.CreateInstance(value.GetType(), true);
+				for (Type t = value.GetType(); t != null && t != typeof(object); t = t.BaseType)
+				{
+					foreach (FieldInfo f in t.GetFields(Fields))
+					{
+						if (!f.IsDefined(typeof(NonSerializedAttribute), false) && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && Serialized(f.FieldType, false))
+						{
+							f.SetValue(copy, CopyValue(f.GetValue(value), map));
+						}
+					}
+				}
+				return copy;
+			}
 			return value;
 		}
 	}

@@ -49,7 +49,7 @@ public class FrameworkRulesTests
 		{
 			LoadMachineConfig("TempleGates_freespin_config"),
 			LoadMachineConfig("TempleGates_wheel_config"),
-			LoadMachineConfig("TempleGates_bonus_config")
+			LoadMachineConfig("TempleGates_pick_config")
 		});
 		ISlotMachine freeSpinMachine = logic.SecondaryMachines[0];
 		ISlotMachine wheel = logic.SecondaryMachines[1];

@@ -115,6 +115,7 @@ public static class GameHost
 		typeof(Talvirio.Api.TalvirioCore).GetField("s_Cache", AnyStatic).SetValue(null, null);
 		typeof(RocketAmplitude).GetField("m_DeviceId", AnyInstance).SetValue(RocketAmplitude.Instance, null);
 		RocketAmplitude.Instance.Events.Clear();
+		RocketAmplitude.Instance.Parameters.Clear();
 		Adjust.TrackedEvents.Clear();
 		Singular.Instance.Events.Clear();
 	}
@@ -130,6 +131,10 @@ public static class GameHost
 	static void FinishSave(bool keep)
 	{
 		LocalFilePersistence persistence = PlatformConstants.Persistence[0] as LocalFilePersistence;
+		if (persistence == null)
+		{
+			return;
+		}
 		FieldInfo pending = typeof(LocalFilePersistence).GetField("UserToSave", AnyInstance);
 		object saveLock = typeof(LocalFilePersistence).GetField("SaveLock", AnyInstance).GetValue(persistence);
 		Thread thread = (Thread)typeof(LocalFilePersistence).GetField("SaveThread", AnyInstance).GetValue(persistence);
@@ -145,7 +150,8 @@ public static class GameHost
 			}
 		}
 		Stopwatch waited = Stopwatch.StartNew();
-		while ((pending.GetValue(persistence) != null || (thread.ThreadState & System.Threading.ThreadState.WaitSleepJoin) == 0) && waited.Elapsed < TimeSpan.FromSeconds(5))
+		while (thread.IsAlive && (pending.GetValue(persistence) != null || (thread.ThreadState & System.Threading.ThreadState.WaitSleepJoin) == 0)
+			&& waited.Elapsed < TimeSpan.FromSeconds(5))
 		{
 			Thread.Sleep(5);
 		}

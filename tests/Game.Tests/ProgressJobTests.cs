@@ -3,11 +3,19 @@ using System.Linq;
 using Engine;
 using MissionApi;
 using UnityEngine;
+using RTTournaments;
 using Xunit;
 
 // Jobs E1-E5: missions and stages, challenges, ghost tournaments, live tournaments, weekly leaders.
 public class ProgressJobTests
 {
+	readonly Xunit.Abstractions.ITestOutputHelper m_Out;
+
+	public ProgressJobTests(Xunit.Abstractions.ITestOutputHelper output)
+	{
+		m_Out = output;
+	}
+
 	internal static void BootToLobby()
 	{
 		ProgressPrefabs.Register();
@@ -86,5 +94,540 @@ public class ProgressJobTests
 		MissionCompleteDialog complete = UnityEngine.Object.FindObjectOfType<MissionCompleteDialog>();
 		Assert.Equal("Prove yourself at the gates.", complete.Description.text);
 		Assert.Equal(3, complete.GetComponentsInChildren<MissionSelectWidget>().Length);
+	}
+
+	static T Dialog<T>() where T : DialogView
+	{
+		return UI.DialogManager.GetCurrentDialogs().OfType<T>().SingleOrDefault();
+	}
+
+	[Fact]
+	public void ChallengeShownInTheLobbyProgressesWithSpinsAndItsRewardIsCollected()
+	{
+		BootToLobby();
+		User user = UserManager.Instance.User;
+		GameHost.Click("LobbyOrthoLogic/ChallengeButton");
+		EngineHost.RunFrames(5);
+		TimedChallengeDialog intro = Dialog<TimedChallengeDialog>();
+		Assert.Equal("Spin 50 times", intro.ChallengeText.text);
+		Assert.Equal("0 / 50", intro.BarValueText.text);
+		Assert.Equal("25,000 Credits!", intro.PrizeText.text);
+		GameHost.Click("OkButton");
+		EngineHost.RunFrames(5);
+		Assert.Empty(UI.DialogManager.GetCurrentDialogs());
+
+		GameHost.Click("ClassicSevensLobbyCard(Clone)");
+		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>() != null, 600));
+		EngineHost.RunFrames(30);
+		Challenge challenge = ChallengeManager.Instance.ActiveChallenge;
+		for (int i = 0; i < 49; i++)
+		{
+			Spin();
+		}
+		Assert.Equal(49, ChallengeManager.Instance.GetProgress(user, challenge));
+		Assert.Null(Dialog<TimedChallengeDialog>());
+
+		// The 50th spin completes it: ChallengeOnSpinResultOperation shows it completed, Collect pays the reward once.
+		Spin();
+		EngineHost.RunFrames(5);
+		TimedChallengeDialog done = Dialog<TimedChallengeDialog>();
+		Assert.Equal("Collect", done.OKButtonText.text);
+		double credits = user.Credits;
+		GameHost.Click("OkButton");
+		EngineHost.RunFrames(5);
+		Assert.Equal(credits + 25000, user.Credits);
+		Assert.True(user.Challenges[challenge.Key].Redeemed);
+		Assert.Equal(1, user.Stats.ChallengesCompleted);
+		Assert.NotSame(challenge, ChallengeManager.Instance.ActiveChallenge);
+	}
+
+	// The in-process live tournament service keeps its rounds, players and weeks for the whole test process:
+	// each test starts it empty. Its clock runs with the frames; AdvanceServiceClock moves it on (a week).
+	internal static void ResetTournamentService()
+	{
+		Type server = typeof(TournamentServer);
+		const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+		foreach (string name in new[] { "s_Rounds", "s_Clients", "s_Players", "s_Weeks", "s_Claimed" })
+		{
+			object collection = server.GetField(name, flags).GetValue(null);
+			collection.GetType().GetMethod("Clear").Invoke(collection, null);
+		}
+		server.GetField("s_Elapsed", flags).SetValue(null, 0.0);
+		TournamentServer.WeeklyJackpotPrize = 0;
+		TournamentServer.WeeklyPositionPayouts = new long[0];
+		TournamentServer.WeeklyRangePayouts = new RangePayout[0];
+	}
+
+	internal static void AdvanceServiceClock(double seconds)
+	{
+		System.Reflection.FieldInfo elapsed = typeof(TournamentServer).GetField("s_Elapsed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+		elapsed.SetValue(null, (double)elapsed.GetValue(null) + seconds);
+	}
+
+	// The start with the live tournament setting (TournamentService: RT_TOURNAMENTS) given.
+	internal static void BootToLobbyWithLiveTournaments()
+	{
+		ProgressPrefabs.Register();
+		GameHost.Start();
+		ResetTournamentService();
+		RTTournamentManager.Instance.IPAddress = "127.0.0.1";
+		Assert.True(EngineHost.RunUntil(() => EngineHost.SceneName == "LobbyLoader", 1800));
+		PersistedLogicManager.Instance.profilePicYou = PersistedLogicManager.Instance.profilePicYou ?? new Texture2D(2, 2);
+		PersistedLogicManager.Instance.profilePicLoading = PersistedLogicManager.Instance.profilePicLoading ?? new Texture2D(2, 2);
+		EngineHost.RunFrames(30);
+		UI.DialogManager.CloseAllDialogs();
+		EngineHost.RunFrames(5);
+	}
+
+	[Fact]
+	public void WeeklyLeadersClaimsOfLastWeekReachTheUserOnce()
+	{
+		BootToLobbyWithLiveTournaments();
+		User user = UserManager.Instance.User;
+		TournamentServer.WeeklyJackpotPrize = 1000000;
+		TournamentServer.WeeklyPositionPayouts = new long[] { 500000, 250000, 100000 };
+		Assert.Equal("---", Text("WeeklyLeaders/WeeklyLeadersRank"));
+
+		// This week: two other players and the player's spins; next week the player looks at last week's board.
+		TournamentServer.ReportScore("p1", "Ann", null, 1, 500, 40000);
+		TournamentServer.ReportScore("p2", "Bob", null, 2, 500, 20000);
+		RTTournamentManager.Instance.TryPostResults(100, 30000);
+		RTTournamentManager.Instance.TryPostResults(100, 25000);
+		AdvanceServiceClock(7 * 24 * 3600);
+		EngineHost.RunFrames(5);
+
+		double credits = user.Credits;
+		GameHost.Click("WeeklyLeaders/WeeklyLeadersButton");
+		EngineHost.RunFrames(10);
+		LeadersJackpotDialog jackpot = Dialog<LeadersJackpotDialog>();
+		Assert.Equal("1,000,000", jackpot.Prize.text);
+		Assert.Equal("55,000", jackpot.Rank1.PointsValue.text);
+		GameHost.Click("OKButton");
+		EngineHost.RunFrames(10);
+		Assert.Equal(credits + 1000000, user.Credits);
+
+		LeadersSummaryDialog summary = Dialog<LeadersSummaryDialog>();
+		Assert.Equal(new[] { "You", "Ann", "Bob" }, summary.TopRanks.Select(r => r.Name.text));
+		Assert.Equal("500,000", summary.Prize.text);
+		GameHost.Click("OKButton");
+		EngineHost.RunFrames(10);
+		Assert.Equal(credits + 1500000, user.Credits);
+		Assert.NotNull(Dialog<WeeklyLeadersDialog>());
+		GameHost.Click("CloseButton");
+		EngineHost.RunFrames(10);
+
+		// Asked again: nothing left to claim, straight to the standings.
+		GameHost.Click("WeeklyLeaders/WeeklyLeadersButton");
+		EngineHost.RunFrames(10);
+		Assert.NotNull(Dialog<WeeklyLeadersDialog>());
+		Assert.Equal(credits + 1500000, user.Credits);
+	}
+
+	static SimpleMachineRoot EnterFromLobbyCard(string machine)
+	{
+		GameHost.Click(machine + "LobbyCard(Clone)");
+		SimpleMachineRoot root = null;
+		Assert.True(EngineHost.RunUntil(() => (root = UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>()) != null, 600));
+		EngineHost.RunFrames(30);
+		UI.DialogManager.CloseAllDialogs();
+		EngineHost.RunFrames(5);
+		return root;
+	}
+
+	[Fact]
+	public void LiveTournamentRanksEachSpinAndCreditsThePrizeAtTheEnd()
+	{
+		BootToLobbyWithLiveTournaments();
+		User user = UserManager.Instance.User;
+		TournamentServer.AddTournament("Sprint", 100, 1000, 60, 10, 0, 100000, new[] { 0.5f, 0.3f, 0.2f });
+		EngineHost.RunFrames(2);
+		TournamentServer.ReportScore("p1", "Ann", null, 1, 500, 1000000);
+		TournamentServer.ReportScore("p2", "Bob", null, 0, 500, 1);
+
+		SlotRandom.Seed(1);
+		SimpleMachineRoot root = EnterFromLobbyCard("ClassicSevens");
+		YoloTournamentWindow window = UnityEngine.Object.FindObjectOfType<YoloTournamentWindow>();
+		Assert.False(UI.TournamentWindow.gameObject.activeInHierarchy);
+		long won = 0;
+		for (int i = 0; i < 6; i++)
+		{
+			Spin();
+			won += (long)root.MainMachineView.LastSpinResult.Spin.GetCreditsAwarded();
+		}
+		EngineHost.RunFrames(35);
+		Assert.True(won > 1);
+		Assert.Equal(new[] { "Ann", "You", "Bob" }, new[] { window.PlayerContainer1, window.PlayerContainer2, window.PlayerContainer3 }.Select(c => c.PlayerName.text));
+		Assert.Equal(string.Format("{0:#,###0}", won), window.PlayerContainer2.PointsValue.text);
+		Assert.Equal("3", window.PlayerAmount.text);
+
+		// The round ends on the service's clock: second place earns 30% of the prize, shown with the winners.
+		double credits = user.Credits;
+		Assert.True(EngineHost.RunUntil(() => window.WinnersPanel.gameObject.activeSelf, 60 * 30));
+		EngineHost.RunFrames(2);
+		Assert.Equal(credits + 30000, user.Credits);
+		Assert.Equal("2nd", window.RankValue.text);
+		Assert.Equal("30,000", window.WinnersPanel.PlayerWinText.text);
+		Assert.Equal(new[] { "Ann", "You", "Bob" }, window.WinnersPanel.Cards.Select(c => c.PlayerName.text));
+	}
+
+	// A run another player's game uploaded for a ghost tournament: one recorded point reaching its score.
+	static void UploadRun(string gameUserId, string name, int score, int spend)
+	{
+		Parse.ParseCloud.CallFunctionAsync<System.Collections.Generic.IDictionary<string, object>>("uploadScore", new System.Collections.Generic.Dictionary<string, object>
+		{
+			{ "player", new System.Collections.Generic.Dictionary<string, object> { { "screenName", name }, { "networkId_Facebook", "" }, { "gameUserId", gameUserId } } },
+			{ "machineName", "Global500" }, { "level", 1 }, { "finalScore", score }, { "finalSpend", spend }, { "finalSpins", 10 },
+			{ "runData", "[{\"time\":0,\"start\":0,\"end\":" + score + "}]" }, { "vipPoints", 0 },
+		}).Wait();
+	}
+
+	// The ghost tournament's clock is the real one (DateTime.UtcNow): frames run until it has moved on.
+	static bool RunUntilRealTime(Func<bool> condition, double seconds)
+	{
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		while (!condition() && clock.Elapsed.TotalSeconds < seconds)
+		{
+			EngineHost.Frame();
+			System.Threading.Thread.Sleep(2);
+		}
+		return condition();
+	}
+
+	[Fact]
+	public void GhostTournamentRanksTheSpinsAgainstUploadedRunsAndPaysThePlace()
+	{
+		string[] rivals = { "Rival-a", "Rival-b", "Rival-c", "Rival-d", "Rival-e" };
+		for (int i = 0; i < rivals.Length; i++)
+		{
+			UploadRun(rivals[i] + Guid.NewGuid(), rivals[i], i < 4 ? i + 1 : 10000000, 10000);
+		}
+		ProgressPrefabs.Register();
+		GameHost.BootToLobby();
+		UI.DialogManager.CloseAllDialogs();
+		PersistedLogicManager.Instance.profilePicYou = PersistedLogicManager.Instance.profilePicYou ?? new Texture2D(2, 2);
+		PersistedLogicManager.Instance.profilePicLoading = PersistedLogicManager.Instance.profilePicLoading ?? new Texture2D(2, 2);
+		if (UI.ModalBG.GetComponent<tk2dUIItem>() == null) UI.ModalBG.AddComponent<tk2dUIItem>();
+		User user = UserManager.Instance.User;
+		Assert.True(PersistedLogicManager.Instance.TournamentManger.Ready);
+		Assert.Contains(Parse.ParseServer.Find("TournamentPlayer"), p => (string)p["gameUserId"] == user.UserID);
+		user.TournamentCollection.UserPlayer.FacebookId = "10001";
+		GameConfig.Instance.GetTournamentConfigForMachine("Global500").Time = 3;
+
+		UnityEngine.Random.InitState(1);
+		SlotRandom.Seed(1);
+		EnterFromLobbyCard("ClassicSevens");
+		TournamentWindow window = UI.TournamentWindow;
+		Assert.True(window.gameObject.activeInHierarchy);
+		Engine.Tournament tournament = user.GetTournamentForMachine("Global500");
+		Assert.Equal(5, tournament.Opponents.Count);
+		Assert.Equal(50000, tournament.TotalRewardPool);
+		for (int i = 0; i < 6; i++)
+		{
+			Spin();
+		}
+		Assert.True(tournament.UserCurrentScore > 4);
+
+		// The end: second behind the big run, the place's share of the pool is paid and shown, the run uploaded.
+		double credits = user.Credits;
+		Assert.True(RunUntilRealTime(() => Dialog<TournamentResultsDialog>() != null, 10));
+		TournamentStanding standing = user.TournamentCollection.History.Single();
+		Assert.Equal(1, standing.Place);
+		Assert.True(standing.Prize > 0);
+		Assert.Equal(credits + standing.Prize, user.Credits);
+		Assert.Equal("2nd", Dialog<TournamentResultsDialog>().RankValue.text);
+		Assert.Equal(string.Format("{0:#,###0}", standing.Prize), window.PrizeValue.text);
+		Assert.Equal(1, user.TournamentCollection.Stats[1]);
+		string player = Parse.ParseServer.Find("TournamentPlayer").Single(p => (string)p["gameUserId"] == user.UserID).ObjectId;
+		Parse.ParseObject run = Parse.ParseServer.Find("TournamentRun").Single(r => (string)r["player"] == player);
+		Assert.Equal(tournament.UserCurrentScore, Convert.ToDouble(run["finalScore"]));
+		GameHost.Click("TournamentResults(Clone)/CloseButton");
+		EngineHost.RunFrames(5);
+
+		// The more-info window of the next tournament: current standings, then the history and rules tabs.
+		GameHost.Click("TournamentWindow/CloseButton");
+		EngineHost.RunFrames(10);
+		Assert.True(window.WindowScreen.CurrentPage.activeInHierarchy);
+		Assert.Equal("1", window.WindowScreen.PositionPrizeCards[0].Text1.text);
+		GameHost.Click("TournamentWindow/WindowScreen/TabSet/HistoryTab/Button");
+		EngineHost.RunFrames(2);
+		Assert.True(window.WindowScreen.HistoryPage.activeInHierarchy);
+		Assert.Equal(new[] { "2", string.Format("{0:#,###0}", standing.Prize), "Global500" },
+			new[] { window.WindowScreen.HistoryLines[0].Text1.text, window.WindowScreen.HistoryLines[0].Text2.text, window.WindowScreen.HistoryLines[0].Text3.text });
+		GameHost.Click("TournamentWindow/WindowScreen/TabSet/RulesTab/Button");
+		EngineHost.RunFrames(2);
+		Assert.True(window.WindowScreen.RulesPage.activeInHierarchy);
+	}
+
+	// ---- The rules these jobs rest on ----
+
+	static System.Collections.Generic.List<object> Json(string json)
+	{
+		return (System.Collections.Generic.List<object>)MiniJSON.Json.Deserialize(json.Replace('\'', '"'));
+	}
+
+	// A fresh engine and player (level 1) with the game's config, no scene.
+	static User NewPlayer()
+	{
+		GameHost.Start();
+		GameConfig.Instance.LoadConfig(new System.IO.MemoryStream(Resources.Load<TextAsset>("Game").bytes));
+		User user = new User();
+		user.EnsureSetup(null);
+		UserManager.Instance.User = user;
+		return user;
+	}
+
+	static SlotConfig TempleGates()
+	{
+		return new SlotConfig(new System.IO.MemoryStream(Resources.Load<TextAsset>("TempleGates_config").bytes));
+	}
+
+	static Engine.Spin SpinShowing(string[][] grid, double credits, params SymbolWithPosition[][] lines)
+	{
+		var symbols = new MachineSymbols();
+		foreach (string[] reel in grid)
+		{
+			var column = new ReelSymbols();
+			column.AddRange(reel.Select(n => new Symbol { Name = n }));
+			symbols.Add(column);
+		}
+		var winnings = lines.Select(l => (Winning)new WinningLine { Symbols = l.ToList() }).ToList();
+		winnings.Add(new Winning { Award = new Resource { Name = "Credits", Count = credits } });
+		return new Engine.Spin { BetAmount = 100, Result = new SpinResult { MachineSymbols = symbols, Winnings = winnings } };
+	}
+
+	static SymbolWithPosition Cell(string name, int x, int y)
+	{
+		return new SymbolWithPosition(new Symbol { Name = name }, x, y);
+	}
+
+	[Fact]
+	public void EachMissionKindCountsOnlyItsOwnProgressAndEndsAtItsLimit()
+	{
+		User user = NewPlayer();
+		Stage stage = Stage.ParseStages(Json(
+			"[{'ID':7,'Title':'T','Description':'D','Type':'Hard','PathData':[{'Coords':[1,2],'IsCard':true}],'Missions':[" +
+			" {'Type':'MaxBet','Machine':'ClassicSevens','Bets':[500,100,1000],'Goal':2,'SpinLimit':3}," +
+			" {'Type':'WinCredits','Machine':'TempleGates','Bets':[100],'Goal':500,'During':'FreeSpin'}," +
+			" {'Type':'CollectSymbols','Machine':'TempleGates','Bets':[100],'Goal':10,'Symbol':'Idol','OnlyOnWin':true}," +
+			" {'Type':'Spin','Machine':'TempleGates','Bets':[100],'Goal':5,'Conditions':[{'Type':'PlayerLevel','MinLevel':99}]}]}]"))[0];
+		Assert.Equal(new[] { 100.0, 500, 1000 }, stage.Missions[0].Bets.Select(b => b.BetAmount));
+		Assert.Equal(3, stage.GetEligibleMissions().Count);
+		MissionManager missions = MissionManager.Instance;
+		SlotConfig temple = TempleGates();
+
+		// Max bet: only bets at the top of the mission's bets, only on its machine; three spins end it.
+		Mission maxBet = stage.Missions[0];
+		missions.StartMission(maxBet);
+		missions.OnBet(500, "ClassicSevens", false, false);
+		missions.OnBet(1000, "TempleGates", false, false);
+		missions.OnBet(1000, "ClassicSevens", false, false);
+		Assert.Equal(1, missions.GetProgress(user, maxBet));
+		Assert.False(missions.IsReadyToFail(user, maxBet));
+		missions.OnBet(500, "ClassicSevens", false, false);
+		Assert.True(missions.IsFailed(user, maxBet));
+		missions.StartMission(maxBet);
+		Assert.Equal(0, missions.GetProgress(user, maxBet));
+
+		// Free-spin winnings: nothing in the base game, up to the goal in free spins.
+		Mission freeSpinWins = stage.Missions[1];
+		missions.StartMission(freeSpinWins);
+		string[][] noIdols = { new[] { "A", "K", "Q" } };
+		missions.OnSpinResult(SpinShowing(noIdols, 300), temple, null, false);
+		Assert.Equal(0, missions.GetProgress(user, freeSpinWins));
+		missions.OnSpinResult(SpinShowing(noIdols, 300), temple, null, true);
+		missions.OnSpinResult(SpinShowing(noIdols, 300), temple, null, true);
+		Assert.Equal(500, missions.GetProgress(user, freeSpinWins));
+		Assert.True(missions.IsReadyToComplete(user, freeSpinWins));
+
+		// Symbols: on winning lines each cell once; otherwise every Idol on the reels but the disabled cells.
+		string[][] idols = { new[] { "Idol", "Idol", "A" }, new[] { "Idol", "K", "Idol" }, new[] { "Q", "Idol", "J" } };
+		SymbolWithPosition[] line1 = { Cell("Idol", 0, 1), Cell("Idol", 1, 0), Cell("Wild", 2, 0) };
+		SymbolWithPosition[] line2 = { Cell("Idol", 0, 1), Cell("Idol", 1, 2), Cell("Idol", 2, 1) };
+		Mission onWins = stage.Missions[2];
+		missions.StartMission(onWins);
+		missions.OnSpinResult(SpinShowing(idols, 50, line1, line2), temple, null, false);
+		Assert.Equal(4, missions.GetProgress(user, onWins));
+		Mission onReels = Stage.ParseStages(Json(
+			"[{'ID':8,'Title':'T','Description':'D','Type':'Hard','PathData':[],'Missions':[" +
+			" {'Type':'CollectSymbols','Machine':'TempleGates','Bets':[100],'Goal':10,'Symbol':'Idol'}]}]"))[0].Missions[0];
+		missions.StartMission(onReels);
+		temple.Paylines[0].DisabledMask = MachineMask.Create(5, 3);
+		temple.Paylines[0].DisabledMask[1][2] = true;
+		missions.OnSpinResult(SpinShowing(idols, 0), temple, null, false);
+		Assert.Equal(4, missions.GetProgress(user, onReels));
+	}
+
+	[Fact]
+	public void StagesOpenInOrderAndOnlyACompletedMissionPaysItsStage()
+	{
+		User user = NewPlayer();
+		StageManager stages = StageManager.Instance;
+		stages.SetStages(Stage.ParseStages(Json(
+			"[{'ID':3,'Title':'C','Description':'','Type':'MachineUnlock','PathData':[],'Missions':[{'Type':'Spin','Machine':'TempleGates','Bets':[100],'Goal':1}]}," +
+			" {'ID':1,'Title':'A','Description':'','Type':'Basic','PathData':[],'Rewards':[{'Name':'Credits','Count':5000},{'Name':'Energy','Count':3}]," +
+			"  'Missions':[{'Type':'Spin','Machine':'ClassicSevens','Bets':[100],'Goal':2}]}," +
+			" {'ID':2,'Title':'B','Description':'','Type':'Hard','PathData':[],'Rewards':[{'Name':'Credits','Count':9000}]," +
+			"  'Missions':[{'Type':'Spin','Machine':'ClassicSevens','Bets':[100],'Goal':1}]}]")));
+		Assert.Equal(new[] { 1, 2, 3 }, stages.Stages.Select(st => st.ID));
+		Assert.Equal(1, stages.GetActiveStage().ID);
+		Assert.Equal(Stage.StageState.Unknown, stages.GetCurrentState(stages.StagesByID[2]));
+
+		MissionManager missions = MissionManager.Instance;
+		Mission first = stages.StagesByID[1].Missions[0];
+		missions.StartMission(first);
+		missions.OnBet(100, "ClassicSevens", false, false);
+		double credits = user.Credits;
+		missions.CompleteActiveMission();
+		Assert.Equal(Stage.StageState.Active, stages.GetCurrentState(stages.StagesByID[1]));
+		Assert.Equal(credits, user.Credits);
+
+		missions.OnBet(100, "ClassicSevens", false, false);
+		missions.CompleteActiveMission();
+		Assert.Equal(Stage.StageState.Completed, stages.GetCurrentState(stages.StagesByID[1]));
+		Assert.Equal(credits + 5000, user.Credits);
+		Assert.Equal(3, user.GetResource("Energy").Count);
+		Assert.Same(first, missions.LastCompletedMission);
+		Assert.Equal(2, stages.GetActiveStage().ID);
+
+		// Skipping ahead completes the stages before the target without their rewards.
+		stages.SkipToStage(3, false);
+		Assert.Equal(Stage.StageState.Completed, stages.GetCurrentState(stages.StagesByID[2]));
+		Assert.Equal(3, stages.GetActiveStage().ID);
+		Assert.Equal(credits + 5000, user.Credits);
+	}
+
+	static Challenge ParseChallenge(string json)
+	{
+		return Challenge.ParseChallenges(Json("[" + json + "]")).Single();
+	}
+
+	[Fact]
+	public void SpinResultsFeedBigWinStreakAndWinningsChallengesByTheirOwnRules()
+	{
+		User user = NewPlayer();
+		ChallengeManager challenges = ChallengeManager.Instance;
+		SlotConfig temple = TempleGates();
+		challenges.OnEnterMachine("TempleGates");
+		Func<double, Engine.Spin> win = credits => SpinShowing(new string[0][], credits);
+		Func<Challenge, double> progress = ch => challenges.GetProgress(user, ch);
+		string common = "'Title':'{0}','Target':'All Games','ChallengeName':'C','TargetMachines':['All'],'Goals':[3],'Rewards':[{'Name':'Credits','Count':1}]";
+
+		// A big win is a win of at least the challenge's threshold in bets, else the machine's.
+		Challenge ownThreshold = ParseChallenge("{'Key':'Big','Type':'BigWin','BigWinThreshold':5," + common + "}");
+		Challenge machineThreshold = ParseChallenge("{'Key':'Big2','Type':'BigWin'," + common + "}");
+		foreach (Challenge ch in new[] { ownThreshold, machineThreshold })
+		{
+			challenges.SetChallenges(new System.Collections.Generic.List<Challenge> { ch }, true);
+			challenges.OnBet(100);
+			challenges.OnSpinResult(win(499), temple);
+			challenges.OnSpinResult(win(500), temple);
+			challenges.OnSpinResult(win(temple.BigWinThreshold * 100), temple);
+		}
+		Assert.Equal(2, progress(ownThreshold));
+		Assert.Equal(1, progress(machineThreshold));
+
+		// Streaks count each spin once the streak is long enough; a losing streak starts again after it counts.
+		Challenge winStreak = ParseChallenge("{'Key':'Hot','Type':'WinStreak','StreakLength':2," + common + "}");
+		challenges.SetChallenges(new System.Collections.Generic.List<Challenge> { winStreak }, true);
+		foreach (double credits in new[] { 0.0, 10, 10, 10, 0, 10 })
+		{
+			challenges.OnSpinResult(win(credits), temple);
+		}
+		Assert.Equal(2, progress(winStreak));
+		Challenge loseStreak = ParseChallenge("{'Key':'Cold','Type':'LoseStreak','StreakLength':2," + common + "}");
+		challenges.SetChallenges(new System.Collections.Generic.List<Challenge> { loseStreak }, true);
+		foreach (double credits in new[] { 0.0, 0, 0, 0, 0 })
+		{
+			challenges.OnSpinResult(win(credits), temple);
+		}
+		Assert.Equal(2, progress(loseStreak));
+
+		// Winnings add the credits won; the challenge completes at its goal and waits to be redeemed.
+		Challenge winnings = ParseChallenge("{'Key':'Rich','Type':'Winnings','Title':'{0}','Target':'All','ChallengeName':'R','Goals':[1000],'Rewards':[{'Name':'Credits','Count':7}]}");
+		challenges.SetChallenges(new System.Collections.Generic.List<Challenge> { winnings }, true);
+		var completed = new System.Collections.Generic.List<Challenge>();
+		challenges.OnChallengeCompleted += completed.Add;
+		challenges.OnSpinResult(win(600.4), temple);
+		challenges.OnSpinResult(win(450), temple);
+		Assert.Equal(1050, progress(winnings));
+		Assert.Equal(new[] { winnings }, completed);
+		Assert.Same(winnings, challenges.ActiveChallenge);
+	}
+
+	[Fact]
+	public void DailyChallengesCountBetsHourlyBonusesAndPurchasesAndTheDailyPrizeIsPaidOnce()
+	{
+		BootToLobby();
+		User user = UserManager.Instance.User;
+		UserManager.Instance.SetExperimentOverrideAdmin("DailyChallenges", 1);
+		ChallengeManager challenges = ChallengeManager.Instance;
+		Assert.Equal(new[] { "DailySpins", "DailyWinnings", "DailyHourly", "DailyPurchase" }, challenges.ActiveChallenges.Select(c => c.Key));
+		Func<string, double> progress = key => challenges.GetProgress(user, challenges.GetChallenges().Single(c => c.Key == key));
+
+		for (int i = 0; i < 30; i++)
+		{
+			challenges.OnBet(100, UI);
+		}
+		for (int i = 0; i < 3; i++)
+		{
+			challenges.OnCollectHourly();
+		}
+		Assert.Equal(new[] { 30.0, 0, 3, 0 }, new[] { "DailySpins", "DailyWinnings", "DailyHourly", "DailyPurchase" }.Select(progress));
+		challenges.UpdatePurchaseChallenge(UI, user, true);
+		Assert.Equal(3, challenges.GetCompletedRepeatableChallenges(user));
+
+		// The lobby's challenge button opens the daily list: three done pays the daily prize, once.
+		UI.DialogManager.CloseAllDialogs();
+		double credits = user.Credits;
+		GameHost.Click("LobbyOrthoLogic/ChallengeButton");
+		EngineHost.RunFrames(5);
+		TimedChallengeDialogDaily daily = Dialog<TimedChallengeDialogDaily>();
+		Assert.Equal(new[] { true, false, true, true }, daily.CheckMarks.Select(c => c.activeSelf));
+		Assert.Equal("3/3", daily.DailyTotalBarValue.text);
+		Assert.Equal(credits + GameConfig.Instance.ManagedGameConfig.DailyChallengePrize, user.Credits);
+		Assert.True(user.HasFlag("DailyCompleted"));
+		daily.Close();
+		EngineHost.RunFrames(5);
+		challenges.OnBet(100, UI);
+		GameHost.Click("LobbyOrthoLogic/ChallengeButton");
+		EngineHost.RunFrames(5);
+		Assert.Null(Dialog<TimedChallengeDialogDaily>());
+		Assert.Equal(credits + GameConfig.Instance.ManagedGameConfig.DailyChallengePrize, user.Credits);
+	}
+
+	[Fact]
+	public void ChallengeDialogV2ShowsTheBadgesAndReopensWithoutPayingTwice()
+	{
+		BootToLobby();
+		User user = UserManager.Instance.User;
+		UserManager.Instance.SetExperimentOverrideAdmin("ChallengesV2UI", 1);
+		ChallengeManager challenges = ChallengeManager.Instance;
+		Challenge sprint = challenges.ActiveChallenge;
+		for (int i = 0; i < 50; i++)
+		{
+			challenges.OnBet(100, UI);
+		}
+		challenges.InitChallengeDialog(UI, sprint, "completion");
+		EngineHost.RunFrames(5);
+		TimedChallengeDialogV2 dialog = Dialog<TimedChallengeDialogV2>();
+		Assert.Equal("'Spin Sprint' Challenge", dialog.ChallengeTitleText.text);
+		Assert.Equal("1 Badges Earned", dialog.BadgeEarned.text);
+
+		// "See more" collects the reward and shows the badge book; closing it brings the challenge back.
+		double credits = user.Credits;
+		GameHost.Click("SeeMoreButton");
+		EngineHost.RunFrames(5);
+		BadgeUIDialog badges = Dialog<BadgeUIDialog>();
+		Assert.Equal(credits + 25000, user.Credits);
+		BadgeUIItem badge = badges.ScrollingPanel.GetComponentsInChildren<BadgeUIItem>().Single();
+		Assert.Equal(DateTime.UtcNow.ToString("MM/dd/yy"), badge.FinishedDateText.text);
+		Assert.False(badges.ComingSoonText.gameObject.activeSelf);
+		GameHost.Click("BadgeUIDialog(Clone)/CloseButton");
+		EngineHost.RunFrames(5);
+		Assert.NotNull(Dialog<TimedChallengeDialogV2>());
+		GameHost.Click("OkButton");
+		EngineHost.RunFrames(5);
+		Assert.Equal(credits + 25000, user.Credits);
+		Assert.Equal(1, user.Stats.ChallengesCompleted);
 	}
 }

@@ -152,7 +152,7 @@ public class SlotRulesTests
 	[Fact]
 	public void HiLoPaysTheStepReachedAndNeverWinsTheLastCard()
 	{
-		var hiLo = (HiLoBonusMachine)MachineConfig.CreateBonusConfigBasedOnType("HiLo", Data("TempleGates_bonus_config")).CreateMachine(null);
+		var hiLo = (HiLoBonusMachine)MachineConfig.CreateBonusConfigBasedOnType("HiLo", Data("ClassicSevens_bonus_config")).CreateMachine(null);
 		Assert.Equal(7, hiLo.GetTotalPicks());
 		Assert.Equal(7, hiLo.GetTotalPicks(null));
 		Assert.Equal(4 * 250, hiLo.GetReward(2, 250));

@@ -414,8 +414,8 @@ public class MultiSlotView : MonoBehaviour
         SlotConfig firstMachineConfig = this.GameLogic.Machines[0].Config;
         Single spinTime = firstMachineConfig.SpinTimeBeforeFirstStop;
         Single reelStopTime = firstMachineConfig.SpinTimeBetweenEachStop;
-        DateTime endTime = DateTime.Now + TimeSpan.FromSeconds(spinTime);
-        while (this.State == ViewState.Spinning && DateTime.Now < endTime)
+        Single endTime = Time.time + spinTime;
+        while (this.State == ViewState.Spinning && Time.time < endTime)
         {
             yield return null;
         }

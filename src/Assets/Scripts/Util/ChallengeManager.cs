@@ -427,7 +427,7 @@ public class ChallengeManager {
 		if (UserManager.Instance.GetExperiment("DailyChallenges") == 1) {
 			List<Challenge> activeChallenges = ActiveChallenges;
 			if (activeChallenges != null) {
-				foreach (var activeChallenge in activeChallenges) {
+				foreach (var activeChallenge in activeChallenges.Where(ch => ch is CollectHourlyChallenge)) {
 					AddProgress(UserManager.Instance.User, activeChallenge);
 				}
 			}

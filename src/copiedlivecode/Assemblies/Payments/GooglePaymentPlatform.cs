@@ -116,6 +116,7 @@ namespace Assets.Payments
                 else
                 {
                     attempt.TriggerError(error);
+                    RecentAttempts = new Queue<PurchaseAttempt>(RecentAttempts.Where(a => a != attempt));
 
                     UnityRunner.Instance.StartCoroutine(RetryInitPackages());
                 }

@@ -148,7 +148,7 @@ public class OutOfCreditsDialogV2 : DialogView
 
             dialog.Init(package, "ooCreditsDialogV2");
             
-            uiLogic.DialogManager.Queue(dialog);
+            uiLogic.DialogManager.Queue(dialog, true);
         }
     }
 
