@@ -1,7 +1,8 @@
 using UnityEngine;
 
 // The economy dialog prefabs whose rows, buttons and labels the code indexes or looks up (placeholders hold
-// empty arrays and bare children): the buy page, the sale dialog, the out-of-credits dialogs, the piggy bank.
+// empty arrays and bare children): the buy page, the sale dialog, the out-of-credits dialogs, the piggy bank,
+// the special deal, the rocket card pack and album.
 public static class EconomyPrefabs
 {
 	public static void Register()
@@ -62,6 +63,15 @@ public static class EconomyPrefabs
 		Child<tk2dTextMesh>(dialog.Slot1Button.gameObject, "Price");
 		dialog.Slot2Button = Child<tk2dUIItem>(root, "Slot2Button");
 		Child<tk2dTextMesh>(dialog.Slot2Button.gameObject, "Price");
+		OutOfCreditsDialogXPromo xpromo = dialog as OutOfCreditsDialogXPromo;
+		if (xpromo != null)
+		{
+			// the promotion's image is a button sending the dialog its CrossPromoClick message
+			tk2dUIItem promo = Child<tk2dUIItem>(root, "CrossPromoSprite");
+			xpromo.CrossPromoSprite = promo.gameObject.AddComponent<tk2dSprite>();
+			promo.sendMessageTarget = root;
+			promo.SendMessageOnClickMethodName = "CrossPromoClick";
+		}
 		return root;
 	}
 

@@ -229,6 +229,7 @@ public static class LegacyMachineScenes
 			}
 			group.CompletedUI = Child(group.gameObject, "Completed");
 			group.CompletedUI.SetActive(false);
+			dialog.Groups.Add(group);
 		}
 		return root;
 	}

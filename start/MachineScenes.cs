@@ -20,6 +20,15 @@ public static class MachineScenes
 		{
 			HourlyMachineSpecificUI hud = Hud<HourlyMachineSpecificUI>("HourlyMachineSpecificUI");
 			hud.SpinImageButton = SpinImage(hud.SpinButton, "button_spin", "button_freespin", "button_autospin");
+			hud.SessionTimer = Child(hud.transform, "SessionTimer").AddComponent<CountdownTimer>();
+			hud.SessionTimer.Text = hud.SessionTimer.gameObject.AddComponent<tk2dTextMesh>();
+			hud.FlyupTextWin = Asset("FlyupTextWin", () =>
+			{
+				GameObject flyup = new GameObject("FlyupTextWin");
+				Child(flyup.transform, "Text").AddComponent<tk2dTextMesh>();
+				flyup.AddComponent<FlyupText>();
+				return flyup;
+			});
 			return hud.gameObject;
 		});
 		EngineHost.RegisterPrefab("MachineUI/MultiMachineSpecificUI", () =>
@@ -31,6 +40,15 @@ public static class MachineScenes
 
 		EngineHost.RegisterPrefab("ClassicSevensMachine", ClassicSevens);
 		EngineHost.RegisterPrefab("TempleGatesMachine", TempleGates);
+		EngineHost.RegisterPrefab("ClassicSevens_MysteryReel", MysteryReel);
+		foreach (string hype in new[] { "superspin_onstart", "superspin_reelonstart", "superspin_reelland", "slowtease_lock", "slowtease_unlocked" })
+		{
+			string name = "VFX_TempleGates_" + hype;
+			EngineHost.RegisterPrefab(name, () => Sprite(null, name, "hype_" + hype));
+		}
+		EngineHost.RegisterPrefab("HourlyBonusMachine", HourlyBonus);
+		EngineHost.RegisterPrefab("SymbolUpgradeDialog", SymbolUpgrade);
+		EngineHost.RegisterPrefab("SimpleProgressiveBetDialog", ProgressiveBet);
 		EngineHost.RegisterPrefab("ClassicSevens_reward", () => Paytable("ClassicSevens_reward",
 			"Wild_3", "Seven_3", "RedSeven_3", "BlueSeven_3", "Bar3_3", "Bar2_3", "Bar1_3", "Cherry_2", "Cherry_1"));
 		EngineHost.RegisterPrefab("TempleGates_reward_physical", () => Paytable("TempleGates_reward_physical",
@@ -167,6 +185,67 @@ public static class MachineScenes
 		return root;
 	}
 
+	// The reel that spins over a mystery symbol's cell until it lands on what the mystery turned into.
+	static GameObject MysteryReel()
+	{
+		GameObject effect = new GameObject("ClassicSevens_MysteryReel");
+		SimpleReelView reel = Child(effect.transform, "MysteryReel").AddComponent<SimpleReelView>();
+		reel.Box = reel.gameObject.AddComponent<BoxCollider>();
+		reel.Box.size = new Vector3(1, 3, 1);
+		return effect;
+	}
+
+	// The hourly bonus machine: 3 reels whose symbols show their upgrade level, a cover while no session is open,
+	// the time to the next session and the symbol upgrade button.
+	static GameObject HourlyBonus()
+	{
+		HourlyBonusMachineRoot root = Root<HourlyBonusMachineRoot>("HourlyBonusMachine");
+		root.MainMachineView = View<SimpleMachineView>(root.transform, "SlotMachine", 3, 3, 5, UpgradedSymbols());
+		root.SymbolUpgradeButton = Child(root.transform, "SymbolUpgradeButton").AddComponent<tk2dUIItem>();
+		root.LockedCover = Sprite(root.transform, "LockedCover", "hourly_locked");
+		return root.gameObject;
+	}
+
+	// The art of the hourly machine's symbols, with the upgraded art ("<art>_<level>") of the upgradeable ones.
+	static tk2dSpriteCollectionData UpgradedSymbols()
+	{
+		return Asset("HourlySymbols", () =>
+		{
+			List<tk2dSpriteDefinition> art = new List<tk2dSpriteDefinition> { new tk2dSpriteDefinition { name = "symbol_blank" } };
+			foreach (string symbol in new[] { "symbol_coin", "symbol_gem", "symbol_bell" })
+			{
+				for (int level = 1; level <= 3; level++)
+				{
+					art.Add(new tk2dSpriteDefinition { name = symbol + "_" + level });
+				}
+			}
+			GameObject go = new GameObject("HourlySymbols");
+			go.AddComponent<tk2dSpriteCollectionData>().spriteDefinitions = art.ToArray();
+			return go;
+		}).GetComponent<tk2dSpriteCollectionData>();
+	}
+
+	// The choice, on entering a progressive machine, between the smallest bet and the least bet that can win the
+	// jackpots (each button shows its bet), with the grand jackpot.
+	static GameObject ProgressiveBet()
+	{
+		SimpleProgressiveBetDialog dialog = new GameObject("SimpleProgressiveBetDialog").AddComponent<SimpleProgressiveBetDialog>();
+		dialog.QualifyingBtn = Child(dialog.transform, "QualifyingBtn").AddComponent<tk2dUIItem>();
+		Child(dialog.QualifyingBtn.transform, "Bet").AddComponent<tk2dTextMesh>();
+		dialog.NonQualifyingBtn = Child(dialog.transform, "NonQualifyingBtn").AddComponent<tk2dUIItem>();
+		Child(dialog.NonQualifyingBtn.transform, "Bet").AddComponent<tk2dTextMesh>();
+		return dialog.gameObject;
+	}
+
+	// One symbol container (picture, level, upgrade cost and buttons) per symbol of the machine.
+	static GameObject SymbolUpgrade()
+	{
+		SymbolUpgradeDialog dialog = new GameObject("SymbolUpgradeDialog").AddComponent<SymbolUpgradeDialog>();
+		dialog.Containers = Points(dialog.transform, "Symbol", new Vector3[6]).ToArray();
+		dialog.SymbolContainerPrefab = Asset("SymbolContainer", () => new GameObject("SymbolContainer").AddComponent<SymbolContainer>().gameObject);
+		return dialog.gameObject;
+	}
+
 	static void Secondary(SimpleMachineRoot root, string configSuffix, SimpleMachineFeature view)
 	{
 		root.SecondaryMachines.Add(new SimpleMachineRoot.SecondaryMachine { ConfigSuffix = configSuffix, View = view });
@@ -202,13 +281,25 @@ public static class MachineScenes
 	}
 
 	// A reel view: reels of symbols one unit high, one payline object per line (shown by its sprite name).
-	static T View<T>(Transform parent, string name, int reels, int rows, int lines) where T : SimpleMachineView
+	// Reels given an art set are UpgradeableReelViews whose symbols show the art for their upgrade level.
+	static T View<T>(Transform parent, string name, int reels, int rows, int lines, tk2dSpriteCollectionData upgradedArt = null) where T : SimpleMachineView
 	{
 		T view = Child(parent, name).AddComponent<T>();
 		view.Reels = new List<SimpleReelView>();
 		for (int i = 0; i < reels; i++)
 		{
-			SimpleReelView reel = Child(view.transform, "Reel" + i).AddComponent<SimpleReelView>();
+			GameObject reelObject = Child(view.transform, "Reel" + i);
+			SimpleReelView reel = upgradedArt == null ? reelObject.AddComponent<SimpleReelView>() : reelObject.AddComponent<UpgradeableReelView>();
+			if (upgradedArt != null)
+			{
+				reel.SymbolViewPrefab = Asset("UpgradeableSymbol", () =>
+				{
+					SimpleSymbol symbol = new GameObject("Symbol").AddComponent<SimpleSymbol>();
+					symbol.Sprite = Child(symbol.transform, "Sprite").AddComponent<tk2dSprite>();
+					symbol.Sprite.Collection = upgradedArt;
+					return symbol.gameObject;
+				}).GetComponent<SimpleSymbol>();
+			}
 			reel.Box = reel.gameObject.AddComponent<BoxCollider>();
 			reel.Box.size = new Vector3(1, rows, 1);
 			view.Reels.Add(reel);

@@ -12,6 +12,7 @@ public static class Program
 	{
 		EngineHost.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
 		RegisterScenes();
+		TournamentService.Apply();
 		EngineHost.LoadScene(FirstScene);
 		string line;
 		while (!EngineHost.HasQuit && (line = Console.ReadLine()) != null)
@@ -48,6 +49,10 @@ public static class Program
 					break;
 			}
 		}
+		// The end of the input closes the game too. Like a phone app's process, the program then stays a moment
+		// so that the game's background save thread (it writes once a second) can write what the quit saved.
+		EngineHost.Quit();
+		System.Threading.Thread.Sleep(1500);
 		return 0;
 	}
 
@@ -72,7 +77,15 @@ public static class Program
 			Console.WriteLine("click: '" + nameOrPath + "' has no tk2dUIItem");
 			return;
 		}
-		item.SimulateClick();
+		try
+		{
+			item.SimulateClick();
+		}
+		catch (Exception e)
+		{
+			// As in Unity, an exception in an input handler is logged and the game goes on.
+			Debug.LogException(e);
+		}
 	}
 
 	static void Usage()

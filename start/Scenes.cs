@@ -11,6 +11,7 @@ public static class Scenes
 		LegacyMachineScenes.Register();
 		EconomyPrefabs.Register();
 		ProgressPrefabs.Register();
+		EngagementPrefabs.Register();
 	}
 
 	// A scene's main camera, as Camera.main finds it.

@@ -526,6 +526,8 @@ namespace Engine
 		{
 			var winnings = new List<Winning>();
 			List<Payout> payouts = Config.Payouts ?? new List<Payout>();
+			// the views show one progressive jackpot per spin: the highest tier won on any line
+			WinningProgressiveJackpot jackpotWin = null;
 
 			foreach (Payline payline in Config.Paylines)
 			{
@@ -558,15 +560,15 @@ namespace Engine
 					if (!string.IsNullOrEmpty(payout.JackpotTier))
 					{
 						double jackpot = GetQualifiedJackpot(payout, user, bet);
-						if (jackpot > 0)
+						if (jackpot > 0 && (jackpotWin == null || payout.Count > jackpotWin.Payout.Count))
 						{
-							winnings.Add(new WinningProgressiveJackpot
+							jackpotWin = new WinningProgressiveJackpot
 							{
 								Payout = payout.CopyWithAmount(jackpot, true),
 								JackPotTier = payout.JackpotTier,
 								Payline = payline,
 								Symbols = cells,
-							});
+							};
 						}
 						continue;
 					}
@@ -590,6 +592,11 @@ namespace Engine
 				{
 					winnings.Add(best);
 				}
+			}
+
+			if (jackpotWin != null)
+			{
+				winnings.Add(jackpotWin);
 			}
 
 			EvaluateScatters(grid, payouts, winnings);

@@ -43,7 +43,7 @@ public class LeadersSummaryDialog : DialogView
 						TopRanks[i].DefaultIconCollection = TopRanks[i].ProfilePic.Collection;
 						TopRanks[i].FallbackFakePlayerIconCollection = FakeCardCollectionData;
 					}
-					TopRanks[i].SetInfo(player, i + 1, leaders[i].VIPLevel, leaders[i].Score);
+					TopRanks[i].SetInfo(player, i, leaders[i].VIPLevel, leaders[i].Score);
 				}
 							
 				if (TopPrizes[i] != null) {

@@ -109,6 +109,27 @@ namespace RTTournaments
 			NewRound(definition, Now.AddSeconds(secondsUntilStart));
 		}
 
+		// Test hook: the service's clock moves on (rounds and weeks follow it on the next frame).
+		public static void AdvanceClock(double seconds)
+		{
+			EnsureRunning();
+			s_Elapsed += seconds;
+		}
+
+		// Test hook: the service as new, without tournaments, players, weeks, claims or weekly prizes.
+		public static void Reset()
+		{
+			s_Rounds.Clear();
+			s_Clients.Clear();
+			s_Players.Clear();
+			s_Weeks.Clear();
+			s_Claimed.Clear();
+			s_Elapsed = 0;
+			WeeklyJackpotPrize = 0;
+			WeeklyPositionPayouts = new long[0];
+			WeeklyRangePayouts = new RangePayout[0];
+		}
+
 		public static void ReportScore(string playerId, string name, string fbId, int vipLevel, int betAmount, long creditsWon)
 		{
 			EnsureRunning();

@@ -52,6 +52,22 @@ public class tk2dUIItem : MonoBehaviour, IScreenText
 		Raise(OnRelease, OnReleaseUIItem);
 	}
 
+	// A press held down (its OnDown events), released later by SimulateRelease: a release over the item, no click.
+	public void SimulatePress()
+	{
+		if (!isActiveAndEnabled)
+		{
+			return;
+		}
+		Raise(OnDown, OnDownUIItem);
+	}
+
+	public void SimulateRelease()
+	{
+		Raise(OnUp, OnUpUIItem);
+		Raise(OnRelease, OnReleaseUIItem);
+	}
+
 	void Raise(Action handler, Action<tk2dUIItem> itemHandler)
 	{
 		if (handler != null)

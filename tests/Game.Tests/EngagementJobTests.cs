@@ -12,12 +12,6 @@ public class EngagementJobTests : IDisposable
 {
 	readonly string m_DefaultServer = EngineHost.ServerAddress;
 
-	public EngagementJobTests()
-	{
-		EngagementPrefabs.Register();
-		EconomyPrefabs.Register();
-	}
-
 	public void Dispose()
 	{
 		EngineHost.ServerAddress = m_DefaultServer;
@@ -57,24 +51,52 @@ public class EngagementJobTests : IDisposable
 		GameHost.Click("/" + string.Join("/", path));
 	}
 
-	// The player closes the dialogs the lobby queued before the one of type T until that one is open.
+	// The player closes the dialogs queued before the one of type T until that one is open (and has started).
 	static T CloseDialogsUntil<T>() where T : DialogView
 	{
 		for (int i = 0; i < 20; i++)
 		{
 			T wanted = UI.DialogManager.GetCurrentDialogs().OfType<T>().FirstOrDefault();
-			if (wanted != null)
+			if (wanted != null && wanted.gameObject.activeInHierarchy)
 			{
+				EngineHost.RunFrames(1);
 				return wanted;
 			}
 			DialogView front = UI.DialogManager.GetCurrentDialogs().FirstOrDefault();
-			if (front != null)
+			if (front != null && wanted == null)
 			{
 				front.Close();
 			}
 			EngineHost.RunFrames(2);
 		}
 		throw new InvalidOperationException(typeof(T).Name + " never opened: " + string.Join(",", Dialogs.Select(d => d.GetType().Name)));
+	}
+
+	// The player leaves and comes back after a while: a new session.
+	static void ComeBackLater()
+	{
+		EngineHost.Pause(true);
+		UserManager.Instance.User.Stats.LastPossibleSessionEnd = DateTime.UtcNow.AddDays(-1);
+		EngineHost.Pause(false);
+	}
+
+	static SimpleMachineRoot EnterClassicSevens()
+	{
+		GameHost.Click("ClassicSevensLobbyCard(Clone)");
+		SimpleMachineRoot root = null;
+		Assert.True(EngineHost.RunUntil(() => (root = UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>()) != null && root.Logic != null, 300));
+		EngineHost.RunFrames(30);
+		return root;
+	}
+
+	static List<object> Config(string json)
+	{
+		return (List<object>)MiniJSON.Json.Deserialize(json.Replace('\'', '"'));
+	}
+
+	static GameEvent Event(string key, string conditions, string modifiers)
+	{
+		return new GameEvent(key, null, Color.white, "", key + " starts", "", Condition.ParseConditions(Config(conditions), key), Modifier.ParseModifiers(Config(modifiers)));
 	}
 
 	[Fact]
@@ -117,7 +139,9 @@ public class EngagementJobTests : IDisposable
 		EngineHost.RunFrames(40);
 		ELANManager.Notification ready = ELANManager.Scheduled.Single(n => n.Id == 2000);
 		Assert.InRange(ready.FireTime, DateTime.UtcNow.AddMinutes(user.DailyBonusMinuteDuration - 1), DateTime.UtcNow.AddMinutes(user.DailyBonusMinuteDuration + 1));
-		Assert.Contains(2001, scheduled());
+		ELANManager.Notification welcomeBack = ELANManager.Scheduled.Single(n => n.Id == 2001);
+		Assert.Equal(DateTime.Today.AddDays(1).AddHours(20), welcomeBack.FireTime.ToLocalTime(), TimeSpan.FromMinutes(1));
+		Assert.Equal(string.Format(GameStrings.WelcomeBackBonusIncentiveTitle, (int)user.Level.DailyBonus), welcomeBack.Title);
 
 		// a day later the player comes back: the day-1 retention reward is paid once
 		RetentionIncentive day1 = user.PendingIncentives.OfType<RetentionIncentive>().Single(i => i.Notif.ForcedID == 11000);
@@ -138,6 +162,41 @@ public class EngagementJobTests : IDisposable
 		GameHost.Click("LobbyOrthoLogic/MenuButtonSM");
 		Assert.False(jewel.gameObject.activeSelf);
 		Assert.InRange(user.Dates[jewel.DateTimeKey], DateTime.UtcNow.AddDays(5), DateTime.UtcNow.AddDays(8));
+	}
+
+	[Fact]
+	public void G3_ABigWinInTheThirdSessionOffersTheRatingAndFiveStarsPayAndOpenTheStore()
+	{
+		GameHost.BootToLobby();
+		User user = UserManager.Instance.User;
+		ComeBackLater();
+		ComeBackLater();
+		SimpleMachineRoot root = EnterClassicSevens();
+
+		SlotRandom.Seed(35);
+		GameHost.Click("SpinButton");
+		Assert.True(EngineHost.RunUntil(() => Dialogs.OfType<RateAppDialogV2>().Any(), 3000));
+		Spin spin = root.MainMachineView.LastSpinResult.Spin;
+		Assert.True(spin.GetCreditsAwarded() >= 10 * spin.BetAmount);
+		RateAppDialogV2 rate = CloseDialogsUntil<RateAppDialogV2>();
+		Assert.Equal("1,000,000 Credits", rate.CreditTextField.text);
+		Assert.Equal(0, user.GetResource("RatingSessionDays").Count);
+
+		Click(rate.StarButtons[4]);
+		Assert.All(rate.StarImages, star => Assert.Equal("rateapp_star_fun", star.ScreenText));
+		Assert.Equal("ui_button_chrome_green", rate.SubmitButtonImage.ScreenText);
+		double credits = user.Credits;
+		Click(rate.SubmitButton);
+		EngineHost.RunFrames(2);
+		Assert.Equal(credits + 1000000, user.Credits);
+		Assert.NotNull(user.GetDate("LastRatingDate"));
+
+		RateAppDialogV2FiveStar review = CloseDialogsUntil<RateAppDialogV2FiveStar>();
+		Click(review.AcceptButton);
+		EngineHost.RunFrames(2);
+		Assert.Equal(credits + 3000000, user.Credits);
+		Assert.Equal(PlatformConstants.GetConfig<RateAppConfig>().Url, EngineHost.OpenedUrls.Last());
+		Assert.False(RateAppDialogV2.CanShowFromMultiplier(100));
 	}
 
 	[Fact]
@@ -164,7 +223,43 @@ public class EngagementJobTests : IDisposable
 	}
 
 	[Fact]
-	public void G6_TheCrossPromotionShowsAsLobbyDialogLobbyCardAndCarouselBanner()
+	public void G5_JackpotsOthersWonToastInTheirLegacyMachineOneAfterTheOther()
+	{
+		GameHost.BootToLobby();
+		User user = UserManager.Instance.User;
+		user.Level = GameConfig.Instance.Levels.First(l => l.LevelNum == 2);
+		Application.LoadLevel("LobbyLoader");
+		EngineHost.RunFrames(10);
+		GameHost.Click("LegacySevensLobbyCard(Clone)");
+		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<GameLogic>() != null, 300));
+		EngineHost.RunFrames(30);
+		Assert.Empty(UnityEngine.Object.FindObjectsOfType<ToasterView>());
+
+		// hours later: other players have won this machine's mini (cap 20,000) and major (cap 200,000) jackpots
+		user.SetDate("Jackpot_LegacySevens_MiniJackpot", DateTime.UtcNow.AddSeconds(-16000));
+		user.SetDate("Jackpot_LegacySevens_MajorJackpot", DateTime.UtcNow.AddSeconds(-31000));
+		user.SetDate("Jackpot_TempleGates_MiniJackpot", DateTime.UtcNow.AddSeconds(-21000));
+		EngineHost.RunFrames(1);
+		ToasterView mini = UnityEngine.Object.FindObjectsOfType<ToasterView>().Single();
+		Assert.Matches(@"^\w+ [A-Z]\. just won the Mini Jackpot: 20,000!$", mini.TitleText.text);
+		Assert.Equal(5000, user.GetJackpot("LegacySevens", "MiniJackpot"));
+
+		// a toast stays its 3 seconds (wall clock, as the game times it), then slides out and the next slides in
+		System.Diagnostics.Stopwatch shown = System.Diagnostics.Stopwatch.StartNew();
+		EngineHost.RunFrames(30);
+		Assert.True(mini != null || shown.Elapsed.TotalSeconds >= 3);
+		if (shown.Elapsed < TimeSpan.FromSeconds(3))
+		{
+			System.Threading.Thread.Sleep(TimeSpan.FromSeconds(3) - shown.Elapsed);
+		}
+		Assert.True(EngineHost.RunUntil(() => mini == null, 30));
+		ToasterView major = UnityEngine.Object.FindObjectsOfType<ToasterView>().Single();
+		Assert.Matches(@"just won the Major Jackpot: 200,000!$", major.TitleText.text);
+		Assert.InRange(user.GetJackpot("TempleGates", "MiniJackpot"), 10000, 10020);
+	}
+
+	[Fact]
+	public void G6_TheCrossPromotionShowsInTheLobbyDialogCardCarouselAndOutOfCreditsDialog()
 	{
 		EngineHost.ServerAddress = ServerFolder();
 		GameHost.BootToLobby();
@@ -185,16 +280,93 @@ public class EngagementJobTests : IDisposable
 		GameHost.Click("PageContainer/CrossPromoLobbyCard(Clone)");
 		Click(banner);
 		Assert.Equal(new[] { promo.Url, promo.Url, promo.Url }, EngineHost.OpenedUrls);
+
+		// a spin the player cannot afford: the out-of-credits dialog is the one with the promotion
+		EnterClassicSevens();
+		UserManager.Instance.User.Credits = 50;
+		GameHost.Click("SpinButton");
+		OutOfCreditsDialogXPromo outOfCredits = CloseDialogsUntil<OutOfCreditsDialogXPromo>();
+		EngineHost.RunFrames(5);
+		Assert.Equal("Image", outOfCredits.CrossPromoSprite.ScreenText);
+		Assert.True(outOfCredits.CrossPromoSprite.gameObject.activeSelf);
+		Click(outOfCredits.CrossPromoSprite);
+		Assert.Equal(4, EngineHost.OpenedUrls.Count(u => u == promo.Url));
+		EngineHost.RunFrames(5);
+		Assert.DoesNotContain(Dialogs, d => d is OutOfCreditsDialogXPromo);
 	}
 
-	static List<object> Config(string json)
+	[Fact]
+	public void G7_ARemoteMachineTriesItsDownloadOfflineAndThePlayerStaysInTheLobby()
 	{
-		return (List<object>)MiniJSON.Json.Deserialize(json.Replace('\'', '"'));
+		GameHost.BootToLobby();
+		GameHost.Click("LobbyOrthoLogic/NextPageButton");
+		EngineHost.RunFrames(20);
+		LobbyCard card = UnityEngine.Object.FindObjectsOfType<LobbyCard>().Single(c => c.MachineName == "VegasNights");
+		BundleDescription bundle = UserManager.Instance.User.LastBundleConfig.Bundles.Single(b => b.Name == "VegasNights");
+		Assert.Equal("https://cdn.example/ClassicQuest/Content/1.1.0/Android/VegasNights.unity3d", AssetBundleManager.GetBundleUrl(bundle));
+		Assert.True(card.RemoteDownloadIcon.activeSelf);
+
+		GameHost.Click("VegasNightsLobbyCard(Clone)");
+		Assert.True(card.DownloadProgressBar.gameObject.activeSelf);
+		EngineHost.RunFrames(30);
+		Assert.Equal("LobbyLoader", EngineHost.SceneName);
+		Assert.False(card.DownloadProgressBar.gameObject.activeSelf);
+		Assert.True(card.RemoteDownloadIcon.activeSelf);
+		Assert.False(AssetBundleManager.Instance.IsMachineLoaded("VegasNights"));
+		Assert.Null(UnityEngine.Object.FindObjectOfType<LoadTarget>());
+
+		// the machine scene's own download (SlotLoader -> AssetBundleLoader) is retried three times, then it goes back
+		GameLogic.JumpToMachine("VegasNights", "Remote", false);
+		Assert.True(EngineHost.RunUntil(() => EngineHost.SceneName == "SlotLoader", 10));
+		Assert.True(EngineHost.RunUntil(() => EngineHost.SceneName == "LobbyLoader", 300));
+		Assert.Equal(3, RocketAmplitude.Instance.Events.Count(e => e == "MachineLoadRetry"));
+		Assert.Contains("MachineLoadFail", RocketAmplitude.Instance.Events);
+		Assert.Null(UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>());
 	}
 
-	static GameEvent Event(string key, string conditions, string modifiers)
+	[Fact]
+	public void G8_TheHourlySessionEndsWithItsSpinStats()
 	{
-		return new GameEvent(key, null, Color.white, "", key + " starts", "", Condition.ParseConditions(Config(conditions), key), Modifier.ParseModifiers(Config(modifiers)));
+		GameHost.BootToLobby();
+		User user = UserManager.Instance.User;
+		GameHost.Click("HourlyBonusLobbyCard(Clone)");
+		HourlyBonusMachineRoot root = null;
+		Assert.True(EngineHost.RunUntil(() => (root = UnityEngine.Object.FindObjectOfType<HourlyBonusMachineRoot>()) != null && root.Logic != null, 300));
+		EngineHost.RunFrames(30);
+		UI.DialogManager.CloseAllDialogs();
+		EngineHost.RunFrames(30);
+		HourlyMachineSpecificUI hud = (HourlyMachineSpecificUI)UI.CurrentSlotMachineUI;
+		double credits = user.Credits;
+
+		// the spin button opens the 30 second session; its spins are free
+		GameHost.Click("SpinButton");
+		EngineHost.RunFrames(120);
+		foreach (int seed in new[] { 8, 11, 13, 14, 15 })
+		{
+			SlotRandom.Seed(seed);
+			GameHost.Click("SpinButton");
+			EngineHost.RunFrames(5);
+			GameHost.Click("SpinButton");
+			Assert.True(EngineHost.RunUntil(() => root.MainMachineView.CanSpin(), 3000));
+		}
+		Assert.Equal(credits + 1300, user.Credits);
+
+		// the 30 seconds are up (wall clock): the stats roll up each symbol's winnings and the session's total
+		ELANManager.Scheduled.Clear();
+		hud.SessionTimer.SetEnd(DateTime.UtcNow);
+		SpinStatsDialog stats = CloseDialogsUntil<SpinStatsDialog>();
+		EngineHost.RunFrames(100);
+		SpinStatsContainer[] symbols = stats.GetComponentsInChildren<SpinStatsContainer>();
+		Assert.Equal(root.Logic.Config.Symbols.Select(sym => sym.Name), symbols.Select(c => c.SymbolName.text));
+		Assert.Equal(new[] { "200", "500", "600", "0", "0", "0" }, symbols.Select(c => c.SymbolWinnings.text));
+		Assert.Equal("1,300", stats.TotalAmountText.text);
+		Assert.Contains(ELANManager.Scheduled, n => n.Id == 2000);
+
+		Click(stats.CollectButton);
+		EngineHost.RunFrames(30);
+		Assert.DoesNotContain(Dialogs, d => d is SpinStatsDialog);
+		Assert.Equal("SlotLoader", EngineHost.SceneName);
+		Assert.False(hud.SpinButton.gameObject.activeSelf);
 	}
 
 	[Fact]
@@ -272,7 +444,8 @@ public class EngagementJobTests : IDisposable
 		Application.LoadLevel("LobbyLoader");
 		EngineHost.RunFrames(10);
 		LobbyCard[] cards = UnityEngine.Object.FindObjectsOfType<LobbyCard>();
-		Assert.All(cards.Where(c => c.MachineName == "TempleGates" && !c.VIPLockFront.activeSelf), c => Assert.False(c.LockIcon.activeSelf));
+		Assert.Equal(2, cards.Count(c => c.MachineName == "TempleGates"));
+		Assert.All(cards.Where(c => c.MachineName == "TempleGates"), c => Assert.False(c.LockIcon.activeSelf));
 		Assert.True(cards.Single(c => c.MachineName == "LegacySevens").LockIcon.activeSelf);
 		Assert.Equal(GameConfig.Instance.ManagedGameConfig.DailyBonusMinutes, UserManager.Instance.User.DailyBonusMinuteDuration);
 		ELANManager.Notification start = ELANManager.Scheduled.Single(n => n.Id == 2002);
@@ -331,5 +504,222 @@ public class EngagementJobTests : IDisposable
 		Application.LoadLevel("LobbyLoader");
 		EngineHost.RunFrames(5);
 		Assert.True(UnityEngine.Object.FindObjectOfType<NotifJewel>().gameObject.activeInHierarchy);
+	}
+
+	[Fact]
+	public void TheLobbyRateButtonFollowsTheBonusCooldownAndLowStarsLeadToSupport()
+	{
+		GameHost.BootToLobby();
+		User user = UserManager.Instance.User;
+		LobbyOrthoLogic lobby = UnityEngine.Object.FindObjectOfType<LobbyOrthoLogic>();
+		GameHost.Click("LobbyOrthoLogic/DailyBonusButton");
+		EngineHost.RunFrames(40);
+		Assert.False(lobby.RateAppPostBonusUI.gameObject.activeSelf);
+
+		// in the third session the rate-us button takes the cooling bonus button's place
+		ComeBackLater();
+		ComeBackLater();
+		EngineHost.RunFrames(40);
+		Assert.True(lobby.RateAppPostBonusUI.gameObject.activeSelf);
+		Assert.Matches(@"^\d\d:\d\d$", lobby.RateAppPostBonusUI.GetComponentInChildren<tk2dTextMesh>().text);
+		GameHost.Click("LobbyOrthoLogic/RateAppPostBonusUI");
+		RateAppDialogV2 rate = CloseDialogsUntil<RateAppDialogV2>();
+		Click(rate.StarButtons[2]);
+		Assert.Equal(new[] { "rateapp_star_fun", "rateapp_star_fun", "rateapp_star_fun", "rateapp_star", "rateapp_star" }, rate.StarImages.Select(i => i.ScreenText));
+		double credits = user.Credits;
+		Click(rate.SubmitButton);
+		RateAppDialogV2LowStar feedback = CloseDialogsUntil<RateAppDialogV2LowStar>();
+		Assert.Equal(credits + 1000000, user.Credits);
+		Click(feedback.SendEmailButton);
+		Assert.StartsWith("mailto:" + PlatformConstants.SUPPORT_EMAIL, EngineHost.OpenedUrls.Last());
+		EngineHost.RunFrames(40);
+		Assert.False(lobby.RateAppPostBonusUI.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void TheFirstRateFlowInAMachineLeadsToTheStoreOrToSupportElevenDaysApart()
+	{
+		GameHost.BootToLobby();
+		User user = UserManager.Instance.User;
+		EnterClassicSevens();
+		ComeBackLater();
+		ComeBackLater();
+
+		// UILogic.RateAppFlow: nothing in the game calls its TryFire (UILogic.TryRateAppFlow opens the second version)
+		user.SetDate("LastRatingDate", DateTime.UtcNow.AddDays(-10.9));
+		Assert.False(UI.RateAppFlow.TryFire(50));
+		user.SetDate("LastRatingDate", DateTime.UtcNow.AddDays(-12));
+		Assert.False(UI.RateAppFlow.TryFire(9));
+		Assert.True(UI.RateAppFlow.TryFire(10));
+		Assert.Equal(0, user.GetResource("RatingSessionDays").Count);
+		Click(CloseDialogsUntil<RateAppDialog>().StarButton[4]);
+		Click(CloseDialogsUntil<RateAppRequest>().OKButton);
+		Assert.Equal(PlatformConstants.GetConfig<RateAppConfig>().Url, EngineHost.OpenedUrls.Last());
+		Assert.False(UI.RateAppFlow.IsOpen);
+
+		user.SetDate("LastRatingDate", DateTime.UtcNow.AddDays(-12));
+		for (int i = 0; i < 3; i++)
+		{
+			ComeBackLater();
+		}
+		Assert.True(UI.RateAppFlow.TryFire(10));
+		Click(CloseDialogsUntil<RateAppDialog>().StarButton[1]);
+		Click(CloseDialogsUntil<RateAppFeedback>().OKButton);
+		Assert.StartsWith("mailto:" + PlatformConstants.SUPPORT_EMAIL, EngineHost.OpenedUrls.Last());
+	}
+
+	[Fact]
+	public void TheSurveyIsOffInThisMissionAppAndItsDialogPaysOnceARatingIsChosen()
+	{
+		GameHost.BootToLobby();
+		User user = UserManager.Instance.User;
+		SimpleMachineRoot root = EnterClassicSevens();
+		string machine = root.Logic.PrimaryMachine.Config.Name;
+		user.SetResource(machine + "_SpinCount", 101);
+		UI.GotoLobby();
+		Assert.True(EngineHost.RunUntil(() => EngineHost.SceneName == "LobbyLoader", 600));
+		EngineHost.RunFrames(5);
+		Assert.DoesNotContain(Dialogs, d => d is NPSDialog);
+
+		// the survey as SimpleMachineRoot.ShowNPSSurvey opens it
+		NPSDialog survey = UI.DialogManager.CreateDialog<NPSDialog>("NPSDialog");
+		survey.Init(machine, 101);
+		UI.DialogManager.Queue(survey);
+		survey = CloseDialogsUntil<NPSDialog>();
+		double credits = user.Credits;
+		Click(survey.ActionButton);
+		Assert.Equal(credits, user.Credits);
+		Click(survey.RadioButtons.Tabs[3]);
+		Assert.Equal("ui_button_chrome_yellow", survey.ActionButton.GetComponent<GenericButton>().BackgroundId);
+		Click(survey.ActionButton);
+		EngineHost.RunFrames(2);
+		Assert.Equal(credits + GameConfig.Instance.ManagedGameConfig.NPSSurveyReward, user.Credits);
+		Assert.Equal(1, user.GetResource(machine + "_NPSRated").Count);
+		Assert.DoesNotContain(Dialogs, d => d is NPSDialog);
+
+		NPSDialog dismissed = UI.DialogManager.CreateDialog<NPSDialog>("NPSDialog");
+		dismissed.Init(machine, 101);
+		UI.DialogManager.Queue(dismissed);
+		Click(CloseDialogsUntil<NPSDialog>().XButton);
+		Assert.InRange(user.GetResource("NPSDismissedTime").Count, (DateTime.UtcNow - DateTime.MinValue).TotalSeconds - 60, (DateTime.UtcNow - DateTime.MinValue).TotalSeconds);
+		Assert.Equal(credits + GameConfig.Instance.ManagedGameConfig.NPSSurveyReward, user.Credits);
+	}
+
+	[Fact]
+	public void AToastWithoutDurationWaitsToBeDismissedAndADismissedQueuedOneNeverShows()
+	{
+		GameHost.BootToLobby();
+		Assets.SlotMachineLogic.ToasterManager toaster = UI.Toaster;
+
+		// the VIP toast as LevelUpV2Dialog asks for it on reaching a level that grants VIP points (nothing creates that
+		// dialog: the game shows LevelUpV3Dialog)
+		User user = UserManager.Instance.User;
+		user.Level = GameConfig.Instance.Levels.First(l => l.LevelNum == 5);
+		user.AddVIPPoints(GameConfig.Instance.VIPPoints.First(p => p.Level == 5).Points, "levelUp");
+		Assets.SlotMachineLogic.ToasterConfig vip = UI.ShowVIPToaster(new Assets.SlotMachineLogic.ToasterConfig { IgnoreDuration = true });
+		var later = new Assets.SlotMachineLogic.ToasterConfig { Title = "later" };
+		var dropped = new Assets.SlotMachineLogic.ToasterConfig { Title = "dropped" };
+		UI.ShowTopToaster(later);
+		UI.ShowTopToaster(dropped);
+		EngineHost.RunFrames(30);
+		VIPToasterView view = UnityEngine.Object.FindObjectsOfType<ToasterView>().Cast<VIPToasterView>().Single();
+		Assert.Equal("VIP TIER: Bronze", view.TitleText.text);
+		Assert.Equal("NEXT TIER: 500", view.DescriptionText.text);
+		Assert.Equal(new Vector3(0f, 157f, 297.2f), view.transform.position);
+
+		toaster.DismissToaster(dropped);
+		toaster.DismissToaster(vip);
+		Assert.True(EngineHost.RunUntil(() => view == null, 30));
+		Assert.Equal("later", UnityEngine.Object.FindObjectsOfType<ToasterView>().Single().TitleText.text);
+		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectsOfType<ToasterView>().Length == 0, 30));
+	}
+
+	[Fact]
+	public void TheCrossPromotionShowsOnlyWhereItHasAPlacement()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), "xpromo-" + Guid.NewGuid().ToString("N"));
+		string content = Path.Combine(folder, "ClassicQuest", "Content", "1.1.0");
+		Directory.CreateDirectory(content);
+		File.WriteAllText(Path.Combine(content, "CrossPromotions.txt"),
+			"{'Promotions':[{'Id':'Later','Url':'market://later','Placements':{'CarouselTall':'https://cdn.example/ClassicQuest/Banner.png'}}," +
+			" {'Id':'Other','Url':'market://other','Placements':{'LobbyCard':'https://cdn.example/ClassicQuest/Card.png'}}]}".Replace('\'', '"'));
+		File.Copy(Path.Combine(new Uri(ServerFolder()).LocalPath, "ClassicQuest", "CrossPromo", "VegasRoadtrip_Banner.png"), Path.Combine(folder, "ClassicQuest", "Banner.png"));
+		EngineHost.ServerAddress = "file://" + folder;
+		GameHost.BootToLobby();
+
+		Assert.Equal("Later", CrossPromotionManager.GetCrossPromotion().Id);
+		Assert.DoesNotContain(Dialogs, d => d is CrossPromoDialog);
+		Assert.Null(EngineHost.Find("PageContainer/CrossPromoLobbyCard(Clone)"));
+		Assert.Equal("Image", UnityEngine.Object.FindObjectOfType<CarouselCrossPromoLogic>().GetComponentInChildren<tk2dSprite>().ScreenText);
+
+		// the out-of-credits dialog without an Ooc placement is the plain one
+		UI.DisplayOutOfCreditsDialog();
+		EngineHost.RunFrames(2);
+		Assert.Contains(Dialogs, d => d.GetType() == typeof(OutOfCreditsDialogV2));
+		Assert.DoesNotContain(Dialogs, d => d is OutOfCreditsDialogXPromo);
+	}
+
+	[Fact]
+	public void TheRemoteLoadersNobodyCallsFailOfflineAndLoadWhatTheServerHas()
+	{
+		GameHost.BootToLobby();
+		var assets = new RemoteAssetManager();
+		RemoteLobby lobby = assets.LoadLobby(new LobbyConfig { Filename = "Casino.unity3d", Version = 1 });
+		RemoteMachine machine = assets.LoadMachine(UserManager.Instance.User.LastBundleConfig.Bundles.Single(b => b.Name == "VegasNights"));
+		var done = new List<RemoteAsset>();
+		lobby.OnComplete += done.Add;
+		machine.OnComplete += done.Add;
+		var loader = new LobbyLoader(new LobbyConfig { Filename = "Casino.unity3d", Version = 1 });
+		UnityRunner.Instance.StartCoroutine(loader.Load());
+		AssetBundleManager.Instance.DownloadNewData();
+		EngineHost.RunFrames(10);
+		Assert.Equal(new RemoteAsset[] { lobby, machine }, done.OrderBy(a => a == machine));
+		Assert.Null(lobby.LobbyPrefab);
+		Assert.Equal("https://cdn.example/ClassicQuest/Content/1.1.0/Android/Lobbies/Casino.unity3d", lobby.Url);
+		Assert.NotNull(loader.Request.error);
+		Assert.Null(loader.LobbyBG);
+		Assert.False(loader.IsCached());
+		Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, PreLobbyLogic.DISK_GAME_BYTES_NAME)));
+
+		// what the content server has loads, the rest still fails
+		EngineHost.ServerAddress = ServerFolder();
+		RemoteTexture banner = assets.Load<RemoteTexture>("https://cdn.example/ClassicQuest/Events/GoldRush.png");
+		RemoteTexture badge = assets.Load<RemoteTexture>("https://cdn.example/ClassicQuest/ChallengeBadges/SpinSprint");
+		Assert.Same(banner, assets.Load<RemoteTexture>(banner.Url));
+		EngineHost.RunFrames(10);
+		Assert.Equal(512, banner.Texture.width);
+		Assert.Null(badge.Texture);
+	}
+
+	class SleepyReader : TextReader
+	{
+		readonly Queue<string> lines;
+		public SleepyReader(IEnumerable<string> l) { lines = new Queue<string>(l); }
+		public override string ReadLine()
+		{
+			if (lines.Count == 0) return null;
+			string line = lines.Dequeue();
+			if (line == "SLEEP") { System.Threading.Thread.Sleep(31000); return "# slept"; }
+			if (line == "STATE")
+			{
+				HourlyBonusMachineRoot root = UnityEngine.Object.FindObjectOfType<HourlyBonusMachineRoot>();
+				var f = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+				Console.Error.WriteLine("STATE active " + typeof(HourlyBonusMachineRoot).GetField("BonusSessionActive", f).GetValue(root) + " pending " + typeof(HourlyBonusMachineRoot).GetField("PendingStatsDialog", f).GetValue(root) + " canspin " + root.MainMachineView.CanSpin() + " roots " + UnityEngine.Object.FindObjectsOfType<HourlyBonusMachineRoot>().Length + " dialogs " + string.Join(",", Dialogs.Select(d => d.name + ":" + d.gameObject.activeInHierarchy)) + " elan " + string.Join(",", ELANManager.Scheduled.Select(n => n.Id)));
+				return "# state";
+			}
+			return line;
+		}
+	}
+
+	[Fact]
+	public void ExploreHourly()
+	{
+		var cmds = new List<string> { "frames 400", "click HourlyBonusLobbyCard(Clone)", "frames 100", "click TimedChallengeDialog(Clone)/OkButton", "frames 30", "click SpinButton", "frames 120" };
+		for (int i = 0; i < 3; i++) { cmds.AddRange(new[] { "click SpinButton", "frames 5", "click SpinButton", "frames 200", "STATE" }); }
+		cmds.AddRange(new[] { "SLEEP", "frames 200", "STATE" });
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "gp-" + Guid.NewGuid().ToString("N")));
+		EngineHost.Reset();
+		Console.SetIn(new SleepyReader(cmds));
+		typeof(Program).GetMethod("Main").Invoke(null, new object[] { new string[0] });
 	}
 }

@@ -454,7 +454,7 @@ public class LobbyJobTests : IDisposable
 	}
 
 	[Fact]
-	public void ARemoteMachineIsDownloadedOnItsCardFirstAndAFailedDownloadStaysInTheLobby()
+	public void ARemoteMachineIsDownloadedOnItsCardBeforeItOpensAndAFailedDownloadCanBeTriedAgain()
 	{
 		GameHost.BootToLobby();
 		BundleDescription classic = UserManager.Instance.User.LastBundleConfig.Bundles.First(b => b.Name == "ClassicSevens");

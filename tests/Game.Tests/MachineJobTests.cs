@@ -34,12 +34,46 @@ public class MachineJobTests
 		GameHost.Click("SpinButton");
 		EngineHost.RunFrames(5);
 		GameHost.Click("SpinButton");
-		Assert.True(EngineHost.RunUntil(() => root.MainMachineView.CanSpin(), 3000), "the spin did not end");
+		Assert.True(EngineHost.RunUntil(() => root.MainMachineView.CanSpin(), 3000), "the spin did not end: " + string.Join("\n", EngineHost.Errors));
 		return root.MainMachineView.LastSpinResult.Spin;
 	}
 
+	// The reels show what the engine's spin landed on.
+	static void AssertReelsShow(SimpleMachineRoot root, Spin spin)
+	{
+		for (int reel = 0; reel < root.MainMachineView.Reels.Count; reel++)
+		{
+			for (int row = 0; row < 3; row++)
+			{
+				Assert.Equal(spin.Result.MachineSymbols[reel][row].Name, root.MainMachineView.GetSymbol(reel, row).Name);
+			}
+		}
+	}
+
+	// The credits the levels reached since grantedBefore gave (exp from spins levels the player up).
+	static double LevelGrants(User user, int grantedBefore)
+	{
+		return GameConfig.Instance.Levels.Where(l => l.LevelNum > grantedBefore && l.LevelNum <= user.HighestGrantedLevel).Sum(l => l.CreditGrant);
+	}
+
+	// Frames at Unity's pace (1/30 s of wall clock each), for what the game times by the clock (DateTime).
+	static bool RunUntilInRealTime(Func<bool> condition, double seconds)
+	{
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		while (!condition())
+		{
+			if (clock.Elapsed.TotalSeconds > seconds)
+			{
+				return false;
+			}
+			EngineHost.Frame();
+			System.Threading.Thread.Sleep(33);
+		}
+		return true;
+	}
+
 	[Fact]
-	public void SpinChargesTheBetStopsOnTheResultPaysAndSaves()
+	public void SpinChargesStopsOnTheResultPaysHoldingAutospinsTooFewCreditsAskForMoreAndSaves()
 	{
 		SimpleMachineRoot root = EnterMachine("ClassicSevens");
 		User user = UserManager.Instance.User;
@@ -53,42 +87,34 @@ public class MachineJobTests
 		double won = spin.GetCreditsAwarded();
 		Assert.True(won > 0);
 		Assert.Equal(before - bet + won, user.Credits);
-		for (int reel = 0; reel < 3; reel++)
-		{
-			for (int row = 0; row < 3; row++)
-			{
-				Assert.Equal(spin.Result.MachineSymbols[reel][row].Name, root.MainMachineView.GetSymbol(reel, row).Name);
-			}
-		}
+		AssertReelsShow(root, spin);
 		Assert.True(root.MainMachineView.Paylines.Lines[0].activeSelf);
 		Assert.Equal(Util.CreditFormat(won), hud.WinDisplay.text);
 		Assert.Equal(Util.CreditFormat(user.Credits), hud.CreditDisplay.text);
 
-		double saved = user.Credits;
-		GameHost.BootToLobby(newDataDir: false);
-		Assert.Equal(saved, UserManager.Instance.User.Credits);
-	}
+		double credits = user.Credits;
+		user.Credits = user.BetAmount - 1;
+		GameHost.Click("SpinButton");
+		EngineHost.RunFrames(5);
+		Assert.Contains(root.UI.DialogManager.GetCurrentDialogs().Concat(root.UI.DialogManager.GetQueuedDialogs()), d => d is OutOfCreditsDialogV2);
+		Assert.Equal(user.BetAmount - 1, user.Credits);
+		root.UI.DialogManager.CloseAllDialogs();
+		user.Credits = credits;
 
-	[Fact]
-	public void TooFewCreditsOpenTheOutOfCreditsDialogAndHoldingSpinAutospins()
-	{
-		SimpleMachineRoot root = EnterMachine("ClassicSevens");
-		User user = UserManager.Instance.User;
-		root.UI.UISpin_Down();
+		tk2dUIItem spinButton = EngineHost.Find("SpinButton").GetComponent<tk2dUIItem>();
+		spinButton.SimulatePress();
 		Assert.True(EngineHost.RunUntil(() => user.GetResource("ClassicSevens_AutoSpinCountSession").Count >= 2, 30000), "no autospin");
-		root.UI.UISpin_Up();
+		spinButton.SimulateRelease();
 		GameHost.Click("SpinButton");
 		Assert.True(EngineHost.RunUntil(() => root.MainMachineView.CanSpin(), 3000));
 		double autospins = user.GetResource("ClassicSevens_AutoSpinCountSession").Count;
 		EngineHost.RunFrames(90);
 		Assert.Equal(autospins, user.GetResource("ClassicSevens_AutoSpinCountSession").Count);
-		Assert.Equal(1, user.GetResource("ClassicSevens_ManualSpinCountSession").Count);
+		Assert.Equal(2, user.GetResource("ClassicSevens_ManualSpinCountSession").Count);
 
-		user.Credits = user.BetAmount - 1;
-		GameHost.Click("SpinButton");
-		EngineHost.RunFrames(5);
-		Assert.Contains(root.UI.DialogManager.GetCurrentDialogs(), d => d is OutOfCreditsDialogV2);
-		Assert.Equal(user.BetAmount - 1, user.Credits);
+		double saved = user.Credits;
+		GameHost.BootToLobby(newDataDir: false);
+		Assert.Equal(saved, UserManager.Instance.User.Credits);
 	}
 
 	[Fact]
@@ -152,8 +178,7 @@ public class MachineJobTests
 		Assert.True(spins >= 8);
 		Assert.Equal(0, user.GetResource("TempleGatesFreeSpins").Count);
 		Assert.Same(root.Logic.PrimaryMachine, root.Logic.CurrentMachine);
-		double levelUps = GameConfig.Instance.Levels.Where(l => l.LevelNum > level && l.LevelNum <= user.HighestGrantedLevel).Sum(l => l.CreditGrant);
-		Assert.Equal(credits + paid + levelUps, user.Credits, 3);
+		Assert.Equal(credits + paid + LevelGrants(user, level), user.Credits, 3);
 		Assert.False(freeSpins.gameObject.activeSelf);
 		Assert.True(root.UI.CurrentSlotMachineUI.gameObject.activeInHierarchy);
 	}
@@ -275,7 +300,6 @@ public class MachineJobTests
 
 		GameHost.Click("SpinButton");
 		Assert.True(pickN.gameObject.activeSelf);
-		Spin spin = root.SecondaryMachines[3].View is SimplePickNMachineView ? null : null;
 		Assert.True(EngineHost.RunUntil(() => root.MainMachineView.gameObject.activeSelf && pickN.CanSpin(), 3000), "the pick-N bonus did not end");
 		PickNConfig config = (PickNConfig)root.SecondaryMachines[3].Config;
 		Assert.Equal(config.NumPicks, pickN.Items.Count(i => i.Selected.activeSelf));
@@ -285,27 +309,234 @@ public class MachineJobTests
 	}
 
 	[Fact]
-	public void Explore()
+	public void HourlySessionUpgradesStatsAndUnlockForEnergy()
+	{
+		HourlyBonusMachineRoot root = (HourlyBonusMachineRoot)EnterMachine("HourlyBonus");
+		User user = UserManager.Instance.User;
+		HourlyMachineSpecificUI hud = (HourlyMachineSpecificUI)root.UI.CurrentSlotMachineUI;
+		DialogManager dialogs = root.UI.DialogManager;
+		SlotConfig config = root.Logic.Config;
+		SlotRandom.Seed(2);
+		double tokens = user.GetResource("UpgradeTokens").Count;
+
+		GameHost.Click("SymbolUpgradeButton");
+		EngineHost.RunFrames(5);
+		GameHost.Click("Symbol1/SymbolContainer(Clone)/UpgradeButton");
+		Assert.Equal(1, user.GetResource("HourlyBonusCoin").Count);
+		Assert.Equal(tokens - config.SymbolUpgradeCosts[0], user.GetResource("UpgradeTokens").Count);
+		Assert.Equal((tokens - config.SymbolUpgradeCosts[0]).ToString(), hud.UpgradeResource.text);
+		Assert.Equal("symbol_coin_1", EngineHost.Find("Symbol1/SymbolContainer(Clone)/SymbolPic").GetComponent<tk2dSprite>().CurrentSprite.name);
+		Assert.All(root.MainMachineView.Reels.SelectMany(r => r.GetSymbolViews()).Where(s => s.SymbolName == "Coin"), s => Assert.Equal("symbol_coin_1", s.Sprite.CurrentSprite.name));
+		GameHost.Click("Symbol1/SymbolContainer(Clone)/InfoButton");
+		EngineHost.RunFrames(5);
+		Assert.Contains(dialogs.GetCurrentDialogs(), d => d is SymbolInfoDialog);
+		GameHost.Click("SymbolInfoDialog(Clone)/CloseButton");
+		EngineHost.RunFrames(5);
+		Assert.Contains(dialogs.GetCurrentDialogs(), d => d is SymbolUpgradeDialog);
+		dialogs.CloseAllDialogs();
+		EngineHost.RunFrames(30);
+
+		double credits = user.Credits;
+		GameHost.Click("SpinButton");
+		EngineHost.RunFrames(120);
+		TimeSpan left = hud.SessionTimer.GetTimeRemaining();
+		Assert.InRange(left.TotalSeconds, 25, 30);
+		Spin spin = SpinAndWait(root);
+		Assert.Equal(0, spin.Result.SpinCost.Count);
+		// the rest of the 30 seconds pass (the session timer counts the wall clock)
+		hud.SessionTimer.SetEnd(DateTime.UtcNow);
+		Assert.True(RunUntilInRealTime(() => dialogs.GetCurrentDialogs().Any(d => d is SpinStatsDialog), 5), "no spin stats after the session");
+		Assert.True(user.Credits >= credits);
+
+		GameHost.Click("CollectButton");
+		EngineHost.RunFrames(60);
+		Assert.False(hud.SpinButton.gameObject.activeSelf);
+		double energy = user.GetResource("Energy").Count;
+		GameHost.Click("UnlockBonusSessionButton");
+		EngineHost.RunFrames(5);
+		double cost = double.Parse(((SpendEnergyDialog)dialogs.GetCurrentDialogs().Single()).ButtonText.text);
+		GameHost.Click("SpendEnergyDialog(Clone)/BuyButton");
+		EngineHost.RunFrames(5);
+		Assert.Equal(energy - cost, user.GetResource("Energy").Count);
+		Assert.Equal(1, user.GetResource("HourlyBonusSession").Count);
+		Assert.True(hud.SpinButton.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void MachineFeaturesPlayOnTheReels()
+	{
+		SimpleMachineRoot root = EnterMachine("ClassicSevens");
+		User user = UserManager.Instance.User;
+
+		SlotRandom.Seed(4);
+		Spin spin = SpinAndWait(root);
+		Assert.Single(user.BuffManager.GetLockedReels("ClassicSevens", null));
+		Assert.NotNull(UnityEngine.Object.FindObjectOfType<RespinCounterDialog>());
+		Spin respin = SpinAndWait(root);
+		Assert.Equal(0, respin.Result.SpinCost.Count);
+		Assert.Equal("Seven", root.MainMachineView.GetSymbol(0, 1).Name);
+		Assert.Null(UnityEngine.Object.FindObjectOfType<RespinCounterDialog>());
+
+		SlotRandom.Seed(184);
+		spin = SpinAndWait(root);
+		Assert.NotNull(spin.Result.MysteryReveal);
+		Assert.Contains(root.MainMachineView.Reels[0].ReelSymbols, s => s.Symbol.Name == "Mystery");
+		AssertReelsShow(root, spin);
+		Assert.Equal(spin.Result.MysteryReveal.ActualResults.Select(s => s.Name), Enumerable.Range(0, 3).Select(reel => root.MainMachineView.GetSymbol(reel, 1).Name));
+
+		SlotRandom.Seed(372);
+		double credits = user.Credits;
+		spin = SpinAndWait(root);
+		Assert.Equal(1, spin.Result.ReplayCount);
+		Assert.Equal(credits - spin.BetAmount + spin.GetCreditsAwarded(), user.Credits);
+		AssertReelsShow(root, spin);
+
+		root = EnterMachine("TempleGates");
+		Assert.Equal(root.Logic.PrimaryMachine.GetFeature<BreakingChainsSlotFeature>().ChainState.Grid.SelectMany(r => r).Count(c => c > 0),
+			root.MainMachineView.GetComponentsInChildren<Transform>().Count(t => t.name.StartsWith("Chain")));
+		SlotRandom.Seed(1);
+		spin = SpinAndWait(root);
+		WildBurstDisplayMechanic burst = spin.Result.DisplayMechanics.OfType<WildBurstDisplayMechanic>().Single();
+		Assert.All(burst.WildPositions, p => Assert.Equal("Wild", root.MainMachineView.GetSymbol((int)p.x, (int)p.y).Name));
+		AssertReelsShow(root, spin);
+		SlotRandom.Seed(3);
+		spin = SpinAndWait(root);
+		Assert.Single(spin.Result.DisplayMechanics.OfType<SuperStackDisplayMechanic>());
+		AssertReelsShow(root, spin);
+		SlotRandom.Seed(36);
+		spin = SpinAndWait(root);
+		Assert.Contains(spin.Result.PositionShifts, shift => shift != 0);
+		AssertReelsShow(root, spin);
+		SlotRandom.Seed(8);
+		spin = SpinAndWait(root);
+		Assert.NotEmpty(root.MainMachineView.FlushVFXInstances);
+		AssertReelsShow(root, spin);
+	}
+
+	[Fact]
+	public void ATeaseChosenByTheHypeManagerPlaysAndCompletes()
+	{
+		SimpleMachineRoot root = EnterMachine("TempleGates");
+		root.Logic.Config.Hype.Win[HypeType.SuperSpin] = 1;
+		SlotRandom.Seed(4);
+		GameHost.Click("SpinButton");
+		Assert.True(EngineHost.RunUntil(() => EngineHost.Find("VFX_TempleGates_superspin_onstart(Clone)") != null, 300), "no super spin");
+		Assert.True(EngineHost.RunUntil(() => root.MainMachineView.CanSpin(), 3000), "the super spin did not end");
+		Assert.Null(EngineHost.Find("VFX_TempleGates_superspin_onstart(Clone)"));
+		Spin spin = root.MainMachineView.LastSpinResult.Spin;
+		Assert.NotEmpty(spin.Result.Winnings);
+		AssertReelsShow(root, spin);
+	}
+
+	[Fact]
+	public void ProgressiveBetChoiceJackpotMeterWinDrainAndReset()
 	{
 		GameHost.BootToLobby();
 		User user = UserManager.Instance.User;
-		user.Credits = 1e9;
-		var cfg = new SlotConfig(new System.IO.MemoryStream(Resources.Load<TextAsset>("TempleGates_config").bytes));
-		cfg.SymbolVariants.SetVariant(0); cfg.LayoutVariants.SetVariant(0); cfg.AnticipationVariant.SetVariant(0); cfg.MechanicWeightVariants.SetVariant(0); cfg.SuperSymbolVariants.SetVariant(0); cfg.PayoutVariants.SetVariant(0); if (cfg.HypeVariant != null) cfg.HypeVariant.SetVariant(0);
-		var m = cfg.CreateMachine(new CrossFeatureStateContainer());
-		int found = 0;
-		for (int seed = 1; seed <= 200000 && found < 3; seed++)
-		{
-			SlotRandom.Seed(seed);
-			var spin = m.Spin(500, user, new SpinOptions());
-			string w = string.Join(",", spin.Result.Winnings.Select(x => x.Payout.Key));
-			string mech = string.Join(",", spin.Result.DisplayMechanics.Select(x => x.GetType().Name).Where(n => n != "ChainsDisplayMechanic"));
-			bool shift = spin.Result.PositionShifts.Any(x => x != 0);
-			bool flush = spin.Result.FlushVFXResults != null && spin.Result.FlushVFXResults.Count > 0;
-			string hype = spin.Result.HypeHint == null ? "" : "hype";
-			if (w.Contains("PickN")) found++;
-			if (w.Contains("PickN"))
-				Console.WriteLine("seed " + seed + " " + w + " mech " + mech + " shift " + shift + " flush " + flush + " " + hype);
-		}
+		user.Credits = 10000;
+		LoadTarget target = new GameObject("LoadTarget").AddComponent<LoadTarget>();
+		target.MachineName = "TempleGates";
+		target.LoadType = "Local";
+		Util.LoadSlotLevel("TempleGates");
+		Assert.True(EngineHost.RunUntil(() => EngineHost.Find("QualifyingBtn") != null, 300), "no progressive bet choice");
+		SimpleMachineRoot root = UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>();
+		BaseMachineSpecificUI hud = root.UI.CurrentSlotMachineUI;
+		var progressive = (ProgressiveJackpotConfig)GameConfig.Instance.GetProgressiveConfigForMachine("TempleGates");
+		var tier = progressive.Jackpots.Single(j => j.Name == "MiniJackpot");
+		double minBet = progressive.MinBet;
+		GameHost.Click("QualifyingBtn");
+		Assert.Equal(minBet, user.BetAmount);
+		Assert.True(hud.GreenProgressiveToaster.activeSelf);
+		root.UI.DialogManager.CloseAllDialogs();
+
+		double grand = double.Parse(hud.GrandJackpot.text);
+		Assert.True(RunUntilInRealTime(() => double.Parse(hud.GrandJackpot.text) > grand, 5), "the jackpot meter does not grow");
+
+		double credits = user.Credits;
+		int granted = user.HighestGrantedLevel;
+		SlotRandom.Seed(909);
+		GameHost.Click("SpinButton");
+		EngineHost.RunFrames(5);
+		GameHost.Click("SpinButton");
+		Assert.True(EngineHost.RunUntil(() => EngineHost.Find("CollectButton") != null, 3000), "no jackpot to collect");
+		Spin spin = root.MainMachineView.LastSpinResult.Spin;
+		WinningProgressiveJackpot jackpot = spin.Result.Winnings.OfType<WinningProgressiveJackpot>().Single();
+		Assert.Equal("MiniJackpot", jackpot.JackPotTier);
+		Assert.True(jackpot.Payout.Amount >= tier.StartValue);
+		GameHost.Click("CollectButton");
+		EngineHost.RunFrames(60);
+		Assert.True(double.Parse(hud.GrandJackpot.text) < user.GetJackpot("TempleGates", "GrandJackpot"));
+		Assert.True(EngineHost.RunUntil(() => root.MainMachineView.CanSpin(), 3000), "the jackpot win did not end");
+		Assert.Equal(credits - minBet + spin.GetCreditsAwarded() + LevelGrants(user, granted), user.Credits);
+		Assert.True(user.GetJackpot("TempleGates", "MiniJackpot") < tier.StartValue + tier.PerSecond * 5);
+	}
+
+	// Rules and branches the jobs rest on.
+
+	[Fact]
+	public void BetAndLobbyWaitForTheReelsAndALevelShowingTheBetReminderEndsTheSpin()
+	{
+		SimpleMachineRoot root = EnterMachine("ClassicSevens");
+		User user = UserManager.Instance.User;
+		Level second = GameConfig.Instance.Levels.First(l => l.LevelNum == 2);
+		Assert.Equal("Bet", second.DialogType);
+		user.Exp = second.RequiredExp - 1;
+		double bet = user.BetAmount;
+
+		SlotRandom.Seed(1);
+		GameHost.Click("SpinButton");
+		GameHost.Click("BetSubtractButton");
+		GameHost.Click("BetAddButton");
+		GameHost.Click("LobbyButton");
+		EngineHost.RunFrames(5);
+		Assert.Equal(bet, user.BetAmount);
+		Assert.Equal("SlotLoader", EngineHost.SceneName);
+		GameHost.Click("SpinButton");
+		Assert.True(EngineHost.RunUntil(() => root.MainMachineView.CanSpin(), 3000), "the level-up spin did not end");
+		Assert.Equal(2, user.Level.LevelNum);
+	}
+
+	[Fact]
+	public void FreeSpinsPlayOnWithNoCreditsLeftAndOnlyThenTheMachineAsksForCredits()
+	{
+		SimpleMachineRoot root = EnterMachine("TempleGates");
+		User user = UserManager.Instance.User;
+		SlotRandom.Seed(5);
+		SpinAndWait(root);
+		user.Credits = 0;
+		Assert.True(EngineHost.RunUntil(() => root.Logic.IsInFreeSpin(), 3000), "no free spins");
+		Assert.True(EngineHost.RunUntil(() => !root.Logic.IsInFreeSpin() && root.MainMachineView.gameObject.activeSelf
+			&& root.MainMachineView.CanSpin() && root.SecondaryMachines[0].View.CanSpin(), 100000), "the free spins did not end");
+		Assert.Equal(0, user.GetResource("TempleGatesFreeSpins").Count);
+		Assert.DoesNotContain(root.UI.DialogManager.GetCurrentDialogs().Concat(root.UI.DialogManager.GetQueuedDialogs()), d => d is OutOfCreditsDialogV2);
+
+		EngineHost.RunFrames(30);
+		user.Credits = 0;
+		GameHost.Click("SpinButton");
+		EngineHost.RunFrames(5);
+		Assert.Contains(root.UI.DialogManager.GetCurrentDialogs().Concat(root.UI.DialogManager.GetQueuedDialogs()), d => d is OutOfCreditsDialogV2);
+	}
+
+	[Fact]
+	public void ASpinPaysOneProgressiveJackpotTheHighestWonAndOnlyAtTheQualifyingBet()
+	{
+		GameConfig.Instance.LoadConfig(new System.IO.MemoryStream(Resources.Load<TextAsset>("Game").bytes));
+		User user = new User();
+		user.EnsureSetup("jackpot-test");
+		user.SetupNewUser(true);
+		user.Credits = 1e7;
+		ISlotMachine machine = new SlotConfig(new System.IO.MemoryStream(Resources.Load<TextAsset>("TempleGates_config").bytes)).CreateMachine(null);
+		double minBet = GameConfig.Instance.GetProgressiveConfigForMachine("TempleGates").MinBet;
+
+		SlotRandom.Seed(1589);
+		Spin qualified = machine.Spin(minBet, user, new SpinOptions());
+		WinningProgressiveJackpot jackpot = Assert.Single(qualified.Result.Winnings.OfType<WinningProgressiveJackpot>());
+		Assert.Equal("MajorJackpot", jackpot.JackPotTier);
+		Assert.Equal(user.GetJackpot("TempleGates", "MajorJackpot"), jackpot.Award.Count, 0);
+
+		SlotRandom.Seed(1589);
+		Spin small = machine.Spin(minBet / 2, user, new SpinOptions());
+		Assert.Equal(qualified.Result.FinalPositions, small.Result.FinalPositions);
+		Assert.Empty(small.Result.Winnings.OfType<WinningProgressiveJackpot>());
 	}
 }

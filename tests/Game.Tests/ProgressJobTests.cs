@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Engine;
 using MissionApi;
@@ -9,29 +10,22 @@ using Xunit;
 // Jobs E1-E5: missions and stages, challenges, ghost tournaments, live tournaments, weekly leaders.
 public class ProgressJobTests
 {
-	readonly Xunit.Abstractions.ITestOutputHelper m_Out;
-
-	public ProgressJobTests(Xunit.Abstractions.ITestOutputHelper output)
+	// Boots to the lobby and closes the dialogs it opens for a new player (sale, special deal).
+	static void BootToLobby()
 	{
-		m_Out = output;
-	}
-
-	internal static void BootToLobby()
-	{
-		ProgressPrefabs.Register();
 		GameHost.BootToLobby();
 		UI.DialogManager.CloseAllDialogs();
 		EngineHost.RunFrames(5);
 	}
 
-	internal static UILogic UI
+	static UILogic UI
 	{
 		get { return UnityEngine.Object.FindObjectOfType<UILogic>(); }
 	}
 
 	// One spin from the HUD's spin button (the second press stops the reels), until the machine can spin again
-	// or has left for the lobby.
-	internal static void Spin()
+	// or has left for the lobby; a Hi-Lo bonus the spin starts is played out with "Hi".
+	static void Spin()
 	{
 		SimpleMachineRoot root = UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>();
 		GameHost.Click("SpinButton");
@@ -39,6 +33,12 @@ public class ProgressJobTests
 		if (EngineHost.Find("SpinButton") != null)
 		{
 			GameHost.Click("SpinButton");
+		}
+		EngineHost.RunUntil(() => EngineHost.SceneName != "SlotLoader" || root.MainMachineView.CanSpin() || EngineHost.Find("HiButton") != null, 3000);
+		for (int i = 0; i < 10 && EngineHost.Find("HiButton") != null; i++)
+		{
+			GameHost.Click("HiButton");
+			EngineHost.RunFrames(90);
 		}
 		EngineHost.RunUntil(() => EngineHost.SceneName != "SlotLoader" || root.MainMachineView.CanSpin(), 3000);
 	}
@@ -71,7 +71,7 @@ public class ProgressJobTests
 		Assert.IsType<SpinMission>(mission);
 		Assert.Equal("Spin 20 Times!", UI.CurrentSlotMachineUI.GetComponent<MissionMachineSpecificUI>().MissionDescription.text);
 
-		var gains = new System.Collections.Generic.List<double>();
+		var gains = new List<double>();
 		user.OnCreditsChanged += (before, after) => gains.Add(after - before);
 		int spins = 0;
 		while (!user.Missions[mission.Key].Completed && spins < 25)
@@ -112,28 +112,26 @@ public class ProgressJobTests
 		Assert.Equal("Spin 50 times", intro.ChallengeText.text);
 		Assert.Equal("0 / 50", intro.BarValueText.text);
 		Assert.Equal("25,000 Credits!", intro.PrizeText.text);
-		GameHost.Click("OkButton");
+		GameHost.Click("TimedChallengeDialog(Clone)/OkButton");
 		EngineHost.RunFrames(5);
 		Assert.Empty(UI.DialogManager.GetCurrentDialogs());
 
-		GameHost.Click("ClassicSevensLobbyCard(Clone)");
-		Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>() != null, 600));
-		EngineHost.RunFrames(30);
+		EnterFromLobbyCard("ClassicSevens");
 		Challenge challenge = ChallengeManager.Instance.ActiveChallenge;
-		for (int i = 0; i < 49; i++)
+		SlotRandom.Seed(2);
+		for (int spins = 0; !ChallengeManager.Instance.IsCompleted(challenge) && spins < 60; spins++)
 		{
+			Assert.Null(Dialog<TimedChallengeDialog>());
 			Spin();
 		}
-		Assert.Equal(49, ChallengeManager.Instance.GetProgress(user, challenge));
-		Assert.Null(Dialog<TimedChallengeDialog>());
+		Assert.Equal(50, ChallengeManager.Instance.GetProgress(user, challenge));
 
 		// The 50th spin completes it: ChallengeOnSpinResultOperation shows it completed, Collect pays the reward once.
-		Spin();
 		EngineHost.RunFrames(5);
 		TimedChallengeDialog done = Dialog<TimedChallengeDialog>();
 		Assert.Equal("Collect", done.OKButtonText.text);
 		double credits = user.Credits;
-		GameHost.Click("OkButton");
+		GameHost.Click("TimedChallengeDialog(Clone)/OkButton");
 		EngineHost.RunFrames(5);
 		Assert.Equal(credits + 25000, user.Credits);
 		Assert.True(user.Challenges[challenge.Key].Redeemed);
@@ -141,39 +139,13 @@ public class ProgressJobTests
 		Assert.NotSame(challenge, ChallengeManager.Instance.ActiveChallenge);
 	}
 
-	// The in-process live tournament service keeps its rounds, players and weeks for the whole test process:
-	// each test starts it empty. Its clock runs with the frames; AdvanceServiceClock moves it on (a week).
-	internal static void ResetTournamentService()
-	{
-		Type server = typeof(TournamentServer);
-		const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
-		foreach (string name in new[] { "s_Rounds", "s_Clients", "s_Players", "s_Weeks", "s_Claimed" })
-		{
-			object collection = server.GetField(name, flags).GetValue(null);
-			collection.GetType().GetMethod("Clear").Invoke(collection, null);
-		}
-		server.GetField("s_Elapsed", flags).SetValue(null, 0.0);
-		TournamentServer.WeeklyJackpotPrize = 0;
-		TournamentServer.WeeklyPositionPayouts = new long[0];
-		TournamentServer.WeeklyRangePayouts = new RangePayout[0];
-	}
-
-	internal static void AdvanceServiceClock(double seconds)
-	{
-		System.Reflection.FieldInfo elapsed = typeof(TournamentServer).GetField("s_Elapsed", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-		elapsed.SetValue(null, (double)elapsed.GetValue(null) + seconds);
-	}
-
 	// The start with the live tournament setting (TournamentService: RT_TOURNAMENTS) given.
-	internal static void BootToLobbyWithLiveTournaments()
+	static void BootToLobbyWithLiveTournaments()
 	{
-		ProgressPrefabs.Register();
 		GameHost.Start();
-		ResetTournamentService();
+		TournamentServer.Reset();
 		RTTournamentManager.Instance.IPAddress = "127.0.0.1";
 		Assert.True(EngineHost.RunUntil(() => EngineHost.SceneName == "LobbyLoader", 1800));
-		PersistedLogicManager.Instance.profilePicYou = PersistedLogicManager.Instance.profilePicYou ?? new Texture2D(2, 2);
-		PersistedLogicManager.Instance.profilePicLoading = PersistedLogicManager.Instance.profilePicLoading ?? new Texture2D(2, 2);
 		EngineHost.RunFrames(30);
 		UI.DialogManager.CloseAllDialogs();
 		EngineHost.RunFrames(5);
@@ -193,7 +165,7 @@ public class ProgressJobTests
 		TournamentServer.ReportScore("p2", "Bob", null, 2, 500, 20000);
 		RTTournamentManager.Instance.TryPostResults(100, 30000);
 		RTTournamentManager.Instance.TryPostResults(100, 25000);
-		AdvanceServiceClock(7 * 24 * 3600);
+		TournamentServer.AdvanceClock(7 * 24 * 3600);
 		EngineHost.RunFrames(5);
 
 		double credits = user.Credits;
@@ -202,19 +174,21 @@ public class ProgressJobTests
 		LeadersJackpotDialog jackpot = Dialog<LeadersJackpotDialog>();
 		Assert.Equal("1,000,000", jackpot.Prize.text);
 		Assert.Equal("55,000", jackpot.Rank1.PointsValue.text);
-		GameHost.Click("OKButton");
+		GameHost.Click("LeadersJackpotDialog(Clone)/OKButton");
 		EngineHost.RunFrames(10);
 		Assert.Equal(credits + 1000000, user.Credits);
 
 		LeadersSummaryDialog summary = Dialog<LeadersSummaryDialog>();
 		Assert.Equal(new[] { "You", "Ann", "Bob" }, summary.TopRanks.Select(r => r.Name.text));
+		Assert.Equal(new[] { "1", "2", "3" }, summary.TopRanks.Select(r => r.RankValue.text));
 		Assert.Equal("500,000", summary.Prize.text);
-		GameHost.Click("OKButton");
+		GameHost.Click("LeadersSummaryDialog(Clone)/OKButton");
 		EngineHost.RunFrames(10);
 		Assert.Equal(credits + 1500000, user.Credits);
 		Assert.NotNull(Dialog<WeeklyLeadersDialog>());
-		GameHost.Click("CloseButton");
+		GameHost.Click("LeadersDialog(Clone)/CloseButton");
 		EngineHost.RunFrames(10);
+		Assert.Empty(UI.DialogManager.GetCurrentDialogs());
 
 		// Asked again: nothing left to claim, straight to the standings.
 		GameHost.Click("WeeklyLeaders/WeeklyLeadersButton");
@@ -268,14 +242,15 @@ public class ProgressJobTests
 		Assert.Equal("2nd", window.RankValue.text);
 		Assert.Equal("30,000", window.WinnersPanel.PlayerWinText.text);
 		Assert.Equal(new[] { "Ann", "You", "Bob" }, window.WinnersPanel.Cards.Select(c => c.PlayerName.text));
+		Assert.Equal(new[] { "#1", "#2", "#3" }, window.WinnersPanel.Cards.Select(c => c.RankValue.text));
 	}
 
 	// A run another player's game uploaded for a ghost tournament: one recorded point reaching its score.
 	static void UploadRun(string gameUserId, string name, int score, int spend)
 	{
-		Parse.ParseCloud.CallFunctionAsync<System.Collections.Generic.IDictionary<string, object>>("uploadScore", new System.Collections.Generic.Dictionary<string, object>
+		Parse.ParseCloud.CallFunctionAsync<IDictionary<string, object>>("uploadScore", new Dictionary<string, object>
 		{
-			{ "player", new System.Collections.Generic.Dictionary<string, object> { { "screenName", name }, { "networkId_Facebook", "" }, { "gameUserId", gameUserId } } },
+			{ "player", new Dictionary<string, object> { { "screenName", name }, { "networkId_Facebook", "" }, { "gameUserId", gameUserId } } },
 			{ "machineName", "Global500" }, { "level", 1 }, { "finalScore", score }, { "finalSpend", spend }, { "finalSpins", 10 },
 			{ "runData", "[{\"time\":0,\"start\":0,\"end\":" + score + "}]" }, { "vipPoints", 0 },
 		}).Wait();
@@ -301,12 +276,8 @@ public class ProgressJobTests
 		{
 			UploadRun(rivals[i] + Guid.NewGuid(), rivals[i], i < 4 ? i + 1 : 10000000, 10000);
 		}
-		ProgressPrefabs.Register();
 		GameHost.BootToLobby();
 		UI.DialogManager.CloseAllDialogs();
-		PersistedLogicManager.Instance.profilePicYou = PersistedLogicManager.Instance.profilePicYou ?? new Texture2D(2, 2);
-		PersistedLogicManager.Instance.profilePicLoading = PersistedLogicManager.Instance.profilePicLoading ?? new Texture2D(2, 2);
-		if (UI.ModalBG.GetComponent<tk2dUIItem>() == null) UI.ModalBG.AddComponent<tk2dUIItem>();
 		User user = UserManager.Instance.User;
 		Assert.True(PersistedLogicManager.Instance.TournamentManger.Ready);
 		Assert.Contains(Parse.ParseServer.Find("TournamentPlayer"), p => (string)p["gameUserId"] == user.UserID);
@@ -360,9 +331,9 @@ public class ProgressJobTests
 
 	// ---- The rules these jobs rest on ----
 
-	static System.Collections.Generic.List<object> Json(string json)
+	static List<object> Json(string json)
 	{
-		return (System.Collections.Generic.List<object>)MiniJSON.Json.Deserialize(json.Replace('\'', '"'));
+		return (List<object>)MiniJSON.Json.Deserialize(json.Replace('\'', '"'));
 	}
 
 	// A fresh engine and player (level 1) with the game's config, no scene.
@@ -517,7 +488,7 @@ public class ProgressJobTests
 		Challenge machineThreshold = ParseChallenge("{'Key':'Big2','Type':'BigWin'," + common + "}");
 		foreach (Challenge ch in new[] { ownThreshold, machineThreshold })
 		{
-			challenges.SetChallenges(new System.Collections.Generic.List<Challenge> { ch }, true);
+			challenges.SetChallenges(new List<Challenge> { ch }, true);
 			challenges.OnBet(100);
 			challenges.OnSpinResult(win(499), temple);
 			challenges.OnSpinResult(win(500), temple);
@@ -528,14 +499,14 @@ public class ProgressJobTests
 
 		// Streaks count each spin once the streak is long enough; a losing streak starts again after it counts.
 		Challenge winStreak = ParseChallenge("{'Key':'Hot','Type':'WinStreak','StreakLength':2," + common + "}");
-		challenges.SetChallenges(new System.Collections.Generic.List<Challenge> { winStreak }, true);
+		challenges.SetChallenges(new List<Challenge> { winStreak }, true);
 		foreach (double credits in new[] { 0.0, 10, 10, 10, 0, 10 })
 		{
 			challenges.OnSpinResult(win(credits), temple);
 		}
 		Assert.Equal(2, progress(winStreak));
 		Challenge loseStreak = ParseChallenge("{'Key':'Cold','Type':'LoseStreak','StreakLength':2," + common + "}");
-		challenges.SetChallenges(new System.Collections.Generic.List<Challenge> { loseStreak }, true);
+		challenges.SetChallenges(new List<Challenge> { loseStreak }, true);
 		foreach (double credits in new[] { 0.0, 0, 0, 0, 0 })
 		{
 			challenges.OnSpinResult(win(credits), temple);
@@ -544,8 +515,8 @@ public class ProgressJobTests
 
 		// Winnings add the credits won; the challenge completes at its goal and waits to be redeemed.
 		Challenge winnings = ParseChallenge("{'Key':'Rich','Type':'Winnings','Title':'{0}','Target':'All','ChallengeName':'R','Goals':[1000],'Rewards':[{'Name':'Credits','Count':7}]}");
-		challenges.SetChallenges(new System.Collections.Generic.List<Challenge> { winnings }, true);
-		var completed = new System.Collections.Generic.List<Challenge>();
+		challenges.SetChallenges(new List<Challenge> { winnings }, true);
+		var completed = new List<Challenge>();
 		challenges.OnChallengeCompleted += completed.Add;
 		challenges.OnSpinResult(win(600.4), temple);
 		challenges.OnSpinResult(win(450), temple);
@@ -615,7 +586,7 @@ public class ProgressJobTests
 
 		// "See more" collects the reward and shows the badge book; closing it brings the challenge back.
 		double credits = user.Credits;
-		GameHost.Click("SeeMoreButton");
+		GameHost.Click("TimedChallengeDialogV2(Clone)/SeeMoreButton");
 		EngineHost.RunFrames(5);
 		BadgeUIDialog badges = Dialog<BadgeUIDialog>();
 		Assert.Equal(credits + 25000, user.Credits);
@@ -625,9 +596,136 @@ public class ProgressJobTests
 		GameHost.Click("BadgeUIDialog(Clone)/CloseButton");
 		EngineHost.RunFrames(5);
 		Assert.NotNull(Dialog<TimedChallengeDialogV2>());
-		GameHost.Click("OkButton");
+		GameHost.Click("TimedChallengeDialogV2(Clone)/OkButton");
 		EngineHost.RunFrames(5);
 		Assert.Equal(credits + 25000, user.Credits);
 		Assert.Equal(1, user.Stats.ChallengesCompleted);
+	}
+
+	[Fact]
+	public void GhostTournamentPlayerIsCreatedOnceAndOnlyFacebookRunsAreUploaded()
+	{
+		BootToLobby();
+		User user = UserManager.Instance.User;
+		TournamentManger manager = PersistedLogicManager.Instance.TournamentManger;
+		Func<int> players = () => Parse.ParseServer.Find("TournamentPlayer").Count(p => (string)p["gameUserId"] == user.UserID);
+		string name = user.TournamentCollection.UserPlayer.Name;
+		Assert.Equal(1, players());
+		user.TournamentCollection.UserPlayer = null;
+		manager.GetPlayer();
+		EngineHost.RunFrames(5);
+		Assert.Equal(name, user.TournamentCollection.UserPlayer.Name);
+		Assert.Equal(1, players());
+
+		// The bet picks the tournament; a run that scored is counted and the next one asked for after the delay.
+		Assert.Equal(new[] { "Global500", "Global5000", "Global100000" }, new[] { 500.0, 5000, 5001 }.Select(bet =>
+		{
+			user.BetAmount = bet;
+			return TournamentManger.GenerateTournamentName();
+		}));
+		user.BetAmount = 100;
+		manager.RequestTournament("ClassicSevens");
+		EngineHost.RunFrames(5);
+		user.RecordSpin("Global500", 100, 250, false);
+		int runs = Parse.ParseServer.Find("TournamentRun").Count;
+		manager.CompleteTournament("Global500", 30);
+		EngineHost.RunFrames(5);
+		Assert.Equal(1, user.TournamentCollection.TournamentsPlayed);
+		Assert.Equal(runs, Parse.ParseServer.Find("TournamentRun").Count);
+		Assert.InRange((user.GetTournamentForMachine("Global500").StartTime - DateTime.UtcNow).TotalSeconds, 25, 30);
+	}
+
+	[Fact]
+	public void LiveTournamentScoresOnlyBetsInItsRangeAndIgnoresAnOverlargePrize()
+	{
+		BootToLobbyWithLiveTournaments();
+		User user = UserManager.Instance.User;
+		TournamentServer.AddTournament("Whale", 100, 1000, 20, 5, 0, 2000000000, new[] { 1f });
+		EngineHost.RunFrames(2);
+		YoloTournamentWindow window = UnityEngine.Object.Instantiate(UI.YoloTournamentWindowPrefab);
+		window.gameObject.SetActive(true);
+		EngineHost.RunFrames(5);
+		RTTournamentManager.Instance.TryPostResults(5000, 900);
+		RTTournamentManager.Instance.TryPostResults(200, 300);
+		EngineHost.RunFrames(5);
+		Assert.Equal("300", window.PlayerContainer1.PointsValue.text);
+		Assert.Equal("1", window.PlayerAmount.text);
+
+		var events = new List<string>();
+		StatsManager.Instance.LogEventHook = (name, parameters) => events.Add(name);
+		double credits = user.Credits;
+		Assert.True(EngineHost.RunUntil(() => window.WinnersPanel.gameObject.activeSelf, 30 * 30));
+		Assert.Equal("1st", window.RankValue.text);
+		Assert.Equal(credits, user.Credits);
+		Assert.Contains("Tournament_rt_grant_ignored", events);
+	}
+
+	[Fact]
+	public void AnUnrankedPlayerSeesLastWeeksSummaryOnceAndAnOverlargeJackpotIsNotPaid()
+	{
+		BootToLobbyWithLiveTournaments();
+		User user = UserManager.Instance.User;
+		TournamentServer.WeeklyPositionPayouts = new long[] { 500000, 250000, 100000 };
+		TournamentServer.ReportScore("p1", "Ann", null, 1, 500, 40000);
+		TournamentServer.AdvanceClock(7 * 24 * 3600);
+		EngineHost.RunFrames(2);
+
+		GameHost.Click("WeeklyLeaders/WeeklyLeadersButton");
+		EngineHost.RunFrames(10);
+		LeadersSummaryDialog summary = Dialog<LeadersSummaryDialog>();
+		Assert.Equal("Unranked", summary.PlayerRank.text);
+		Assert.Equal("OK", summary.OKButton.GetComponent<GenericButton>().Content.GetComponent<tk2dTextMesh>().text);
+		GameHost.Click("LeadersSummaryDialog(Clone)/OKButton");
+		EngineHost.RunFrames(10);
+		Assert.NotNull(Dialog<WeeklyLeadersDialog>());
+		GameHost.Click("LeadersDialog(Clone)/CloseButton");
+		EngineHost.RunFrames(10);
+		GameHost.Click("WeeklyLeaders/WeeklyLeadersButton");
+		EngineHost.RunFrames(10);
+		Assert.NotNull(Dialog<WeeklyLeadersDialog>());
+		GameHost.Click("LeadersDialog(Clone)/CloseButton");
+		EngineHost.RunFrames(10);
+
+		// Next week the player was first, but a jackpot over 100,000,000 is never credited.
+		TournamentServer.WeeklyJackpotPrize = 200000000;
+		RTTournamentManager.Instance.TryPostResults(100, 90000);
+		TournamentServer.AdvanceClock(7 * 24 * 3600);
+		EngineHost.RunFrames(2);
+		double credits = user.Credits;
+		GameHost.Click("WeeklyLeaders/WeeklyLeadersButton");
+		EngineHost.RunFrames(10);
+		Assert.NotNull(Dialog<LeadersJackpotDialog>());
+		GameHost.Click("LeadersJackpotDialog(Clone)/OKButton");
+		EngineHost.RunFrames(10);
+		Assert.Equal(credits, user.Credits);
+		GameHost.Click("LeadersSummaryDialog(Clone)/OKButton");
+		EngineHost.RunFrames(10);
+		Assert.Equal(credits + 500000, user.Credits);
+	}
+
+	[Fact]
+	public void FreePlayOffersTheUnlockStagesMachinesOnceTheirStageIsReached()
+	{
+		BootToLobby();
+		GameHost.Click("LobbyMissionLogic/FreePlayButton");
+		EngineHost.RunFrames(5);
+		MissionSelectWidget widget = Dialog<MissionFreePlayDialog>().GetComponentsInChildren<MissionSelectWidget>().Single();
+		Assert.Equal("TempleGates_Framed", widget.MachineImage.CurrentSprite.name);
+		Assert.True(widget.LockIcon.gameObject.activeSelf);
+		GameHost.Click("MissionFreePlayDialog(Clone)/Widgets/MissionSelectWidget(Clone)/SelectButton");
+		EngineHost.RunFrames(30);
+		Assert.Equal("LobbyLoader", EngineHost.SceneName);
+		GameHost.Click("MissionFreePlayDialog(Clone)/CloseButton");
+		EngineHost.RunFrames(5);
+
+		StageManager.Instance.SkipToStage(3, false);
+		GameHost.Click("LobbyMissionLogic/FreePlayButton");
+		EngineHost.RunFrames(5);
+		Assert.False(Dialog<MissionFreePlayDialog>().GetComponentInChildren<MissionSelectWidget>().LockIcon.gameObject.activeSelf);
+		GameHost.Click("MissionFreePlayDialog(Clone)/Widgets/MissionSelectWidget(Clone)/SelectButton");
+		SimpleMachineRoot root = null;
+		Assert.True(EngineHost.RunUntil(() => (root = UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>()) != null, 600));
+		Assert.Equal("TempleGates", root.MachineName);
+		Assert.Null(MissionManager.Instance.ActiveMission);
 	}
 }

@@ -57,7 +57,7 @@ public class YoloTournamentWinners : MonoBehaviour
                     player.Name = "You";
                 }
 
-                card.SetInfo(player, i + 1, (int)c.Score, isPlayer);
+                card.SetInfo(player, i, (int)c.Score, isPlayer);
             }
             else
             {

@@ -158,7 +158,7 @@ public class WeeklyLeadersDialog : DialogView
                                 TopRanks[i].FallbackFakePlayerIconCollection = FakeCardCollectionData;
                             }
                         }
-                        TopRanks[i].SetInfo(p, i + 1, leaders[i].VIPLevel, leaders[i].Score);
+                        TopRanks[i].SetInfo(p, i, leaders[i].VIPLevel, leaders[i].Score);
                     }
                 }
                 else

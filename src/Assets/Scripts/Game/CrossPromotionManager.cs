@@ -17,6 +17,7 @@ public static class CrossPromotionManager
 
 	public static void Init()
 	{
+		promotions = new List<CrossPromotion>();
 		UnityRunner.Instance.StartCoroutine(LoadPromotions());
 	}
 

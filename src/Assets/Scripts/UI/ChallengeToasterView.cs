@@ -34,7 +34,7 @@ public class ChallengeToasterView : ToasterView
 
 		if (TitleText != null)
 		{
-			TitleText.text = challenge.Title;
+			TitleText.text = string.Format(challenge.Title, goal);
 			TitleText.Commit();
 		}
 

@@ -304,10 +304,12 @@ public class SlotMachineView : ScreenBehavior
 			autoSpin.TotalWinnings += won;
 		}
 
+		// a level-up grants its credits now: the HUD then shows them with the wins
+		bool leveledUp = user.CheckLevelUp();
 		ShowWins(spin, won);
 
 		m_animationComplete = false;
-		if (user.CheckLevelUp() && UI != null)
+		if (leveledUp && UI != null)
 		{
 			List<Bet> oldBets = Machine.GetBetsForLevel(user.Level.LevelNum - 1);
 			List<Bet> newBets = Machine.GetBetsForLevel(user.Level.LevelNum);

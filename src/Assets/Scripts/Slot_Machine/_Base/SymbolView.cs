@@ -193,7 +193,7 @@ public class SymbolView : MonoBehaviour
 		ValueText.gameObject.SetActive(isExp);
 		if (isExp)
 		{
-			ValueText.text = Util.CreditFormat(SymbolViewPool.Instance.ExpValue, true, false);
+			ValueText.text = Util.CreditFormat(SymbolViewPool.Instance.ExpValue, true);
 			ValueText.Commit();
 		}
 	}

@@ -52,7 +52,7 @@ public class DealNoDealBonusView : LegacyBonusView
 	public void SetOfferInfo(double minOffer, double maxOffer, int numPicks)
 	{
 		Hook();
-		SetText(InfoText, string.Format("Offers from {0} to {1}\n{2} offers", Util.CreditFormat(minOffer, true, false), Util.CreditFormat(maxOffer, true, false), numPicks));
+		SetText(InfoText, string.Format("Offers from {0} to {1}\n{2} offers", Util.CreditFormat(minOffer, true), Util.CreditFormat(maxOffer, true), numPicks));
 		ShowButtons(true, false, false);
 	}
 

@@ -2,7 +2,7 @@ using System.Collections;
 
 /// <summary>
 /// Clears the last spin's win display before the next spin: paylines and their text, symbol tints, and the
-/// win meter (Delayed: the meter keeps the old win for a moment, then clears).
+/// win meter (Delayed: the meter keeps the old win for a moment, then clears; the hourly machine's meter is kept).
 /// </summary>
 public class HideWinsOperation : MachineViewOperation
 {
@@ -25,6 +25,12 @@ public class HideWinsOperation : MachineViewOperation
 		View.KillSymbolTintTweens();
 
 		BaseMachineSpecificUI ui = View.Root.UI.CurrentSlotMachineUI;
+		if (ui is HourlyMachineSpecificUI)
+		{
+			// the hourly meter adds up the whole session: HourlyBonusMachineRoot clears it when a session starts
+			// and shows it as the session's total in the spin stats
+			yield break;
+		}
 		if (Delayed)
 		{
 			ui.FlashWin();
