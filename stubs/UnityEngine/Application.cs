@@ -47,8 +47,6 @@ namespace UnityEngine
 			get { return "1.0"; }
 		}
 
-		public static int targetFrameRate { get; set; } = -1;
-
 		public static bool runInBackground { get; set; }
 
 		public static NetworkReachability internetReachability
@@ -64,16 +62,6 @@ namespace UnityEngine
 		public static void LoadLevel(string name)
 		{
 			Runtime.RequestLoad(name, false, false);
-		}
-
-		public static void LoadLevelAdditive(string name)
-		{
-			Runtime.RequestLoad(name, true, false);
-		}
-
-		public static AsyncOperation LoadLevelAsync(string name)
-		{
-			return Runtime.RequestLoad(name, false, true);
 		}
 
 		public static AsyncOperation LoadLevelAdditiveAsync(string name)
@@ -134,7 +122,6 @@ namespace UnityEngine
 
 		public static float time { get { return s_Time; } }
 		public static float deltaTime { get { return s_DeltaTime; } }
-		public static float unscaledDeltaTime { get { return s_UnscaledDeltaTime; } }
 		public static float realtimeSinceStartup { get { return s_UnscaledTime; } }
 		public static int frameCount { get { return s_FrameCount; } }
 		public static float timeScale { get; set; } = 1f;
@@ -257,11 +244,6 @@ namespace UnityEngine
 		public static void Log(object message, Object context)
 		{
 			Log(message);
-		}
-
-		public static void LogFormat(string format, params object[] args)
-		{
-			Log(string.Format(format, args));
 		}
 
 		public static void LogWarning(object message)

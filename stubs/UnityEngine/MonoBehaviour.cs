@@ -49,11 +49,6 @@ namespace UnityEngine
 			Runtime.StopCoroutines(this, c => c.m_MethodName == methodName);
 		}
 
-		public void StopAllCoroutines()
-		{
-			Runtime.StopCoroutines(this, c => true);
-		}
-
 		public void Invoke(string methodName, float time)
 		{
 			Runtime.AddInvoke(this, methodName, time, -1f);

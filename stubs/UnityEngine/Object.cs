@@ -25,11 +25,6 @@ namespace UnityEngine
 			set { m_Name = value; }
 		}
 
-		public int GetInstanceID()
-		{
-			return m_InstanceId;
-		}
-
 		public override string ToString()
 		{
 			return name + " (" + GetType().FullName + ")";
@@ -86,14 +81,6 @@ namespace UnityEngine
 			if (!IsNull(obj))
 			{
 				Runtime.ScheduleDestroy(obj, t);
-			}
-		}
-
-		public static void DestroyImmediate(Object obj)
-		{
-			if (!IsNull(obj))
-			{
-				Runtime.DestroyNow(obj);
 			}
 		}
 

@@ -165,13 +165,6 @@ namespace UnityEngine
 		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
 		public TransparencySortMode transparencySortMode { get; set; }
 
-		public Vector3 WorldToScreenPoint(Vector3 position)
-		{
-			Vector3 local = position - transform.position;
-			float unitsPerPixel = 2f * orthographicSize / Screen.height;
-			return new Vector3(local.x / unitsPerPixel + Screen.width / 2f, local.y / unitsPerPixel + Screen.height / 2f, local.z);
-		}
-
 		public Vector3 ScreenToWorldPoint(Vector3 position)
 		{
 			float unitsPerPixel = 2f * orthographicSize / Screen.height;

@@ -690,36 +690,4 @@ public class EngagementJobTests : IDisposable
 		Assert.Equal(512, banner.Texture.width);
 		Assert.Null(badge.Texture);
 	}
-
-	class SleepyReader : TextReader
-	{
-		readonly Queue<string> lines;
-		public SleepyReader(IEnumerable<string> l) { lines = new Queue<string>(l); }
-		public override string ReadLine()
-		{
-			if (lines.Count == 0) return null;
-			string line = lines.Dequeue();
-			if (line == "SLEEP") { System.Threading.Thread.Sleep(31000); return "# slept"; }
-			if (line == "STATE")
-			{
-				HourlyBonusMachineRoot root = UnityEngine.Object.FindObjectOfType<HourlyBonusMachineRoot>();
-				var f = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
-				Console.Error.WriteLine("STATE active " + typeof(HourlyBonusMachineRoot).GetField("BonusSessionActive", f).GetValue(root) + " pending " + typeof(HourlyBonusMachineRoot).GetField("PendingStatsDialog", f).GetValue(root) + " canspin " + root.MainMachineView.CanSpin() + " roots " + UnityEngine.Object.FindObjectsOfType<HourlyBonusMachineRoot>().Length + " dialogs " + string.Join(",", Dialogs.Select(d => d.name + ":" + d.gameObject.activeInHierarchy)) + " elan " + string.Join(",", ELANManager.Scheduled.Select(n => n.Id)));
-				return "# state";
-			}
-			return line;
-		}
-	}
-
-	[Fact]
-	public void ExploreHourly()
-	{
-		var cmds = new List<string> { "frames 400", "click HourlyBonusLobbyCard(Clone)", "frames 100", "click TimedChallengeDialog(Clone)/OkButton", "frames 30", "click SpinButton", "frames 120" };
-		for (int i = 0; i < 3; i++) { cmds.AddRange(new[] { "click SpinButton", "frames 5", "click SpinButton", "frames 200", "STATE" }); }
-		cmds.AddRange(new[] { "SLEEP", "frames 200", "STATE" });
-		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "gp-" + Guid.NewGuid().ToString("N")));
-		EngineHost.Reset();
-		Console.SetIn(new SleepyReader(cmds));
-		typeof(Program).GetMethod("Main").Invoke(null, new object[] { new string[0] });
-	}
 }

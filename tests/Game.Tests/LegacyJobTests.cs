@@ -57,13 +57,14 @@ public class LegacyJobTests
 		GameHost.Click("TouchToBegin");
 		RunUntil(() => State is BonusGameState);
 		BonusStateMachine bonus = (BonusStateMachine)game.CurrentScreenStateMachine;
-		while (State is BonusGameState)
+		for (int step = 0; State is BonusGameState; step++)
 		{
+			Assert.True(step < 200, "the bonus did not end\n" + EngineHost.DumpScreen());
 			foreach (tk2dUIItem item in game.CurrentScreen.GetComponentsInChildren<tk2dUIItem>())
 			{
 				item.SimulateClick();
 			}
-			Assert.True(EngineHost.RunUntil(() => !(State is BonusGameState), 30) || Time.frameCount < 100000);
+			EngineHost.RunUntil(() => !(State is BonusGameState), 30);
 		}
 		RunUntil(() => State is PlayingGameState && game.CurrentScreen == game.MainSlot);
 		return bonus;
@@ -216,6 +217,14 @@ public class LegacyJobTests
 		GameHost.Click("Group2/Item1");
 		Shown("GenericDialog(Clone)");
 		game.UI.DialogManager.CloseAllDialogs();
+
+		// the rules (the machine's help) open over the dialog and give it back
+		GameHost.Click("AchievementDialog(Clone)/RulesButton");
+		Assert.False(dialog.gameObject.activeSelf);
+		Shown("LoadingPanel(Clone)");
+		GameHost.Click("LoadingPanel(Clone)/PlayButton");
+		Assert.True(dialog.gameObject.activeSelf);
+		EngineHost.RunFrames(10);
 
 		// the group completed: the next group opens; the dialog is built again from the HUD's achievement button
 		User.SetResource("AchievementComplete_TempleGatesBonus10", 1);

@@ -80,6 +80,10 @@ public class SlotMachineView : ScreenBehavior
 		}
 		Machine = config.CreateMachine(new CrossFeatureStateContainer());
 		m_spinSpeed = config.SpinningSpeed;
+		if (Game != null && Game.MainSlot == this)
+		{
+			Game.CurrentPrimarySlotConfig = config;
+		}
 
 		if (UI != null)
 		{
