@@ -23,10 +23,6 @@ namespace Engine
 		/// <summary>What a spin costs: "Credits" (times the bet) or one of a free-spin/bonus resource.</summary>
 		public string BetResource { get; set; }
 
-		protected MachineConfig()
-		{
-		}
-
 		protected MachineConfig(Stream stream)
 		{
 			Read(ConfigReader.Load(stream));

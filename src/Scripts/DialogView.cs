@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using Holoville.HOTween;
+using Assets.Payments;
 
 /// <summary>
 /// Base of every dialog prefab. The DialogManager opens it when its turn in the queue comes;
@@ -60,6 +61,44 @@ public class DialogView : MonoBehaviour
 		else
 		{
 			Destroy(gameObject);
+		}
+	}
+
+	/// <summary>
+	/// Buys the package through the PurchaseExecutor dialog; when the purchase succeeds this dialog closes and
+	/// onSuccess runs.
+	/// </summary>
+	protected void Buy(PurchasePackage package, string source, string detail, Action onSuccess)
+	{
+		UILogic ui = FindObjectOfType<UILogic>();
+		if (ui == null || package == null)
+		{
+			return;
+		}
+
+		PurchaseExecutor executor = ui.DialogManager.CreateDialog<PurchaseExecutor>("PurchaseExecutor");
+		if (executor == null)
+		{
+			return;
+		}
+		executor.OnSuccess += () =>
+		{
+			Close();
+			if (onSuccess != null)
+			{
+				onSuccess();
+			}
+		};
+		executor.Init(package, source, detail);
+		ui.DialogManager.Queue(executor, true);
+	}
+
+	protected static void SetText(tk2dTextMesh text, string value)
+	{
+		if (text != null)
+		{
+			text.text = value;
+			text.Commit();
 		}
 	}
 }

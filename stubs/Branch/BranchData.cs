@@ -4,11 +4,5 @@ public class BranchData
 {
 	public BranchData(string linkScheme, string branchKey)
 	{
-		LinkScheme = linkScheme;
-		BranchKey = branchKey;
 	}
-
-	public string LinkScheme { get; private set; }
-
-	public string BranchKey { get; private set; }
 }

@@ -32,7 +32,7 @@ public static class IAP
 
 	public static void requestProductData(string[] iosProductIdentifiers, string[] androidSkus, Action<List<IAPProduct>> completionHandler)
 	{
-		List<IAPProduct> products = androidSkus.Select(sku => new IAPProduct { productId = sku }).ToList();
+		List<IAPProduct> products = androidSkus.Select(sku => new IAPProduct()).ToList();
 		NextFrame.Post(() => completionHandler(products));
 	}
 
@@ -74,7 +74,6 @@ public static class IAP
 
 public class IAPProduct
 {
-	public string productId;
 }
 
 public class GooglePurchase

@@ -10,7 +10,6 @@ namespace Holoville.HOTween
 		internal int m_Loops = 1;
 		internal Delegate m_OnUpdate;
 		internal Delegate m_OnComplete;
-		internal object[] m_OnCompleteParms;
 		internal bool m_Killed;
 		internal bool m_InSequence;
 		internal float m_Delay;
@@ -112,10 +111,10 @@ namespace Holoville.HOTween
 			m_FullElapsed = p_fullElapsed;
 			isComplete = complete;
 			Apply(Yoyo(prevPosition, prevLoop), prevLoop, Yoyo(position, loop), loop);
-			Invoke(m_OnUpdate, null);
+			Invoke(m_OnUpdate);
 			if (complete)
 			{
-				Invoke(m_OnComplete, m_OnCompleteParms);
+				Invoke(m_OnComplete);
 				if (!m_InSequence)
 				{
 					Kill();
@@ -137,7 +136,7 @@ namespace Holoville.HOTween
 			return loopType == LoopType.Yoyo && p_loop % 2 == 1 ? duration - p_position : p_position;
 		}
 
-		internal void Invoke(Delegate p_callback, object[] p_parms)
+		internal void Invoke(Delegate p_callback)
 		{
 			TweenDelegate.TweenCallback plain = p_callback as TweenDelegate.TweenCallback;
 			if (plain != null)
@@ -147,7 +146,7 @@ namespace Holoville.HOTween
 			TweenDelegate.TweenCallbackWParms withParms = p_callback as TweenDelegate.TweenCallbackWParms;
 			if (withParms != null)
 			{
-				withParms(new TweenEvent(p_parms));
+				withParms(new TweenEvent());
 			}
 		}
 	}

@@ -1,6 +1,5 @@
 // Stand-in for HOTween (Holoville): Robert Penner's ease equations for the ease types the game uses.
 using System;
-using Holoville.HOTween.Core;
 using UnityEngine;
 
 namespace Holoville.HOTween.Core.Easing

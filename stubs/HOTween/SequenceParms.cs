@@ -6,19 +6,11 @@ namespace Holoville.HOTween
 	public class SequenceParms
 	{
 		int m_Loops = 1;
-		LoopType m_LoopType;
 		TweenDelegate.TweenCallback m_OnComplete;
 
 		public SequenceParms Loops(int p_loops)
 		{
 			m_Loops = p_loops;
-			return this;
-		}
-
-		public SequenceParms Loops(int p_loops, LoopType p_loopType)
-		{
-			m_Loops = p_loops;
-			m_LoopType = p_loopType;
 			return this;
 		}
 
@@ -31,7 +23,6 @@ namespace Holoville.HOTween
 		internal void ApplyTo(Sequence p_sequence)
 		{
 			p_sequence.m_Loops = m_Loops;
-			p_sequence.loopType = m_LoopType;
 			p_sequence.m_OnComplete = m_OnComplete;
 		}
 	}

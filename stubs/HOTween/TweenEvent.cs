@@ -3,11 +3,5 @@ namespace Holoville.HOTween
 {
 	public class TweenEvent
 	{
-		internal TweenEvent(object[] p_parms)
-		{
-			parms = p_parms;
-		}
-
-		public object[] parms { get; private set; }
 	}
 }

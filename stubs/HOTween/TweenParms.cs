@@ -12,12 +12,10 @@ namespace Holoville.HOTween
 	public abstract class ABSTweenParms
 	{
 		internal Delegate m_OnComplete;
-		internal object[] m_OnCompleteParms;
 
-		public TweenParms OnComplete(TweenDelegate.TweenCallbackWParms p_function, params object[] p_funcParms)
+		public TweenParms OnComplete(TweenDelegate.TweenCallbackWParms p_function)
 		{
 			m_OnComplete = p_function;
-			m_OnCompleteParms = p_funcParms;
 			return (TweenParms)this;
 		}
 	}
@@ -110,7 +108,6 @@ namespace Holoville.HOTween
 			p_tweener.loopType = m_LoopType;
 			p_tweener.m_OnUpdate = m_OnUpdate;
 			p_tweener.m_OnComplete = m_OnComplete;
-			p_tweener.m_OnCompleteParms = m_OnCompleteParms;
 			foreach (PropData prop in m_Props)
 			{
 				ABSTweenPlugin plugin = prop.Value as ABSTweenPlugin ?? new PlugValue(prop.Value, prop.Relative);

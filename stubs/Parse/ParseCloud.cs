@@ -1,4 +1,4 @@
-// Stand-in for the Parse SDK: cloud functions, Facebook log-in, push events, the start-up behaviour
+// Stand-in for the Parse SDK: cloud functions, Facebook log-in, the push event, the start-up behaviour
 // and the exception. Calls complete at once, answered by the in-process Parse server.
 using System;
 using System.Collections.Generic;
@@ -35,23 +35,10 @@ namespace Parse
 	public static class ParsePush
 	{
 		public static event EventHandler<ParsePushNotificationEventArgs> ParsePushNotificationReceived;
-
-		internal static void Receive(string payload)
-		{
-			if (ParsePushNotificationReceived != null)
-			{
-				ParsePushNotificationReceived(null, new ParsePushNotificationEventArgs(payload));
-			}
-		}
 	}
 
 	public class ParsePushNotificationEventArgs : EventArgs
 	{
-		internal ParsePushNotificationEventArgs(string payload)
-		{
-			StringPayload = payload;
-		}
-
 		public string StringPayload { get; private set; }
 	}
 

@@ -1,6 +1,6 @@
 // Stand-in for the Parse server, in process: it keeps what the game saved (per class, as copies) and
 // answers the game's cloud functions from it. Tests put records in with ParseObject.SaveAsync (e.g.
-// class "PushData" for getPushData), read them with Find, and send a push with SendPush.
+// class "PushData" for getPushData), and read them with Find.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,11 +25,6 @@ namespace Parse
 			{
 				return Stored(className).Select(o => o.Copy()).ToList();
 			}
-		}
-
-		public static void SendPush(string payload)
-		{
-			ParsePush.Receive(payload);
 		}
 
 		internal static void Initialize(string applicationId, string dotnetKey)

@@ -28,16 +28,9 @@ namespace Talvirio.Api
 			public readonly Dictionary<string, NetworkGameData> Games = new Dictionary<string, NetworkGameData>();
 		}
 
-		sealed class Device
-		{
-			public string Id;
-			public string AccountId;
-			public DeviceRegisterRequest Registration;
-		}
-
 		static readonly List<Account> s_Accounts = new List<Account>();
 		static readonly Dictionary<string, Account> s_Sessions = new Dictionary<string, Account>();
-		static readonly Dictionary<string, Device> s_Devices = new Dictionary<string, Device>();
+		static readonly Dictionary<string, string> s_Devices = new Dictionary<string, string>();
 
 		public static NetworkConfigResponse NetworkConfig { get; set; }
 
@@ -95,15 +88,13 @@ namespace Talvirio.Api
 			{
 				return Fail(401, "Invalid session");
 			}
-			Device device;
-			if (!s_Devices.TryGetValue(request.PushToken, out device))
+			string deviceId;
+			if (!s_Devices.TryGetValue(request.PushToken, out deviceId))
 			{
-				device = new Device { Id = Guid.NewGuid().ToString("N") };
-				s_Devices[request.PushToken] = device;
+				deviceId = Guid.NewGuid().ToString("N");
+				s_Devices[request.PushToken] = deviceId;
 			}
-			device.AccountId = account.Id;
-			device.Registration = request;
-			return Ok(new DeviceRegisterResponse { Id = device.Id, PushToken = request.PushToken });
+			return Ok(new DeviceRegisterResponse { Id = deviceId, PushToken = request.PushToken });
 		}
 
 		static bool TryGetAccount(string session, out Account account)

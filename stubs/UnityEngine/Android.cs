@@ -9,10 +9,6 @@ namespace UnityEngine
 		{
 		}
 
-		public void Call(string methodName, params object[] args)
-		{
-		}
-
 		public T Call<T>(string methodName, params object[] args)
 		{
 			return default(T);

@@ -27,27 +27,10 @@ namespace UnityEngine
 			get { return RuntimePlatform.LinuxPlayer; }
 		}
 
-		public static bool isEditor
-		{
-			get { return false; }
-		}
-
-		public static bool isPlaying
-		{
-			get { return true; }
-		}
-
 		public static string unityVersion
 		{
 			get { return "5.6.7f1"; }
 		}
-
-		public static string version
-		{
-			get { return "1.0"; }
-		}
-
-		public static bool runInBackground { get; set; }
 
 		public static NetworkReachability internetReachability
 		{
@@ -241,11 +224,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static void Log(object message, Object context)
-		{
-			Log(message);
-		}
-
 		public static void LogWarning(object message)
 		{
 			if (!EngineHost.Quiet)
@@ -254,31 +232,16 @@ namespace UnityEngine
 			}
 		}
 
-		public static void LogWarning(object message, Object context)
-		{
-			LogWarning(message);
-		}
-
 		public static void LogError(object message)
 		{
 			EngineHost.Errors.Add(Convert.ToString(message));
 			Console.Error.WriteLine("Error: " + message);
 		}
 
-		public static void LogError(object message, Object context)
-		{
-			LogError(message);
-		}
-
 		public static void LogException(Exception exception)
 		{
 			EngineHost.Errors.Add(exception.ToString());
 			Console.Error.WriteLine("Exception: " + exception);
-		}
-
-		public static void LogException(Exception exception, Object context)
-		{
-			LogException(exception);
 		}
 	}
 }

@@ -34,35 +34,11 @@ namespace UnityEngine
 	{
 		internal Type m_Type0;
 		internal Type m_Type1;
-		internal Type m_Type2;
-
-		public RequireComponent(Type requiredComponent)
-		{
-			m_Type0 = requiredComponent;
-		}
 
 		public RequireComponent(Type requiredComponent, Type requiredComponent2)
 		{
 			m_Type0 = requiredComponent;
 			m_Type1 = requiredComponent2;
-		}
-
-		public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-		{
-			m_Type0 = requiredComponent;
-			m_Type1 = requiredComponent2;
-			m_Type2 = requiredComponent3;
-		}
-	}
-}
-
-namespace AOT
-{
-	[AttributeUsage(AttributeTargets.Method)]
-	public class MonoPInvokeCallbackAttribute : Attribute
-	{
-		public MonoPInvokeCallbackAttribute(Type type)
-		{
 		}
 	}
 }
@@ -74,6 +50,17 @@ namespace UnityEngine.SceneManagement
 		public static void LoadScene(string sceneName)
 		{
 			Runtime.RequestLoad(sceneName, false, false);
+		}
+	}
+}
+
+namespace AOT
+{
+	[AttributeUsage(AttributeTargets.Method)]
+	public class MonoPInvokeCallbackAttribute : Attribute
+	{
+		public MonoPInvokeCallbackAttribute(Type type)
+		{
 		}
 	}
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
 		public AudioClip clip { get; set; }
 		public float volume { get; set; } = 1f;
 		public bool loop { get; set; }
-		public bool mute { get; set; }
 		public bool playOnAwake { get; set; } = true;
 
 		internal override void Activated()
@@ -60,10 +59,6 @@ namespace UnityEngine
 			m_PausedAt = -1f;
 		}
 
-		public void PlayOneShot(AudioClip clip)
-		{
-		}
-
 		public void PlayOneShot(AudioClip clip, float volumeScale)
 		{
 		}
@@ -87,6 +82,5 @@ namespace UnityEngine
 	public class AudioListener : Behaviour
 	{
 		public static float volume { get; set; } = 1f;
-		public static bool pause { get; set; }
 	}
 }

@@ -25,25 +25,6 @@ namespace UnityEngine
 		public static int FloorToInt(float f) { return (int)Math.Floor(f); }
 		public static float Ceil(float f) { return (float)Math.Ceiling(f); }
 		public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
-		public static float Min(params float[] values)
-		{
-			float m = values.Length > 0 ? values[0] : 0f;
-			foreach (float v in values)
-			{
-				m = v < m ? v : m;
-			}
-			return m;
-		}
-
-		public static float Max(params float[] values)
-		{
-			float m = values.Length > 0 ? values[0] : 0f;
-			foreach (float v in values)
-			{
-				m = v > m ? v : m;
-			}
-			return m;
-		}
 
 		public static float Clamp(float value, float min, float max)
 		{
@@ -86,17 +67,9 @@ namespace UnityEngine
 	public static class Random
 	{
 		static System.Random s_Random = new System.Random(0);
-		static int s_Seed;
-
-		public static int seed
-		{
-			get { return s_Seed; }
-			set { InitState(value); }
-		}
 
 		public static void InitState(int seed)
 		{
-			s_Seed = seed;
 			s_Random = new System.Random(seed);
 		}
 
@@ -123,22 +96,10 @@ namespace UnityEngine
 		{
 			this.time = time;
 			this.value = value;
-			inTangent = 0f;
-			outTangent = 0f;
-		}
-
-		public Keyframe(float time, float value, float inTangent, float outTangent)
-		{
-			this.time = time;
-			this.value = value;
-			this.inTangent = inTangent;
-			this.outTangent = outTangent;
 		}
 
 		public float time { get; set; }
 		public float value { get; set; }
-		public float inTangent { get; set; }
-		public float outTangent { get; set; }
 	}
 
 	[Serializable]
@@ -146,20 +107,10 @@ namespace UnityEngine
 	{
 		Keyframe[] m_Keys;
 
-		public AnimationCurve() : this(new Keyframe[0])
-		{
-		}
-
 		public AnimationCurve(params Keyframe[] keys)
 		{
 			m_Keys = keys ?? new Keyframe[0];
 			Array.Sort(m_Keys, (a, b) => a.time.CompareTo(b.time));
-		}
-
-		public Keyframe[] keys
-		{
-			get { return (Keyframe[])m_Keys.Clone(); }
-			set { m_Keys = (Keyframe[])value.Clone(); }
 		}
 
 		public Keyframe this[int index]
@@ -193,11 +144,6 @@ namespace UnityEngine
 				}
 			}
 			return m_Keys[m_Keys.Length - 1].value;
-		}
-
-		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
 		}
 	}
 }

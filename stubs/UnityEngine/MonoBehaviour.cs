@@ -1,6 +1,5 @@
 // Stand-in for Unity's MonoBehaviour: coroutines and Invoke, run by the stand-in's player loop (Runtime).
 using System.Collections;
-using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -59,24 +58,9 @@ namespace UnityEngine
 			Runtime.AddInvoke(this, methodName, time, repeatRate);
 		}
 
-		public void CancelInvoke()
-		{
-			Runtime.CancelInvokes(this, null);
-		}
-
 		public void CancelInvoke(string methodName)
 		{
 			Runtime.CancelInvokes(this, methodName);
-		}
-
-		public bool IsInvoking()
-		{
-			return Runtime.IsInvoking(this, null);
-		}
-
-		public bool IsInvoking(string methodName)
-		{
-			return Runtime.IsInvoking(this, methodName);
 		}
 
 	}

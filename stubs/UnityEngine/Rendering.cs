@@ -9,8 +9,6 @@ namespace UnityEngine
 	{
 		Material m_Material;
 
-		public bool enabled { get; set; } = true;
-
 		public Material material
 		{
 			get { return m_Material ?? (m_Material = new Material((Shader)null) { name = name + " (Instance)" }); }
@@ -36,12 +34,6 @@ namespace UnityEngine
 	public class MeshFilter : Component
 	{
 		public Mesh sharedMesh { get; set; }
-
-		public Mesh mesh
-		{
-			get { return sharedMesh ?? (sharedMesh = new Mesh()); }
-			set { sharedMesh = value; }
-		}
 	}
 
 	public class Mesh : Object
@@ -64,16 +56,8 @@ namespace UnityEngine
 			this.shader = shader;
 		}
 
-		public Material(Material source)
-		{
-			shader = source.shader;
-			mainTexture = source.mainTexture;
-			color = source.color;
-		}
-
 		public Shader shader { get; set; }
 		public Texture mainTexture { get; set; }
-		public Color color { get; set; } = Color.white;
 	}
 
 	public class Texture : Object
@@ -161,7 +145,6 @@ namespace UnityEngine
 		}
 
 		public float orthographicSize { get; set; } = 5f;
-		public float depth { get; set; }
 		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
 		public TransparencySortMode transparencySortMode { get; set; }
 
@@ -210,43 +193,14 @@ namespace UnityEngine
 			m_Playing = true;
 		}
 
-		public void Play(bool withChildren)
-		{
-			foreach (ParticleSystem ps in withChildren ? GetComponentsInChildren<ParticleSystem>() : new[] { this })
-			{
-				ps.m_Playing = true;
-			}
-		}
-
 		public void Stop()
 		{
 			m_Playing = false;
 		}
 
-		public void Stop(bool withChildren)
-		{
-			foreach (ParticleSystem ps in withChildren ? GetComponentsInChildren<ParticleSystem>() : new[] { this })
-			{
-				ps.m_Playing = false;
-			}
-		}
-
-		public void Clear()
-		{
-		}
-
-		public void Emit(int count)
-		{
-		}
-
 		public bool IsAlive()
 		{
 			return m_Playing;
-		}
-
-		public bool IsAlive(bool withChildren)
-		{
-			return withChildren ? GetComponentsInChildren<ParticleSystem>().Any(p => p.m_Playing) : m_Playing;
 		}
 
 		public struct EmissionModule
@@ -274,14 +228,12 @@ namespace UnityEngine
 	public class BoxCollider : Collider
 	{
 		public Vector3 size { get; set; } = Vector3.one;
-		public Vector3 center { get; set; }
 	}
 
 	public class Rigidbody : Component
 	{
 		public bool isKinematic { get; set; }
 		public bool useGravity { get; set; } = true;
-		public Vector3 velocity { get; set; }
 	}
 
 	public enum TextAnchor
@@ -300,7 +252,6 @@ namespace UnityEngine
 	public static class GUI
 	{
 		public static Color color { get; set; } = Color.white;
-		public static int depth { get; set; }
 
 		public static void DrawTexture(Rect position, Texture image)
 		{

@@ -197,16 +197,6 @@ namespace UnityEngine
 	{
 		byte[] m_Bytes;
 
-		public TextAsset()
-		{
-			m_Bytes = new byte[0];
-		}
-
-		public TextAsset(string text)
-		{
-			m_Bytes = Encoding.UTF8.GetBytes(text);
-		}
-
 		internal TextAsset(byte[] bytes)
 		{
 			m_Bytes = bytes;
@@ -304,11 +294,6 @@ namespace UnityEngine
 		public AssetBundleRequest LoadAssetAsync(string name)
 		{
 			return LoadAssetAsync(name, typeof(Object));
-		}
-
-		public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object
-		{
-			return LoadAssetAsync(name, typeof(T));
 		}
 
 		public AssetBundleRequest LoadAssetAsync(string name, Type type)

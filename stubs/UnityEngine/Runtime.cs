@@ -498,11 +498,6 @@ namespace UnityEngine
 			s_Invokes.RemoveAll(e => e.Target == (object)target && (method == null || e.Method == method));
 		}
 
-		internal static bool IsInvoking(MonoBehaviour target, string method)
-		{
-			return s_Invokes.Any(e => e.Target == (object)target && (method == null || e.Method == method));
-		}
-
 		static void RunInvokes()
 		{
 			int tick = ++s_Tick;

@@ -23,12 +23,6 @@ public class tk2dBaseSprite : MonoBehaviour, IScreenText
 		set { collection = value; }
 	}
 
-	public int spriteId
-	{
-		get { return m_SpriteId; }
-		set { SetSprite(value); }
-	}
-
 	public tk2dSpriteDefinition CurrentSprite
 	{
 		get

@@ -131,16 +131,22 @@ public class EngagementJobTests : IDisposable
 		GameHost.BootToLobby();
 		User user = UserManager.Instance.User;
 		Func<int[]> scheduled = () => ELANManager.Scheduled.Select(n => n.Id).OrderBy(id => id).ToArray();
-		Assert.Subset(new HashSet<int>(scheduled()), new HashSet<int> { 11000, 12000, 13000, 14000, 15000, 16000, 2002 });
+		Assert.Subset(new HashSet<int>(scheduled()), new HashSet<int> { 11000, 12000, 13000, 14000, 15000, 16000 });
 		Assert.DoesNotContain(2000, scheduled());
+		// the next event's start (Temple Weekend on weekdays; on Saturday and Sunday it is the active one: no next event)
+		Assert.Equal(GameEventManager.Instance.NextEvent != null, scheduled().Contains(2002));
 
-		// collecting the hourly bonus schedules the "bonus ready" and "welcome back" notifications
+		// collecting the hourly bonus schedules the "bonus ready" notification (moved out of the night: before 9:00 or
+		// from 22:00 local time it fires at 9:00) and the "welcome back" one (tomorrow 20:00)
+		Func<DateTime, DateTime> daytime = t => t.Hour < 9 ? t.Date.AddHours(9) : t.Hour >= 22 ? t.Date.AddDays(1).AddHours(9) : t;
+		DateTime clicked = DateTime.Now;
 		GameHost.Click("LobbyOrthoLogic/DailyBonusButton");
 		EngineHost.RunFrames(40);
+		DateTime after = DateTime.Now;
 		ELANManager.Notification ready = ELANManager.Scheduled.Single(n => n.Id == 2000);
-		Assert.InRange(ready.FireTime, DateTime.UtcNow.AddMinutes(user.DailyBonusMinuteDuration - 1), DateTime.UtcNow.AddMinutes(user.DailyBonusMinuteDuration + 1));
+		Assert.InRange(ready.FireTime.ToLocalTime(), daytime(clicked.AddMinutes(user.DailyBonusMinuteDuration)).AddSeconds(-1), daytime(after.AddMinutes(user.DailyBonusMinuteDuration)));
 		ELANManager.Notification welcomeBack = ELANManager.Scheduled.Single(n => n.Id == 2001);
-		Assert.Equal(DateTime.Today.AddDays(1).AddHours(20), welcomeBack.FireTime.ToLocalTime(), TimeSpan.FromMinutes(1));
+		Assert.InRange(welcomeBack.FireTime.ToLocalTime(), clicked.Date.AddDays(1).AddHours(20).AddMinutes(-1), after.Date.AddDays(1).AddHours(20).AddMinutes(1));
 		Assert.Equal(string.Format(GameStrings.WelcomeBackBonusIncentiveTitle, (int)user.Level.DailyBonus), welcomeBack.Title);
 
 		// a day later the player comes back: the day-1 retention reward is paid once

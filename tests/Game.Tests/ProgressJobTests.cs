@@ -613,7 +613,7 @@ public class ProgressJobTests
 		Assert.Equal(1, players());
 		user.TournamentCollection.UserPlayer = null;
 		manager.GetPlayer();
-		EngineHost.RunFrames(5);
+		Assert.True(EngineHost.RunUntil(() => user.TournamentCollection.UserPlayer != null, 300));
 		Assert.Equal(name, user.TournamentCollection.UserPlayer.Name);
 		Assert.Equal(1, players());
 

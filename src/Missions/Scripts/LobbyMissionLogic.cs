@@ -1,5 +1,4 @@
 using Engine;
-using MissionApi;
 using UnityEngine;
 
 /// <summary>

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Engine;
-using MiniJSON;
 using UnityEngine;
 
 // Loads the cross promotions from the content server at start ({REMOTE_GAME_BASE}/Content/{version}/

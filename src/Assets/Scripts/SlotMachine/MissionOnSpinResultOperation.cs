@@ -12,12 +12,10 @@ public class MissionOnSpinResultOperation : MachineViewOperation
 	{
 		Logic = logic;
 		Spin = spin;
-		User = user;
 	}
 
 	private SlotLogic Logic { get; set; }
 	private Spin Spin { get; set; }
-	private User User { get; set; }
 
 	protected override IEnumerator Process()
 	{

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 // Decides where ads may show: the game calls TriggerAdHook at its ad moments. This build has no ad

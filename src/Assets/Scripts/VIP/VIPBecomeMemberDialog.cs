@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Assets.Payments;
 using Engine;
-using UnityEngine;
 
 /// <summary>
 /// Offers the VIP page's package to a player without a VIP tier.
@@ -57,35 +56,12 @@ public class VIPBecomeMemberDialog : DialogView
 
 	private void BuyButton_OnClick()
 	{
-		UILogic ui = FindObjectOfType<UILogic>();
-		if (ui == null || Package == null)
+		Buy(Package, StatsSource, string.Empty, () =>
 		{
-			return;
-		}
-
-		PurchaseExecutor executor = ui.DialogManager.CreateDialog<PurchaseExecutor>("PurchaseExecutor");
-		if (executor == null)
-		{
-			return;
-		}
-		executor.OnSuccess += () =>
-		{
-			Close();
 			if (OnPurchaseComplete != null)
 			{
 				OnPurchaseComplete();
 			}
-		};
-		executor.Init(Package, StatsSource);
-		ui.DialogManager.Queue(executor, true);
-	}
-
-	protected static void SetText(tk2dTextMesh text, string value)
-	{
-		if (text != null)
-		{
-			text.text = value;
-			text.Commit();
-		}
+		});
 	}
 }

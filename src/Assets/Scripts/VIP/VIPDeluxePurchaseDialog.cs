@@ -1,5 +1,4 @@
 using Engine;
-using UnityEngine;
 
 /// <summary>
 /// The deluxe buy page, which also holds the hourly bonus: its collect button pays the bonus when it is due.

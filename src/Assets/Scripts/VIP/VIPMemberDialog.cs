@@ -110,13 +110,4 @@ public class VIPMemberDialog : DialogView
 			OnDialogOpen();
 		}
 	}
-
-	private static void SetText(tk2dTextMesh text, string value)
-	{
-		if (text != null)
-		{
-			text.text = value;
-			text.Commit();
-		}
-	}
 }

@@ -228,26 +228,6 @@ public class VIPPurchaseDialog : DialogView
 
 	public void OnBuyClick(PurchasePackage package)
 	{
-		UILogic ui = FindObjectOfType<UILogic>();
-		if (ui == null || package == null)
-		{
-			return;
-		}
-
-		PurchaseExecutor executor = ui.DialogManager.CreateDialog<PurchaseExecutor>("PurchaseExecutor");
-		if (executor == null)
-		{
-			return;
-		}
-		executor.OnSuccess += () =>
-		{
-			Close();
-			if (m_onPurchaseComplete != null)
-			{
-				m_onPurchaseComplete();
-			}
-		};
-		executor.Init(package, m_source, m_sourceSuffix);
-		ui.DialogManager.Queue(executor, true);
+		Buy(package, m_source, m_sourceSuffix, m_onPurchaseComplete);
 	}
 }

@@ -362,15 +362,6 @@ public class ReelView : MonoBehaviour
 		return ((index % count) + count) % count;
 	}
 
-	private double Wrap(double position)
-	{
-		if (m_symbols == null || m_symbols.Count == 0)
-		{
-			return position;
-		}
-		return position - Math.Floor(position / m_symbols.Count) * m_symbols.Count;
-	}
-
 	private void OnDestroy()
 	{
 		foreach (SymbolView row in m_rows)

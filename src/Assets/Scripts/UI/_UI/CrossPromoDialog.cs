@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using UnityEngine;
 
 /// <summary>
 /// A dialog advertising another game: the promotion's image, a button to open it and a close button.
