@@ -1,7 +1,7 @@
 using UnityEngine;
 
-// The first scene ("PreLobby": start-up pipeline, its camera and loading bar) and "PersistedElements" (the
-// managers kept for the whole game).
+// The first scene ("PreLobby": start-up pipeline, its camera and loading bar, the push handler) and
+// "PersistedElements" (the managers kept for the whole game).
 public static class BootScenes
 {
 	public static void Register()
@@ -11,13 +11,16 @@ public static class BootScenes
 			Camera loadCam = Scenes.CreateCamera();
 			LoadingBar progressBar = EngineHost.CreateRoot<LoadingBar>("ProgressBar");
 			progressBar.Background.dimensions = new Vector2(400, 20);
+			progressBar.Background.SetSprite("loading_bar_bg");
 			progressBar.Fill.dimensions = new Vector2(0, 20);
+			progressBar.Fill.SetSprite("loading_bar_fill");
 			GameObject logic = new GameObject("PreLobbyLogic");
 			logic.SetActive(false);
 			PreLobbyLogic preLobby = logic.AddComponent<PreLobbyLogic>();
 			preLobby.LoadCam = loadCam;
 			preLobby.ProgressBar = progressBar;
 			logic.SetActive(true);
+			EngineHost.CreateRoot<PushHandler>("PushHandler");
 		});
 		EngineHost.RegisterScene("PersistedElements", () =>
 		{
@@ -30,7 +33,6 @@ public static class BootScenes
 			logic.profilePicYou = new Texture2D(2, 2) { name = "ProfilePicYou" };
 			logic.profilePicLoading = new Texture2D(2, 2) { name = "ProfilePicLoading" };
 			manager.SetActive(true);
-			EngineHost.CreateRoot<PushHandler>("PushHandler");
 			EngineHost.CreateRoot<PersistenceSceneLogic>("PersistenceSceneLogic");
 		});
 	}

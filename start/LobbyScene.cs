@@ -122,7 +122,7 @@ public static class LobbyScene
 		go.SetActive(true);
 	}
 
-	// A machine's card: the card is its own button; its tags and lock start hidden.
+	// A machine's card: the card is its own button; its tags, lock and download bar start hidden.
 	static GameObject LobbyCardPrefab(string machine)
 	{
 		GameObject root = new GameObject(machine + "LobbyCard");
@@ -138,6 +138,7 @@ public static class LobbyScene
 		card.VIPLockFront = Sprite(root, "VIPLockFront", "lobby_vip_lock", false).gameObject;
 		card.VIPLockBack = Sprite(root, "VIPLockBack", "", false).gameObject;
 		card.DownloadProgressBar = Child<LoadingBar>(root, "DownloadProgressBar");
+		card.DownloadProgressBar.gameObject.SetActive(false);
 		return root;
 	}
 

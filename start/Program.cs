@@ -36,7 +36,28 @@ public static class Program
 					Console.WriteLine("ran " + frames + " frames (frame " + Time.frameCount + ", time " + Time.time.ToString("F2") + ")");
 					break;
 				case "click":
-					Click(arg);
+					Press(parts[0], arg, item => item.SimulateClick());
+					break;
+				case "hold":
+					Press(parts[0], arg, item => item.SimulatePress());
+					break;
+				case "release":
+					Press(parts[0], arg, item => item.SimulateRelease());
+					break;
+				case "pause":
+				case "resume":
+					EngineHost.Pause(parts[0] == "pause");
+					break;
+				case "key":
+					KeyCode key;
+					if (Enum.TryParse(arg, true, out key))
+					{
+						EngineHost.PressKey(key);
+					}
+					else
+					{
+						Usage();
+					}
 					break;
 				case "screen":
 					Console.Write(EngineHost.DumpScreen());
@@ -62,24 +83,24 @@ public static class Program
 		Scenes.RegisterAll();
 	}
 
-	static void Click(string nameOrPath)
+	static void Press(string command, string nameOrPath, Action<tk2dUIItem> press)
 	{
 		GameObject target = EngineHost.Find(nameOrPath);
 		if (target == null)
 		{
-			Console.WriteLine("click: no active object '" + nameOrPath + "'");
+			Console.WriteLine(command + ": no active object '" + nameOrPath + "'");
 			return;
 		}
-		Console.WriteLine("click: found " + nameOrPath);
+		Console.WriteLine(command + ": found " + nameOrPath);
 		tk2dUIItem item = target.GetComponent<tk2dUIItem>();
 		if (item == null)
 		{
-			Console.WriteLine("click: '" + nameOrPath + "' has no tk2dUIItem");
+			Console.WriteLine(command + ": '" + nameOrPath + "' has no tk2dUIItem");
 			return;
 		}
 		try
 		{
-			item.SimulateClick();
+			press(item);
 		}
 		catch (Exception e)
 		{
@@ -90,6 +111,6 @@ public static class Program
 
 	static void Usage()
 	{
-		Console.WriteLine("commands: frames N | click <object name or path> | screen | quit");
+		Console.WriteLine("commands: frames N | click|hold|release <object name or path> | pause | resume | key <KeyCode> | screen | quit");
 	}
 }

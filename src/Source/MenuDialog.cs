@@ -120,7 +120,7 @@ public class MenuDialog : DialogView
 
         // sale sticker
         SaleSticker.gameObject.SetActive(!(SaleManager.Instance.ActiveSale == null));
-        SalePercentageDiscount.text = String.Format("{0}%", SaleManager.Instance.ActiveSale != null ? SaleManager.Instance.ActiveSale.PercentageDiscount * 100f : 0f);
+        SalePercentageDiscount.text = String.Format("{0:G7}%", SaleManager.Instance.ActiveSale != null ? SaleManager.Instance.ActiveSale.PercentageDiscount * 100f : 0f);
     }
 
     public void UpdateMenuRows()

@@ -42,7 +42,7 @@ using Engine;
         private void Setup()
         {
             var activeSale = SaleManager.Instance.ActiveSale;
-            PercentageDiscount.text = string.Format("{0}%", activeSale.PercentageDiscount * 100);
+            PercentageDiscount.text = string.Format("{0:G7}%", activeSale.PercentageDiscount * 100);
             PercentageDiscount.Commit();
             CloseButton.OnClick += CloseButton_OnClick;
 

@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 public class RocketAmplitude
@@ -81,9 +82,6 @@ public class RocketAmplitude
 	{
 		Events.Add(e);
 		Parameters.Add(parameters != null ? new Dictionary<string, object>(parameters) : null);
-		if (logging)
-		{
-			Debug.Log("Amplitude: " + e + (parameters != null ? " " + parameters.Count + " parameters" : ""));
-		}
+		Debug.Log("Amplitude: " + e + (parameters != null ? " " + string.Join(" ", parameters.Select(p => p.Key + "=" + p.Value)) : ""));
 	}
 }

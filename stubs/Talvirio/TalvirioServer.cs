@@ -1,12 +1,14 @@
 // Stand-in for the Talvirio server (cross-game account service), in process: accounts are made on the
 // first identify and found again by any of the network ids sent (device id, Facebook id); each game's
-// data is saved per app id; device registrations are kept by push token. The network config is the one
-// a test put in NetworkConfig, else the JSON file named by the TALVIRIO_NETWORK_CONFIG setting
-// (environment variable), else an empty experiment list.
+// data is saved per app id. Account and device ids are made from the device's login and push token, so a
+// later start gets the same ones. The network config is the one a test put in NetworkConfig, else the JSON
+// file named by the TALVIRIO_NETWORK_CONFIG setting (environment variable), else an empty experiment list.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using Newtonsoft.Json;
 using Talvirio.Api.Requests;
 using Talvirio.Api.Responses;
@@ -30,7 +32,6 @@ namespace Talvirio.Api
 
 		static readonly List<Account> s_Accounts = new List<Account>();
 		static readonly Dictionary<string, Account> s_Sessions = new Dictionary<string, Account>();
-		static readonly Dictionary<string, string> s_Devices = new Dictionary<string, string>();
 
 		public static NetworkConfigResponse NetworkConfig { get; set; }
 
@@ -55,7 +56,7 @@ namespace Talvirio.Api
 			Account account = s_Accounts.FirstOrDefault(a => logins.Any(a.Logins.Contains));
 			if (account == null)
 			{
-				account = new Account { Id = Guid.NewGuid().ToString("N") };
+				account = new Account { Id = IdOf(logins.Last()) };
 				s_Accounts.Add(account);
 			}
 			account.Logins.UnionWith(logins);
@@ -88,13 +89,12 @@ namespace Talvirio.Api
 			{
 				return Fail(401, "Invalid session");
 			}
-			string deviceId;
-			if (!s_Devices.TryGetValue(request.PushToken, out deviceId))
-			{
-				deviceId = Guid.NewGuid().ToString("N");
-				s_Devices[request.PushToken] = deviceId;
-			}
-			return Ok(new DeviceRegisterResponse { Id = deviceId, PushToken = request.PushToken });
+			return Ok(new DeviceRegisterResponse { Id = IdOf(request.PushToken), PushToken = request.PushToken });
+		}
+
+		static string IdOf(string key)
+		{
+			return new Guid(MD5.HashData(Encoding.UTF8.GetBytes(key))).ToString("N");
 		}
 
 		static bool TryGetAccount(string session, out Account account)

@@ -38,6 +38,10 @@ public class StartupJobTests
 		EngineHost.RunUntil(() =>
 		{
 			fill.Add(bar.Fill.dimensions.x);
+			if (EngineHost.SceneName == "PreLobby")
+			{
+				Assert.Contains("ProgressBar: " + Mathf.RoundToInt(fill.Last() / 4) + "%\n  ProgressBar/Fill: loading_bar_fill", EngineHost.DumpScreen());
+			}
 			if (scenes.Last() != EngineHost.SceneName)
 			{
 				scenes.Add(EngineHost.SceneName);
@@ -127,7 +131,8 @@ public class StartupJobTests
 		GameHost.Start();
 		Dictionary<string, object> config = (Dictionary<string, object>)MiniJSON.Json.Deserialize(Resources.Load<TextAsset>("Config").text);
 		config["FileVersion"] = Convert.ToInt32(config["FileVersion"]) + 1;
-		config["Experiments"] = Json.Deserialize("[{\"Name\":\"Bets\",\"Type\":\"NotSplit\",\"Value\":1},{\"Name\":\"Split4\",\"Type\":\"Split\",\"Value\":4,\"Salt\":\"s\"}]");
+		config["Experiments"] = Json.Deserialize("[{\"Name\":\"Bets\",\"Type\":\"NotSplit\",\"Value\":1},{\"Name\":\"Split4\",\"Type\":\"Split\",\"Value\":4,\"Salt\":\"s\"}," +
+			"{\"Name\":\"Hashed\",\"Type\":\"Split\",\"Value\":4,\"Salt\":\"s\",\"HashMethod\":\"Random\"}]");
 		File.WriteAllText(Path.Combine(GameHost.DataDir, RemoteConfig.CONFIG_NAME), Json.Serialize(config));
 		GameHost.RunToLobby();
 
@@ -150,6 +155,8 @@ public class StartupJobTests
 
 		Assert.Equal(1, UserManager.Instance.GetExperiment("Bets"));
 		Assert.Equal(Variant(UserManager.Instance.User.UserID, "Split4", "s", 4), UserManager.Instance.GetExperiment("Split4"));
+		int seed = BitConverter.ToInt32(MD5.HashData(Encoding.UTF8.GetBytes(UserManager.Instance.User.UserID + "Hashed" + "s")), 0);
+		Assert.Equal(new System.Random(Math.Abs(seed)).Next(4), UserManager.Instance.GetExperiment("Hashed")); // the same at every start
 		Assert.Equal(300, GameConfig.Instance.BetVariants.Current[1].BetAmount);
 	}
 
@@ -170,6 +177,7 @@ public class StartupJobTests
 		{
 			GameHost.BootToLobby();
 			Assert.Equal(RocketNetwork.State.Authenticated, RocketNetwork.AuthenticationState);
+			Assert.NotNull(RocketNetwork.InstalationId); // the device registered at sign-in
 			string id = RocketNetwork.Id;
 			Assert.Equal(new[] { 2, Variant(id, "NetSplit", "s", 4), 0 }, new[] { "NetFixed", "NetSplit", "NetBlack" }.Select(NetworkConfig.Experiments.GetVariant));
 			List<Condition> conditions = Condition.ParseConditions((List<object>)Json.Deserialize(

@@ -200,7 +200,7 @@ public class RTTournamentManager {
         }
         string userId = UserManager.Instance.User.UserID; //userId
 
-        int hashCode = userId.GetHashCode();
+        int hashCode = BitConverter.ToInt32(Util.HashString(userId), 0);
         if (hashCode < 0)
             hashCode = -hashCode; //flip the sign
 

@@ -110,7 +110,7 @@ public class PlayerImage
       if (profilePicId == Name) { return; }
      
       if (FallbackFakePlayerIconCollection != null) {
-        int index = Math.Abs(playerName.GetHashCode()) % FallbackFakePlayerIconCollection.Count;
+        int index = Math.Abs((int)CalculateHash(playerName)) % FallbackFakePlayerIconCollection.Count;
         ProfilePic.SetSprite(FallbackFakePlayerIconCollection, index);
       } else {
         string profilePicNumber = (CalculateHash(Name)%FAKE_PIC_COUNT + 1).ToString("000");

@@ -434,7 +434,7 @@ public class UserManager {
         }
         else 
         {
-            var hashCode = variantId.GetHashCode();
+            var hashCode = BitConverter.ToInt32(Util.HashString(variantId), 0);
             if(hashCode < 0) {
                 hashCode = -hashCode;
             }

@@ -172,12 +172,12 @@ public class VIPPurchaseDialogWithPages : VIPPurchaseDialog
             if (SaleHeader != null && Header != null) {
                 Header.SetActive(false);
                 SaleHeader.SetActive(true);
-                SaleHeaderPercentageDiscount.text = string.Format("{0}%", SaleManager.Instance.ActiveSale.PercentageDiscount * 100.0f);
+                SaleHeaderPercentageDiscount.text = string.Format("{0:G7}%", SaleManager.Instance.ActiveSale.PercentageDiscount * 100.0f);
                 SaleContainer.SetActive(false);
             } else {
                 if (SalePercentageDiscount != null)
                 {
-                    SalePercentageDiscount.text = string.Format("{0}%", SaleManager.Instance.ActiveSale.PercentageDiscount * 100.0f);
+                    SalePercentageDiscount.text = string.Format("{0:G7}%", SaleManager.Instance.ActiveSale.PercentageDiscount * 100.0f);
                 }
 
                 var timeLeft = SaleManager.Instance.FormatRemainingTime(SaleManager.Instance.ActiveSale);
