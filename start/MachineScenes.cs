@@ -47,6 +47,7 @@ public static class MachineScenes
 			EngineHost.RegisterPrefab(name, () => Sprite(null, name, "hype_" + hype));
 		}
 		EngineHost.RegisterPrefab("HourlyBonusMachine", HourlyBonus);
+		EngineHost.RegisterPrefab("VegasNightsMachine", VegasNights);
 		EngineHost.RegisterPrefab("SymbolUpgradeDialog", SymbolUpgrade);
 		EngineHost.RegisterPrefab("SimpleProgressiveBetDialog", ProgressiveBet);
 		EngineHost.RegisterPrefab("ClassicSevens_reward", () => Paytable("ClassicSevens_reward",
@@ -175,6 +176,14 @@ public static class MachineScenes
 			Transition(root.transform, "EnterTempleGatesWheel", null, none, none),
 			Transition(root.transform, "ExitFreeSpin", true, new[] { freeSpins.gameObject }, new[] { main.gameObject })
 		};
+		return root.gameObject;
+	}
+
+	// VegasNights: 3 reels on a centre line; the lobby downloads it (its bundle is on the content server).
+	static GameObject VegasNights()
+	{
+		SimpleMachineRoot root = Root<SimpleMachineRoot>("VegasNightsMachine");
+		root.MainMachineView = View<SimpleMachineView>(root.transform, "SlotMachine", 3, 3, 1);
 		return root.gameObject;
 	}
 

@@ -288,7 +288,7 @@ namespace UnityEngine
 
 		public Object LoadAsset(string name, Type type)
 		{
-			return m_Unloaded ? null : Resources.Load(name, type);
+			return Contains(name) ? Resources.Load(name, type) : null;
 		}
 
 		public AssetBundleRequest LoadAssetAsync(string name)

@@ -206,25 +206,31 @@ public class EngagementJobTests : IDisposable
 	}
 
 	[Fact]
-	public void G4_TheFriendsPanelOpensInItsNotLoggedInState()
+	public void G4_TheFriendsTabsShowThatNoFriendsPlayYetWhenNotLoggedIn()
 	{
 		GameHost.BootToLobby();
 		MFSDialog friends = UnityEngine.Object.FindObjectOfType<MFSDialog>();
 		Assert.False(Facebook.Unity.FB.IsLoggedIn);
 
+		// no friends play yet: the panel opens on the suggested (invitable) tab, empty too
 		GameHost.Click("FriendsButton");
 		EngineHost.RunFrames(2);
-		Assert.True(friends.Loading.activeSelf);
+		Assert.False(friends.Loading.activeSelf);
+		Assert.True(friends.SuggestedToggle.IsOn);
 		Assert.False(friends.NoFriendsDisplay.activeSelf);
 		Assert.False(friends.SendAllButton.GetComponent<Collider>().enabled);
 		Assert.Equal("ui_button_chrome_gray", friends.SendAllButton.GetComponentInChildren<tk2dSlicedSprite>().ScreenText);
-		Assert.Empty(friends.GetComponentsInChildren<FBFriendCell>());
 
-		// the suggested (invitable) friends tab: Facebook answers nothing either
+		GameHost.Click("FriendsDialog/PlayingToggle");
+		EngineHost.RunFrames(2);
+		Assert.True(friends.PlayingToggle.IsOn);
+		Assert.True(friends.NoFriendsDisplay.activeSelf);
+		Assert.Equal("No friends playing yet", friends.NoFriendsDisplay.GetComponent<tk2dTextMesh>().text);
+
 		GameHost.Click("FriendsDialog/SuggestedToggle");
 		EngineHost.RunFrames(2);
 		Assert.True(friends.SuggestedToggle.IsOn);
-		Assert.False(friends.PlayingToggle.IsOn);
+		Assert.False(friends.NoFriendsDisplay.activeSelf);
 		Assert.Empty(friends.GetComponentsInChildren<FBFriendCell>());
 	}
 
@@ -302,7 +308,7 @@ public class EngagementJobTests : IDisposable
 	}
 
 	[Fact]
-	public void G7_ARemoteMachineTriesItsDownloadOfflineAndThePlayerStaysInTheLobby()
+	public void G7_ARemoteMachineFallsBackOfflineAndPlaysOutOfItsDownloadedBundle()
 	{
 		GameHost.BootToLobby();
 		GameHost.Click("LobbyOrthoLogic/NextPageButton");
@@ -328,6 +334,23 @@ public class EngagementJobTests : IDisposable
 		Assert.Equal(3, RocketAmplitude.Instance.Events.Count(e => e == "MachineLoadRetry"));
 		Assert.Contains("MachineLoadFail", RocketAmplitude.Instance.Events);
 		Assert.Null(UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>());
+
+		// with the content server the card downloads the bundle, the machine comes out of it and plays
+		EngineHost.ServerAddress = ServerFolder();
+		GameHost.Click("LobbyOrthoLogic/NextPageButton");
+		EngineHost.RunFrames(20);
+		GameHost.Click("VegasNightsLobbyCard(Clone)");
+		SimpleMachineRoot root = null;
+		Assert.True(EngineHost.RunUntil(() => (root = UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>()) != null && root.Logic != null, 300));
+		Assert.True(AssetBundleManager.Instance.IsMachineLoaded("VegasNights"));
+		Assert.Equal("VegasNights", root.Logic.Config.Name);
+		Assert.Null(SlotLoader.LatestLoader.Bundle.LoadAsset("VegasNights_config_new"));
+		EngineHost.RunFrames(30);
+		double credits = UserManager.Instance.User.Credits;
+		GameHost.Click("SpinButton");
+		Assert.True(EngineHost.RunUntil(() => root.MainMachineView.CanSpin(), 3000));
+		Spin spin = root.MainMachineView.LastSpinResult.Spin;
+		Assert.Equal(credits - spin.BetAmount + spin.GetCreditsAwarded(), UserManager.Instance.User.Credits);
 	}
 
 	[Fact]
@@ -357,9 +380,9 @@ public class EngagementJobTests : IDisposable
 		}
 		Assert.Equal(credits + 1300, user.Credits);
 
-		// the 30 seconds are up (wall clock): the stats roll up each symbol's winnings and the session's total
+		// the 30 seconds are up (the game's clock): the stats roll up each symbol's winnings and the session's total
 		ELANManager.Scheduled.Clear();
-		hud.SessionTimer.SetEnd(DateTime.UtcNow);
+		EngineHost.RunFrames(900);
 		SpinStatsDialog stats = CloseDialogsUntil<SpinStatsDialog>();
 		EngineHost.RunFrames(100);
 		SpinStatsContainer[] symbols = stats.GetComponentsInChildren<SpinStatsContainer>();
@@ -373,6 +396,8 @@ public class EngagementJobTests : IDisposable
 		Assert.DoesNotContain(Dialogs, d => d is SpinStatsDialog);
 		Assert.Equal("SlotLoader", EngineHost.SceneName);
 		Assert.False(hud.SpinButton.gameObject.activeSelf);
+		Assert.True(hud.UnlockBonusSessionButton.gameObject.activeSelf);
+		Assert.InRange(root.SessionTimer.GetTimeRemaining().TotalMinutes, user.DailyBonusMinuteDuration - 1, user.DailyBonusMinuteDuration + 0.5);
 	}
 
 	[Fact]

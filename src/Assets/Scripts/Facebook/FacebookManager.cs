@@ -97,7 +97,7 @@ public class FacebookManager
 		});
 	}
 
-	// Friends come back null when Facebook answers with an error.
+	// Friends come back empty when not logged in, null when Facebook answers with an error.
 	private void LoadFriends(string query, Action<List<FBUser>> onLoaded)
 	{
 		FB.API(query, HttpMethod.GET, result =>
@@ -105,7 +105,7 @@ public class FacebookManager
 			object data = null;
 			if (!string.IsNullOrEmpty(result.Error) || result.ResultDictionary == null || !result.ResultDictionary.TryGetValue("data", out data))
 			{
-				onLoaded(null);
+				onLoaded(FB.IsLoggedIn ? null : new List<FBUser>());
 				return;
 			}
 

@@ -2,22 +2,25 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Shows the time left until an end time (UTC) as h:mm:ss or mm:ss.
+/// Shows the time left until an end time (UTC) as h:mm:ss or mm:ss, counting down on the game's clock (Time.time).
 /// </summary>
 public class CountdownTimer : MonoBehaviour
 {
 	public tk2dTextMesh Text;
 
-	private DateTime EndTime { get; set; }
+	private TimeSpan Duration { get; set; }
+
+	private float SetTime { get; set; }
 
 	public void SetEnd(DateTime endTime)
 	{
-		EndTime = endTime;
+		Duration = endTime - DateTime.UtcNow;
+		SetTime = Time.time;
 	}
 
 	public TimeSpan GetTimeRemaining()
 	{
-		TimeSpan remaining = EndTime - DateTime.UtcNow;
+		TimeSpan remaining = Duration - TimeSpan.FromSeconds(Time.time - SetTime);
 		return remaining > TimeSpan.Zero ? remaining : TimeSpan.Zero;
 	}
 
