@@ -168,7 +168,9 @@ public static class MachineScenes
 		GameObject[] none = new GameObject[0];
 		root.Transitions = new[]
 		{
-			Transition(root.transform, "EnterBonus", null, new[] { main.gameObject }, new[] { pick.gameObject }),
+			Transition(root.transform, "EnterBonus", null, new[] { main.gameObject }, new[] { wheel.gameObject }),
+			Transition(root.transform, "EnterTimedPick", null, new[] { main.gameObject }, new[] { pick.gameObject }),
+			Transition(root.transform, "EnterPickN", null, new[] { main.gameObject }, new[] { pickN.gameObject }),
 			Transition(root.transform, "ExitBonus", true, new[] { pick.gameObject, pickN.gameObject }, new[] { main.gameObject }),
 			Transition(root.transform, "EnterFreeSpin", true, new[] { main.gameObject, wheel.gameObject, pick.gameObject }, new[] { freeSpins.gameObject }),
 			Transition(root.transform, "RetriggerFreeSpin", null, none, none),

@@ -153,6 +153,9 @@ public class MachineJobTests
 		SlotRandom.Seed(5);
 		SpinAndWait(root);
 		Assert.Equal("TempleGatesWheel", root.Logic.CurrentMachine.GetBetResourceName());
+		// the wheel's own transition shows the wheel, not the timed pick
+		Assert.True(root.SecondaryMachines[1].View.gameObject.activeSelf);
+		Assert.False(root.SecondaryMachines[2].View.gameObject.activeSelf);
 		double credits = user.Credits;
 		int level = user.HighestGrantedLevel;
 
@@ -290,7 +293,11 @@ public class MachineJobTests
 			if (target != null && target.GetComponent<tk2dUIItem>().enabled)
 			{
 				target.GetComponent<tk2dUIItem>().SimulateClick();
-				picked++;
+				if (++picked == 1)
+				{
+					// the player pauses after the first pick: the targets due meanwhile still come
+					System.Threading.Thread.Sleep(2500);
+				}
 			}
 			return root.MainMachineView.gameObject.activeSelf && pick.CanSpin();
 		}, 200000), "the timed pick did not end");

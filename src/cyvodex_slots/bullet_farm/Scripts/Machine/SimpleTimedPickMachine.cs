@@ -158,7 +158,7 @@ public class SimpleTimedPickMachine : SimpleMachineFeature
 		{
 			double elapsedSeconds = (DateTime.Now - m_startTime).TotalSeconds;
 
-			if (elapsedSeconds < BonusDuration)
+			if (m_spawnedPickables.Count < TotalToSpawn)
 			{
 				float spawnDelay = BonusDuration / TotalToSpawn;
 
@@ -166,7 +166,7 @@ public class SimpleTimedPickMachine : SimpleMachineFeature
 
 				if (m_spawnedPickables.Count < spawnIndex)
 				{
-					TimedPickableItem pick = m_pickables[spawnIndex - 1];
+					TimedPickableItem pick = m_pickables[m_spawnedPickables.Count];
 
 					pick.Activate();
 
