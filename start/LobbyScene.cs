@@ -38,6 +38,11 @@ public static class LobbyScene
 		PurchaseUILogic purchase = lobby.GetComponent<PurchaseUILogic>();
 		Object.Destroy(purchase.PurchaseButtonLong.gameObject);
 		purchase.PurchaseButtonLong = null;
+		// the VIP lounge button enters the lounge as the pages' VIP banner does; the VIP button opens the VIP dialogs
+		VIPLobbyLogic vip = lobby.GetComponent<VIPLobbyLogic>();
+		vip.VIPLoungeButton.gameObject.AddComponent<VIPBannerLogic>().Button = vip.VIPLoungeButton;
+		vip.VIPCardButton.sendMessageTarget = lobby;
+		vip.VIPCardButton.SendMessageOnClickMethodName = "VIPCardButtonClick";
 
 		logic.FlyupTextPrefab = Resources.Load<FlyupText>("Lobby/FlyupText");
 		new GameObject("XPAttach").transform.SetParent(logic.LevelView.transform, false);
@@ -59,7 +64,8 @@ public static class LobbyScene
 		Child<tk2dSlicedSprite>(bonus.CollectButton.gameObject, "Background");
 		Child<tk2dTextMesh>(bonus.CollectButton.gameObject, "Timer");
 		bonus.FlyupTextPrefab = Resources.Load<FlyupText>("Lobby/FlyupText");
-		bonus.CoinEmitter = Child<DooberEmitter>(dailyBonus, "CoinEmitter");
+		bonus.CoinEmitter = MachineScenes.Emitter(dailyBonus.transform, "CoinEmitter");
+		bonus.CoinEmitter.Target = logic.CreditView.gameObject;
 		WireAndActivate(dailyBonus);
 
 		EngineHost.CreateRoot<PiggyBankLobbyLogic>("PiggyBank");

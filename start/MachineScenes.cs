@@ -101,7 +101,7 @@ public static class MachineScenes
 	}
 
 	// Doobers fly from the emitter to its target.
-	static DooberEmitter Emitter(Transform parent, string name)
+	internal static DooberEmitter Emitter(Transform parent, string name)
 	{
 		DooberEmitter emitter = Child(parent, name).AddComponent<DooberEmitter>();
 		emitter.Doober = Child(emitter.transform, "Doober");

@@ -279,6 +279,12 @@ public class EconomyJobTests
 		Assert.Equal("SILVER VIP", Text("VIPMemberDialog(Clone)/TierNameText"));
 		Assert.Equal("2,000 points to Gold VIP", Text("VIPMemberDialog(Clone)/NextTierText"));
 		Assert.NotNull(EngineHost.Find("VIPMemberDialog(Clone)/IntroRoot"));
+
+		// the lobby's VIP button opens the member card again
+		CloseDialogs();
+		GameHost.Click("LobbyOrthoLogic/VIPCardButton");
+		EngineHost.RunFrames(5);
+		Assert.Equal("2,000 points to Gold VIP", Text("VIPMemberDialog(Clone)/NextTierText"));
 	}
 
 	// F6: from level 8 the lobby's rocket card button opens the album (no card yet; its info button the FTUE

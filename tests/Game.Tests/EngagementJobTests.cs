@@ -450,8 +450,7 @@ public class EngagementJobTests : IDisposable
 		Application.LoadLevel("LobbyLoader");
 		EngineHost.RunFrames(10);
 		LobbyCard[] cards = UnityEngine.Object.FindObjectsOfType<LobbyCard>();
-		Assert.Equal(2, cards.Count(c => c.MachineName == "TempleGates"));
-		Assert.All(cards.Where(c => c.MachineName == "TempleGates"), c => Assert.False(c.LockIcon.activeSelf));
+		Assert.False(cards.Single(c => c.MachineName == "TempleGates").LockIcon.activeSelf);
 		Assert.True(cards.Single(c => c.MachineName == "LegacySevens").LockIcon.activeSelf);
 		Assert.Equal(GameConfig.Instance.ManagedGameConfig.DailyBonusMinutes, UserManager.Instance.User.DailyBonusMinuteDuration);
 		ELANManager.Notification start = ELANManager.Scheduled.Single(n => n.Id == 2002);

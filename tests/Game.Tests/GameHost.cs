@@ -32,6 +32,7 @@ public static class GameHost
 			DataDir = Path.Combine(Path.GetTempPath(), "gametests-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(DataDir);
 			Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
+			NewDevice(0);
 		}
 		ResetDataFolderCaches();
 		if (!s_Registered)
@@ -43,6 +44,19 @@ public static class GameHost
 		{
 			EngineHost.LoadScene(firstScene);
 		}
+	}
+
+	// A new device (its id kept in the data folder as the analytics SDK keeps it) whose player falls in the given
+	// variant of the E3 split (Config.json): 0 the hourly bonus, 1 the lobby bonus wheel.
+	public static void NewDevice(int e3Variant)
+	{
+		string id;
+		do
+		{
+			id = Guid.NewGuid().ToString();
+		}
+		while (UserManager.CalculateVariant(new Experiment { Name = "E3", Value = 2 }, id) != e3Variant);
+		File.WriteAllText(Path.Combine(DataDir, "amplitude_device_id"), id);
 	}
 
 	// Boots from the first scene until the lobby has run its first frames.

@@ -152,9 +152,12 @@ public class LobbyJobTests : IDisposable
 		GameHost.Click("LobbyOrthoLogic/DailyBonusButton");
 		Assert.Equal(after, user.Credits);
 
-		// the other form: the lobby wheel, once the cooldown has passed
-		GameConfig.Instance.ManagedGameConfigVariants.SetVariant(1);
-		user.LastCollection = DateTime.Now.AddDays(-1);
+		// the other form: the lobby wheel, for a new player on the wheel's side of the E3 split (Config.json)
+		GameHost.Start(null);
+		GameHost.NewDevice(1);
+		GameHost.BootToLobby(false);
+		user = UserManager.Instance.User;
+		after = user.Credits;
 		GameHost.Click("LobbyOrthoLogic/DailyBonusButton");
 		LobbyWheel wheel = Lobby.WheelContainer.GetComponentInChildren<LobbyWheel>();
 		Assert.False(Lobby.UIContainer.activeSelf);
@@ -166,13 +169,15 @@ public class LobbyJobTests : IDisposable
 		Assert.Contains(user.Credits - after, GameConfig.Instance.WheelRewardPayouts.Values);
 		Assert.Matches(@"^\d\d:\d\d$", Lobby.DailyBonusText.text);
 
-		// the bonus panel's form of the same job
+		// the bonus panel's form of the same job: its coins fly to the credit view
 		DailyBonusLobbyLogic panel = Object.FindObjectOfType<DailyBonusLobbyLogic>();
 		user.LastCollection = DateTime.Now.AddDays(-1);
 		EngineHost.RunFrames(40);
 		double beforePanel = user.Credits;
 		GameHost.Click("DailyBonus/CollectButton");
-		EngineHost.RunFrames(40);
+		EngineHost.RunFrames(10);
+		Assert.Contains(Object.FindObjectsOfType<Doober>(), d => d.name == "Doober(Clone)");
+		EngineHost.RunFrames(30);
 		Assert.True(user.Credits > beforePanel);
 		Assert.Matches(@"^\d\d:\d\d$", panel.CollectButton.GetComponentInChildren<tk2dTextMesh>().text);
 	}
@@ -232,12 +237,15 @@ public class LobbyJobTests : IDisposable
 	{
 		GameHost.BootToLobby();
 		UI.DialogManager.CloseAllDialogs();
-		LobbyCard vipCard = Cards.Last();
-		Click(vipCard);
-		Assert.True(Opened<VIPMemberDialog>());
-		Assert.False(vipCard.IsFlipped);
+		GameHost.Click("LegacyMegaWheelLobbyCard(Clone)");
+		Assert.Equal("500 points to Silver VIP", UI.DialogManager.GetCurrentDialogs().OfType<VIPMemberDialog>().Single().NextTierText.text);
+		Assert.False(Card("LegacyMegaWheel").IsFlipped);
 
-		GameHost.Click("VIPLobbyCard/Button");
+		UI.DialogManager.CloseAllDialogs();
+		EngineHost.RunFrames(2);
+		GameHost.Click("LobbyOrthoLogic/VIPCardButton");
+		Assert.Equal("BRONZE VIP", UI.DialogManager.GetCurrentDialogs().OfType<VIPMemberDialog>().Single().TierNameText.text);
+		GameHost.Click("LobbyOrthoLogic/VIPLoungeButton");
 		EngineHost.RunFrames(5);
 		Assert.Equal(-1, UserManager.Instance.User.CurrentLobby);
 		Assert.Equal("LobbyLoader", EngineHost.SceneName);

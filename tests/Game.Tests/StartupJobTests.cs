@@ -318,7 +318,7 @@ public class StartupJobTests
 		File.WriteAllText(Path.Combine(GameHost.DataDir, RemoteConfig.CONFIG_NAME), MiniJSON.Json.Serialize(app));
 		config.LoadFromDisk();
 		Assert.Equal("App", RemoteConfig.CONFIG_LOADED_FROM);
-		Assert.Equal(2, config.ExperimentOverrides.Count(e => e.Type == "Split"));
+		Assert.Equal(3, config.ExperimentOverrides.Count(e => e.Type == "Split"));
 	}
 
 	[Fact]
