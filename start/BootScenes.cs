@@ -48,6 +48,7 @@ public static class BootScenes
 		ui.ModalPrefab.SetActive(false);
 		ProgressPrefabs.TournamentWindows(ui);
 		EngineHost.Wire(ui);
+		ui.SlotUI = new[] { ui.SlotMachineUIParent }; // the HUD that a bonus game hides
 		LegacyMachineScenes.AddLegacyUI(ui);
 		return ui;
 	}

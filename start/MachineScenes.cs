@@ -34,6 +34,7 @@ public static class MachineScenes
 		EngineHost.RegisterPrefab("MachineUI/MultiMachineSpecificUI", () =>
 		{
 			MultiMachineSpecificUI hud = Hud<MultiMachineSpecificUI>("MultiMachineSpecificUI");
+			hud.NumberOfMachines = 3; // the bet shown covers the three machines of the multi
 			hud.SpinImageButton = SpinImage(hud.SpinButton, "button_spin", "button_freespin", "button_autospin");
 			return hud.gameObject;
 		});

@@ -6,5 +6,7 @@ namespace Engine
 		public int ReelIndex { get; set; }
 		public int TurnsRemaining { get; set; }
 		public int TotalTurns { get; set; }
+		/// <summary>The machine that locked it (machines of one name side by side each keep their own); not saved.</summary>
+		internal SingleLineSlotMachine Machine { get; set; }
 	}
 }

@@ -135,6 +135,7 @@ namespace Engine
 			{
 				user.UpdateResource(new Resource { Name = Config.Name + "_BonusWins", Count = 1 });
 			}
+			CompleteAchievements(user);
 			user.Stats.TrackSpin(Config.Name, paid, spin.GetCreditsAwarded(), user.GetResource("isFeatured").Count == 1);
 
 			// The running ghost tournament of the bet's range scores the spin (bonus views record their own totals).
@@ -147,6 +148,34 @@ namespace Engine
 			{
 				double win = spin.GetCreditsAwarded();
 				user.RecordSpin(tournament, paid, win, win >= Config.BigWinThreshold * spin.BetAmount);
+			}
+		}
+
+		/// <summary>
+		/// Completes the trials of the open groups (a group opens once every earlier one is complete) whose count is
+		/// reached: "AchievementComplete_&lt;Name&gt;" is written once with its credits, and the group's reward with its last trial.
+		/// </summary>
+		private static void CompleteAchievements(User user)
+		{
+			GameConfig config = GameConfig.Instance;
+			foreach (var group in config.Achievements.GroupBy(a => a.Group).OrderBy(g => g.Key))
+			{
+				foreach (Config.Achievement achievement in group.Where(a => !user.Resources.ContainsKey(a.GetCompletionKey())))
+				{
+					if (user.GetResource(achievement.GetResourceKey()).Count >= achievement.Count)
+					{
+						user.SetResource(achievement.GetCompletionKey(), 1);
+						user.Credits += achievement.CreditReward;
+						if (group.All(a => user.Resources.ContainsKey(a.GetCompletionKey())))
+						{
+							user.Credits += config.AchievementGroupRewardVariants.Current.Where(r => r.Group == group.Key).Sum(r => r.CreditReward);
+						}
+					}
+				}
+				if (!group.All(a => user.Resources.ContainsKey(a.GetCompletionKey())))
+				{
+					return;
+				}
 			}
 		}
 
@@ -165,7 +194,7 @@ namespace Engine
 
 		private LockedReelBuff[] GetLockedReels(User user)
 		{
-			return user.BuffManager.GetLockedReels(Config.Name, Config.MachineType);
+			return user.BuffManager.GetLockedReels(Config.Name, Config.MachineType).Where(b => b.Machine == null || b.Machine == this).ToArray();
 		}
 
 		private bool IsMine(Buff buff)
@@ -799,6 +828,7 @@ namespace Engine
 					{
 						created.Add(new LockedReelBuff
 						{
+							Machine = this,
 							MachineName = Config.Name,
 							MachineType = Config.MachineType,
 							BetResource = Config.BetResource,

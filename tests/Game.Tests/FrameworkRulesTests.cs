@@ -41,6 +41,7 @@ public class FrameworkRulesTests
 		user.EnsureSetup("framework-test");
 		user.SetupNewUser(true);
 		user.Credits = 1e9;
+		user.SetResource("AchievementComplete_TempleGatesSpins500", 1); // the trial's reward is not a spin's win
 		UserManager.Instance.User = user;
 
 		var root = new GameObject("TempleGatesMachine").AddComponent<SimpleMachineRoot>();

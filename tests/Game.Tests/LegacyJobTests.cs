@@ -13,6 +13,9 @@ public class LegacyJobTests
 	const int BonusSeed = 289;
 	// Seed whose first multi-slot spin pays on two of the three machines.
 	const int MultiWinSeed = 35;
+	// Seeds whose Temple Gates spins win no bonus / whose LegacyMegaWheel spin shows two of a kind of an element's symbol.
+	const int TrialSeed = 1;
+	const int ElementSeed = 1;
 
 	static User User
 	{
@@ -56,6 +59,7 @@ public class LegacyJobTests
 		RunUntil(() => EngineHost.Find("TouchToBegin") != null);
 		GameHost.Click("TouchToBegin");
 		RunUntil(() => State is BonusGameState);
+		Assert.Null(EngineHost.Find("ClassicMachineSpecificUI(Clone)/SpinButton"));
 		BonusStateMachine bonus = (BonusStateMachine)game.CurrentScreenStateMachine;
 		for (int step = 0; State is BonusGameState; step++)
 		{
@@ -115,6 +119,10 @@ public class LegacyJobTests
 
 		GameHost.Click("ClassicMachineSpecificUI(Clone)/LobbyButton");
 		RunUntil(() => EngineHost.SceneName == "LobbyLoader" && State is LobbyGameState, 300);
+		EngineHost.RunFrames(2);
+		Assert.Null(game.UI);
+		Assert.Null(Object.FindObjectOfType<UILogic>().CurrentSlotMachineUI);
+		Assert.Null(EngineHost.Find("ClassicMachineSpecificUI(Clone)"));
 	}
 
 	[Fact]
@@ -178,6 +186,7 @@ public class LegacyJobTests
 
 		double credits = User.Credits;
 		double bet = User.BetAmount;
+		Assert.Equal(Util.CreditFormat(3 * bet, decimals: Util.DecimalFormat.NoDecimals), Text("MultiMachineSpecificUI(Clone)/BetDisplay"));
 		SlotRandom.Seed(MultiWinSeed);
 		GameHost.Click("SpinButton");
 		double won = User.Credits - (credits - view.GameLogic.Machines.Count * bet);
@@ -187,34 +196,70 @@ public class LegacyJobTests
 		RunUntil(() => win.text == Util.CreditFormat(won, decimals: Util.DecimalFormat.NoDecimals)
 			&& balance.text == Util.CreditFormat(User.Credits, decimals: Util.DecimalFormat.NoDecimals), 600);
 		RunUntil(() => view.MachineViews.SelectMany(m => m.Reels).All(r => !r.IsSpinning), 900);
+
+		// a Seven locks reels of its own machine only: with no reel locked before a spin, the three machines are charged
+		bool locked = false;
+		for (int i = 0; i < 12; i++)
+		{
+			EngineHost.RunFrames(90);
+			bool free = User.BuffManager.ActiveBuffs.OfType<LockedReelBuff>().Any(b => b.TurnsRemaining > 0);
+			double spins = User.GetResource("ClassicSevens_SpinCount").Count;
+			GameHost.Click("SpinButton");
+			Assert.True(free || User.GetResource("ClassicSevens_SpinCount").Count == spins + 3, "round " + i);
+			locked |= free;
+			RunUntil(() => view.MachineViews.SelectMany(m => m.Reels).All(r => !r.IsSpinning), 900);
+		}
+		Assert.True(locked);
 	}
 
 	[Fact]
-	public void D4_HighRollerMachineShowsTheAchievementGroupsAndOneAchievementsProgress()
+	public void D4_TrialsCompleteOncePayAndOpenTheNextGroupAndTheHighRollerMachinePaysElements()
 	{
 		GameHost.BootToLobby();
-		User.GetResource("Water").Count = 3;
-		User.GetResource("TempleGates_BonusWins").Count = 4;
-		User.SetResource("AchievementComplete_TempleGatesSpins500", 1);
-		GameLogic game = Enter("LegacyMegaWheel");
+		// a level-3 player (Temple Gates opens) who has won its bonus 10 times: its first paid spin completes
+		// "Gate Opener", the tenth "Temple Regular" (10 spins in the data) and with it group 1
+		User.Exp = GameConfig.Instance.Levels.First(l => l.LevelNum == 3).RequiredExp;
+		User.CheckLevelUp();
+		User.GetResource("TempleGates_BonusWins").Count = 10;
+		GameLogic.JumpToMachine("TempleGates", "Local", true);
+		SimpleMachineRoot root = null;
+		RunUntil(() => (root = Object.FindObjectOfType<SimpleMachineRoot>()) != null && root.Logic != null, 300);
+		EngineHost.RunFrames(30);
+		root.UI.DialogManager.CloseAllDialogs();
+		double credits = User.Credits;
+		int level = User.Level.LevelNum;
+		SlotRandom.Seed(TrialSeed);
+		for (int i = 0; i < 11; i++)
+		{
+			GameHost.Click("SpinButton");
+			EngineHost.RunFrames(5);
+			GameHost.Click("SpinButton");
+			RunUntil(() => root.MainMachineView.CanSpin(), 3000);
+			Spin spin = root.MainMachineView.LastSpinResult.Spin;
+			Assert.DoesNotContain(spin.Result.Winnings, w => w.Payout.IsBonus);
+			credits += spin.GetCreditsAwarded() - spin.BetAmount + (User.Level.LevelNum > level ? User.Level.CreditGrant : 0);
+			level = User.Level.LevelNum;
+			Assert.Equal(i == 0 ? 50000 : i == 9 ? 100000 + 250000 : 0, User.Credits - credits, 6);
+			credits = User.Credits;
+		}
+		Assert.Equal(1, User.GetResource("AchievementComplete_TempleGatesSpins500").Count);
 
+		GameHost.Click("ClassicMachineSpecificUI(Clone)/LobbyButton");
+		RunUntil(() => EngineHost.SceneName == "LobbyLoader", 300);
+		GameLogic game = Enter("LegacyMegaWheel");
 		AchievementDialog dialog = game.AchievementDialog;
 		Assert.True(dialog.gameObject.activeInHierarchy);
-		Assert.Equal("3", dialog.WaterText.text);
-		Assert.Equal("Gate Opener", Text("Group1/Item1/Title"));
-		Assert.Equal("achievement_task_active", Sprite("Group1/Item1"));
+		Assert.Equal("achievement_task_finished", Sprite("Group1/Item1"));
 		Assert.Equal("achievement_task_finished", Sprite("Group1/Item2"));
-		Assert.Equal("achievement_task_locked", Sprite("Group1/Item3"));
-		Assert.Equal("achievement_task_locked", Sprite("Group2/Item1"));
-
-		GameHost.Click("Group1/Item1");
+		Assert.True(dialog.Groups[0].CompletedUI.activeSelf);
+		Assert.Equal("Lucky Sevens", Text("Group2/Item1/Title"));
+		Assert.Equal("achievement_task_active", Sprite("Group2/Item1"));
+		GameHost.Click("Group2/Item1");
 		Shown("AchievementInfo(Clone)");
-		Assert.Equal("Gate Opener", Text("AchievementInfo(Clone)/Title"));
-		Assert.Equal("4 / 10", Text("AchievementInfo(Clone)/ProgressText"));
+		Assert.Equal("0 / 500", Text("AchievementInfo(Clone)/ProgressText"));
 		GameHost.Click("AchievementInfo(Clone)/OkayButton");
 		EngineHost.RunFrames(10);
-
-		GameHost.Click("Group2/Item1");
+		GameHost.Click("Group2/Item2");
 		Shown("GenericDialog(Clone)");
 		game.UI.DialogManager.CloseAllDialogs();
 
@@ -226,18 +271,21 @@ public class LegacyJobTests
 		Assert.True(dialog.gameObject.activeSelf);
 		EngineHost.RunFrames(10);
 
-		// the group completed: the next group opens; the dialog is built again from the HUD's achievement button
-		User.SetResource("AchievementComplete_TempleGatesBonus10", 1);
+		// the machine's paytable grants the elements (two Sevens, Bar2s or Bar1s); the HUD's button shows them
 		GameHost.Click("AchievementDialog(Clone)/PlayButton");
 		Assert.False(dialog.gameObject.activeSelf);
-		Assert.True(game.CurrentScreen.gameObject.activeSelf);
+		SlotRandom.Seed(ElementSeed);
+		PlayBonus(game);
+		Spin elements = ((SlotsStateMachine)((SlotMachineView)game.MainSlot).GetStateMachine()).LastSpin;
 		GameHost.Click("ClassicMachineSpecificUI(Clone)/AchievementButton");
 		Assert.True(dialog.gameObject.activeSelf);
-		Assert.True(dialog.Groups[0].CompletedUI.activeSelf);
-		Assert.Equal("Lucky Sevens", Text("Group2/Item1/Title"));
-		GameHost.Click("Group2/Item1");
-		Shown("AchievementInfo(Clone)");
-		Assert.Equal("0 / 500", Text("AchievementInfo(Clone)/ProgressText"));
+		foreach (string element in new[] { "Water", "Fire", "Lightning" })
+		{
+			double won = elements.Result.Winnings.Where(w => w.Award != null && w.Award.Name == element).Sum(w => w.Award.Count);
+			Assert.Equal(won, User.GetResource(element).Count);
+			Assert.Equal(won.ToString(), Text("AchievementDialog(Clone)/" + element + "Text"));
+		}
+		Assert.True(new[] { "Water", "Fire", "Lightning" }.Sum(e => User.GetResource(e).Count) > 0);
 	}
 
 	// Rules the legacy machine rests on: the bet ladder of the player's level (GameLogic.AdjustBet through the HUD's bet

@@ -553,6 +553,7 @@ public class GameLogic : MonoBehaviour
 		
 		UserManager.Instance.Save (true);
 		UntieFromUI();
+		UI.DestroyMachineUI();
 		Screen.sleepTimeout = SleepTimeout.SystemSetting;		
 		SymbolViewPool.Instance.FlushAvailable();
 		
