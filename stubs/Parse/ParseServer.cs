@@ -1,9 +1,12 @@
 // Stand-in for the Parse server, in process: it keeps what the game saved (per class, as copies) and
-// answers the game's cloud functions from it. Tests put records in with ParseObject.SaveAsync (e.g.
-// class "PushData" for getPushData), and read them with Find.
+// answers the game's cloud functions from it. It starts with the stored records of the JSON file named by
+// env PARSE_DATA (class name -> list of records, e.g. "PushData" for getPushData, "TournamentPlayer" and
+// "TournamentRun" for the ghost tournaments; example start/parse-data.json). Tests read records with Find.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 namespace Parse
@@ -30,6 +33,24 @@ namespace Parse
 		internal static void Initialize(string applicationId, string dotnetKey)
 		{
 			Debug.Log("Parse: initialized for application " + applicationId + " (in-process server)");
+			string file = Environment.GetEnvironmentVariable("PARSE_DATA");
+			lock (s_Lock)
+			{
+				s_Classes.Clear();
+				foreach (JProperty records in string.IsNullOrEmpty(file) ? new JProperty[0] : JObject.Parse(File.ReadAllText(file)).Properties())
+				{
+					foreach (JObject record in records.Value)
+					{
+						ParseObject obj = Create(records.Name);
+						obj.ObjectId = (string)record["objectId"];
+						foreach (JProperty field in record.Properties().Where(f => f.Name != "objectId"))
+						{
+							obj[field.Name] = ((JValue)field.Value).Value;
+						}
+						Save(obj);
+					}
+				}
+			}
 		}
 
 		internal static string RegisterForPush()

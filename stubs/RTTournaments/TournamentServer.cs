@@ -1,11 +1,13 @@
 // Stand-in for the live tournament service, in process (no socket). Tournaments are the ones a test or
 // the host scheduled with AddTournament; each runs in rounds (wait until start, play for its duration,
 // a grace period, then the next round). Scores are the credits won that players report with bets in a
-// round's range (other players are entered with ReportScore); ranks come from the scores, and at the
+// round's range (other players are a tournament's entrants, reported at each round's start, or entered
+// with ReportScore); ranks come from the scores, and at the
 // end of a round its prize total is paid out by the round's shares of rank. Weekly leaderboards sum
 // each player's reported wins per week (Monday 00:00 UTC); the previous week's rank earns claims from
 // the weekly prize settings (WeeklyJackpotPrize for first place, WeeklyPositionPayouts by rank,
-// WeeklyRangePayouts for rank ranges), none unless set. The service clock advances with Time.deltaTime.
+// WeeklyRangePayouts for rank ranges), none unless set. The service clock starts at Now (default the wall
+// clock) and advances with Time.deltaTime.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,6 +30,7 @@ namespace RTTournaments
 			public int GracePeriodSeconds;
 			public long PrizeTotal;
 			public float[] PrizeShares;
+			public IDictionary<string, long> Entrants;
 			public int Round;
 		}
 
@@ -88,9 +91,14 @@ namespace RTTournaments
 
 		public static RangePayout[] WeeklyRangePayouts { get; set; } = new RangePayout[0];
 
-		internal static DateTime Now
+		public static DateTime Now
 		{
 			get { return s_Epoch.AddSeconds(s_Elapsed); }
+			set
+			{
+				EnsureRunning();
+				s_Epoch = value.AddSeconds(-s_Elapsed);
+			}
 		}
 
 		internal static IEnumerable<Round> Rounds
@@ -98,13 +106,14 @@ namespace RTTournaments
 			get { return s_Rounds; }
 		}
 
-		public static void AddTournament(string id, int minBet, int maxBet, int durationSeconds, int gracePeriodSeconds, int secondsUntilStart, long prizeTotal, float[] prizeShares)
+		public static void AddTournament(string id, int minBet, int maxBet, int durationSeconds, int gracePeriodSeconds, int secondsUntilStart, long prizeTotal, float[] prizeShares, IDictionary<string, long> entrants = null)
 		{
 			EnsureRunning();
 			Definition definition = new Definition
 			{
 				Id = id, MinBet = minBet, MaxBet = maxBet, DurationSeconds = durationSeconds,
 				GracePeriodSeconds = gracePeriodSeconds, PrizeTotal = prizeTotal, PrizeShares = prizeShares,
+				Entrants = entrants ?? new Dictionary<string, long>(),
 			};
 			NewRound(definition, Now.AddSeconds(secondsUntilStart));
 		}
@@ -125,6 +134,7 @@ namespace RTTournaments
 			s_Weeks.Clear();
 			s_Claimed.Clear();
 			s_Elapsed = 0;
+			s_Epoch = DateTime.UtcNow;
 			WeeklyJackpotPrize = 0;
 			WeeklyPositionPayouts = new long[0];
 			WeeklyRangePayouts = new RangePayout[0];
@@ -338,6 +348,10 @@ namespace RTTournaments
 				if (!round.Started && Now >= round.StartTime)
 				{
 					round.Started = true;
+					foreach (KeyValuePair<string, long> entrant in round.Definition.Entrants)
+					{
+						ReportScore(entrant.Key, entrant.Key, null, 0, round.Info.MinBet, entrant.Value);
+					}
 					foreach (TournamentClient client in s_Clients.ToArray())
 					{
 						client.Started(round);

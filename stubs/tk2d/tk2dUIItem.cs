@@ -1,5 +1,6 @@
 // Stand-in for 2D Toolkit (tk2d): a pressable UI item. There is no touch input headless: the host (or a
-// test) presses it with SimulateClick, which raises the events in Unity's order.
+// test) presses it with SimulateClick, which raises the events in Unity's order. As Unity's touch (a ray
+// onto the collider), a press does nothing on an item whose collider is disabled.
 using System;
 using UnityEngine;
 
@@ -38,7 +39,7 @@ public class tk2dUIItem : MonoBehaviour, IScreenText
 
 	public void SimulateClick()
 	{
-		if (!isActiveAndEnabled)
+		if (!Pressable)
 		{
 			return;
 		}
@@ -55,7 +56,7 @@ public class tk2dUIItem : MonoBehaviour, IScreenText
 	// A press held down (its OnDown events), released later by SimulateRelease: a release over the item, no click.
 	public void SimulatePress()
 	{
-		if (!isActiveAndEnabled)
+		if (!Pressable)
 		{
 			return;
 		}
@@ -66,6 +67,11 @@ public class tk2dUIItem : MonoBehaviour, IScreenText
 	{
 		Raise(OnUp, OnUpUIItem);
 		Raise(OnRelease, OnReleaseUIItem);
+	}
+
+	bool Pressable
+	{
+		get { return isActiveAndEnabled && GetComponent<Collider>()?.enabled != false; }
 	}
 
 	void Raise(Action handler, Action<tk2dUIItem> itemHandler)

@@ -9,8 +9,9 @@ using Engine;
 using UnityEngine;
 
 // Starts the game as start/ does, each test on a fresh data folder and a fresh engine: the player loop, the
-// scenes, the game's singletons and static events, the cross-game account and what the stand-ins cached from
-// the data folder are reset (nothing else in the game is).
+// scenes, the game's singletons and static events, the cross-game account, the live tournament service (set up
+// from RT_TOURNAMENTS as Program does) and what the stand-ins cached from the data folder are reset (nothing
+// else in the game is).
 public static class GameHost
 {
 	const BindingFlags AnyStatic = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
@@ -39,6 +40,8 @@ public static class GameHost
 			Scenes.RegisterAll();
 			s_Registered = true;
 		}
+		RTTournaments.TournamentServer.Reset();
+		TournamentService.Apply();
 		if (firstScene != null)
 		{
 			EngineHost.LoadScene(firstScene);
@@ -59,6 +62,17 @@ public static class GameHost
 			throw new InvalidOperationException("the lobby was not reached: " + string.Join("\n", EngineHost.Errors));
 		}
 		EngineHost.RunFrames(30);
+	}
+
+	// An example file of start/ (as the README names it), found from the tests' folder upward.
+	public static string StartFile(string name)
+	{
+		DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
+		while (!File.Exists(Path.Combine(dir.FullName, "start", name)))
+		{
+			dir = dir.Parent;
+		}
+		return Path.Combine(dir.FullName, "start", name);
 	}
 
 	public static void Click(string nameOrPath)

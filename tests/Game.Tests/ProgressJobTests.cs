@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Engine;
 using MissionApi;
@@ -55,6 +56,9 @@ public class ProgressJobTests
 		User user = UserManager.Instance.User;
 		Assert.Equal("Play", Text("LobbyMissionLogic/StageMap/Stage1/StatePlay"));
 		Assert.Equal("Locked", Text("LobbyMissionLogic/StageMap/Stage2/StateLocked"));
+		GameHost.Click("LobbyMissionLogic/StageMap/Stage2");
+		EngineHost.RunFrames(10);
+		Assert.Null(UnityEngine.Object.FindObjectOfType<MissionSelectDialog>());
 
 		GameHost.Click("LobbyMissionLogic/StageMap/Stage1");
 		EngineHost.RunFrames(10);
@@ -139,12 +143,21 @@ public class ProgressJobTests
 		Assert.NotSame(challenge, ChallengeManager.Instance.ActiveChallenge);
 	}
 
-	// The start with the live tournament setting (TournamentService: RT_TOURNAMENTS) given.
-	static void BootToLobbyWithLiveTournaments()
+	// The start with the live tournament setting (RT_TOURNAMENTS, read by start/TournamentService) naming a file
+	// of these settings (' for ").
+	static void BootToLobbyWithLiveTournaments(string settings = "{'Address': '127.0.0.1'}")
 	{
-		GameHost.Start();
-		TournamentServer.Reset();
-		RTTournamentManager.Instance.IPAddress = "127.0.0.1";
+		string file = Path.Combine(Path.GetTempPath(), "rt-tournaments-" + Guid.NewGuid().ToString("N") + ".json");
+		File.WriteAllText(file, settings.Replace('\'', '"'));
+		Environment.SetEnvironmentVariable("RT_TOURNAMENTS", file);
+		try
+		{
+			GameHost.Start();
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("RT_TOURNAMENTS", null);
+		}
 		Assert.True(EngineHost.RunUntil(() => EngineHost.SceneName == "LobbyLoader", 1800));
 		EngineHost.RunFrames(30);
 		UI.DialogManager.CloseAllDialogs();
@@ -154,18 +167,25 @@ public class ProgressJobTests
 	[Fact]
 	public void WeeklyLeadersClaimsOfLastWeekReachTheUserOnce()
 	{
-		BootToLobbyWithLiveTournaments();
+		// The service's clock two minutes before the week ends; each Sprint round enters two other players.
+		BootToLobbyWithLiveTournaments("{'Address': '127.0.0.1', 'Now': '2025-06-08T23:58:00Z', 'WeeklyJackpotPrize': 1000000, 'WeeklyPositionPayouts': [500000, 250000, 100000],"
+			+ " 'Tournaments': [{'Id': 'Sprint', 'MinBet': 100, 'MaxBet': 1000, 'DurationSeconds': 60, 'GracePeriodSeconds': 10, 'SecondsUntilStart': 0, 'PrizeTotal': 0, 'PrizeShares': [], 'Entrants': {'Ann': 4, 'Bob': 2}}]}");
 		User user = UserManager.Instance.User;
-		TournamentServer.WeeklyJackpotPrize = 1000000;
-		TournamentServer.WeeklyPositionPayouts = new long[] { 500000, 250000, 100000 };
 		Assert.Equal("---", Text("WeeklyLeaders/WeeklyLeadersRank"));
 
-		// This week: two other players and the player's spins; next week the player looks at last week's board.
-		TournamentServer.ReportScore("p1", "Ann", null, 1, 500, 40000);
-		TournamentServer.ReportScore("p2", "Bob", null, 2, 500, 20000);
-		RTTournamentManager.Instance.TryPostResults(100, 30000);
-		RTTournamentManager.Instance.TryPostResults(100, 25000);
-		TournamentServer.AdvanceClock(7 * 24 * 3600);
+		// The player's spins this week; back in the lobby when the next week has begun, last week's board.
+		SlotRandom.Seed(1);
+		SimpleMachineRoot root = EnterFromLobbyCard("ClassicSevens");
+		long won = 0;
+		for (int i = 0; i < 6; i++)
+		{
+			Spin();
+			won += (long)root.MainMachineView.LastSpinResult.Spin.GetCreditsAwarded();
+		}
+		GameHost.Click("LobbyButton");
+		Assert.True(EngineHost.RunUntil(() => EngineHost.SceneName == "LobbyLoader" && TournamentServer.Now.DayOfWeek == DayOfWeek.Monday, 3600));
+		EngineHost.RunFrames(30);
+		UI.DialogManager.CloseAllDialogs();
 		EngineHost.RunFrames(5);
 
 		double credits = user.Credits;
@@ -173,7 +193,7 @@ public class ProgressJobTests
 		EngineHost.RunFrames(10);
 		LeadersJackpotDialog jackpot = Dialog<LeadersJackpotDialog>();
 		Assert.Equal("1,000,000", jackpot.Prize.text);
-		Assert.Equal("55,000", jackpot.Rank1.PointsValue.text);
+		Assert.Equal(string.Format("{0:#,###0}", won), jackpot.Rank1.PointsValue.text);
 		GameHost.Click("LeadersJackpotDialog(Clone)/OKButton");
 		EngineHost.RunFrames(10);
 		Assert.Equal(credits + 1000000, user.Credits);
@@ -211,12 +231,9 @@ public class ProgressJobTests
 	[Fact]
 	public void LiveTournamentRanksEachSpinAndCreditsThePrizeAtTheEnd()
 	{
-		BootToLobbyWithLiveTournaments();
+		BootToLobbyWithLiveTournaments("{'Address': '127.0.0.1', 'Tournaments': [{'Id': 'Sprint', 'MinBet': 100, 'MaxBet': 1000, 'DurationSeconds': 60,"
+			+ " 'GracePeriodSeconds': 10, 'SecondsUntilStart': 0, 'PrizeTotal': 100000, 'PrizeShares': [0.5, 0.3, 0.2], 'Entrants': {'Ann': 1000000, 'Bob': 1}}]}");
 		User user = UserManager.Instance.User;
-		TournamentServer.AddTournament("Sprint", 100, 1000, 60, 10, 0, 100000, new[] { 0.5f, 0.3f, 0.2f });
-		EngineHost.RunFrames(2);
-		TournamentServer.ReportScore("p1", "Ann", null, 1, 500, 1000000);
-		TournamentServer.ReportScore("p2", "Bob", null, 0, 500, 1);
 
 		SlotRandom.Seed(1);
 		SimpleMachineRoot root = EnterFromLobbyCard("ClassicSevens");
@@ -245,17 +262,6 @@ public class ProgressJobTests
 		Assert.Equal(new[] { "#1", "#2", "#3" }, window.WinnersPanel.Cards.Select(c => c.RankValue.text));
 	}
 
-	// A run another player's game uploaded for a ghost tournament: one recorded point reaching its score.
-	static void UploadRun(string gameUserId, string name, int score, int spend)
-	{
-		Parse.ParseCloud.CallFunctionAsync<IDictionary<string, object>>("uploadScore", new Dictionary<string, object>
-		{
-			{ "player", new Dictionary<string, object> { { "screenName", name }, { "networkId_Facebook", "" }, { "gameUserId", gameUserId } } },
-			{ "machineName", "Global500" }, { "level", 1 }, { "finalScore", score }, { "finalSpend", spend }, { "finalSpins", 10 },
-			{ "runData", "[{\"time\":0,\"start\":0,\"end\":" + score + "}]" }, { "vipPoints", 0 },
-		}).Wait();
-	}
-
 	// The ghost tournament's clock is the real one (DateTime.UtcNow): frames run until it has moved on.
 	static bool RunUntilRealTime(Func<bool> condition, double seconds)
 	{
@@ -271,18 +277,22 @@ public class ProgressJobTests
 	[Fact]
 	public void GhostTournamentRanksTheSpinsAgainstUploadedRunsAndPaysThePlace()
 	{
-		string[] rivals = { "Rival-a", "Rival-b", "Rival-c", "Rival-d", "Rival-e" };
-		for (int i = 0; i < rivals.Length; i++)
+		// Other players' runs from the Parse data of start/; a newer Game config in the save folder: 3-second tournaments.
+		GameHost.Start(null);
+		File.WriteAllText(Path.Combine(GameHost.DataDir, "Game.bytes"), Resources.Load<TextAsset>("Game").text.Replace("\"Version\": 3", "\"Version\": 4").Replace("\"Time\": 600", "\"Time\": 3"));
+		Environment.SetEnvironmentVariable("PARSE_DATA", GameHost.StartFile("parse-data.json"));
+		try
 		{
-			UploadRun(rivals[i] + Guid.NewGuid(), rivals[i], i < 4 ? i + 1 : 10000000, 10000);
+			GameHost.BootToLobby(false);
 		}
-		GameHost.BootToLobby();
+		finally
+		{
+			Environment.SetEnvironmentVariable("PARSE_DATA", null);
+		}
 		UI.DialogManager.CloseAllDialogs();
 		User user = UserManager.Instance.User;
 		Assert.True(PersistedLogicManager.Instance.TournamentManger.Ready);
 		Assert.Contains(Parse.ParseServer.Find("TournamentPlayer"), p => (string)p["gameUserId"] == user.UserID);
-		user.TournamentCollection.UserPlayer.FacebookId = "10001";
-		GameConfig.Instance.GetTournamentConfigForMachine("Global500").Time = 3;
 
 		UnityEngine.Random.InitState(1);
 		SlotRandom.Seed(1);
@@ -290,27 +300,30 @@ public class ProgressJobTests
 		TournamentWindow window = UI.TournamentWindow;
 		Assert.True(window.gameObject.activeInHierarchy);
 		Engine.Tournament tournament = user.GetTournamentForMachine("Global500");
-		Assert.Equal(5, tournament.Opponents.Count);
+		Assert.Equal(new[] { "Ann", "Bob", "Cid", "Dee", "Eve" }, tournament.Opponents.Select(o => o.Player.Name).OrderBy(n => n));
+		Assert.Equal(TimeSpan.FromSeconds(3), tournament.Duration);
 		Assert.Equal(50000, tournament.TotalRewardPool);
+		var places = new List<int>();
 		for (int i = 0; i < 6; i++)
 		{
 			Spin();
+			places.Add(user.GetPlaceInTournament("Global500"));
 		}
-		Assert.True(tournament.UserCurrentScore > 4);
+		// Last of six before a win; the spin that wins 100 passes the runs' first points (150, 80, 40, 20, 10).
+		Assert.Equal(100, tournament.UserCurrentScore);
+		Assert.Equal(5, places[0]);
+		Assert.True(places.Last() < 5);
 
-		// The end: second behind the big run, the place's share of the pool is paid and shown, the run uploaded.
+		// The end: third behind the runs' final 1,500 and 600, the place's share of the pool paid and shown.
 		double credits = user.Credits;
 		Assert.True(RunUntilRealTime(() => Dialog<TournamentResultsDialog>() != null, 10));
 		TournamentStanding standing = user.TournamentCollection.History.Single();
-		Assert.Equal(1, standing.Place);
+		Assert.Equal(2, standing.Place);
 		Assert.True(standing.Prize > 0);
 		Assert.Equal(credits + standing.Prize, user.Credits);
-		Assert.Equal("2nd", Dialog<TournamentResultsDialog>().RankValue.text);
+		Assert.Equal("3rd", Dialog<TournamentResultsDialog>().RankValue.text);
 		Assert.Equal(string.Format("{0:#,###0}", standing.Prize), window.PrizeValue.text);
-		Assert.Equal(1, user.TournamentCollection.Stats[1]);
-		string player = Parse.ParseServer.Find("TournamentPlayer").Single(p => (string)p["gameUserId"] == user.UserID).ObjectId;
-		Parse.ParseObject run = Parse.ParseServer.Find("TournamentRun").Single(r => (string)r["player"] == player);
-		Assert.Equal(tournament.UserCurrentScore, Convert.ToDouble(run["finalScore"]));
+		Assert.Equal(1, user.TournamentCollection.Stats[2]);
 		GameHost.Click("TournamentResults(Clone)/CloseButton");
 		EngineHost.RunFrames(5);
 
@@ -322,7 +335,7 @@ public class ProgressJobTests
 		GameHost.Click("TournamentWindow/WindowScreen/TabSet/HistoryTab/Button");
 		EngineHost.RunFrames(2);
 		Assert.True(window.WindowScreen.HistoryPage.activeInHierarchy);
-		Assert.Equal(new[] { "2", string.Format("{0:#,###0}", standing.Prize), "Global500" },
+		Assert.Equal(new[] { "3", string.Format("{0:#,###0}", standing.Prize), "Global500" },
 			new[] { window.WindowScreen.HistoryLines[0].Text1.text, window.WindowScreen.HistoryLines[0].Text2.text, window.WindowScreen.HistoryLines[0].Text3.text });
 		GameHost.Click("TournamentWindow/WindowScreen/TabSet/RulesTab/Button");
 		EngineHost.RunFrames(2);

@@ -207,17 +207,14 @@ public class StartupJobTests
 	[Fact]
 	public void A6_APushRewardFromTheServerIsGrantedOnce()
 	{
-		ParseObject push = new ParseObject("PushData")
-		{
-			["isActive"] = true, ["rewardType"] = "Credits", ["rewardAmount"] = 5000,
-			["startsAt"] = DateTime.UtcNow.AddHours(-1), ["expiresAt"] = DateTime.UtcNow.AddHours(1),
-		};
-		push.SaveAsync();
+		// The Parse data of start/: a credits push, one for iOS and one for another variant of the experiment.
+		Environment.SetEnvironmentVariable("PARSE_DATA", GameHost.StartFile("parse-data.json"));
 		try
 		{
 			GameHost.BootToLobby();
 			User user = UserManager.Instance.User;
-			Assert.True(user.HasFlag("CollectedPush_" + push.ObjectId));
+			Assert.True(user.HasFlag("CollectedPush_welcome5000"));
+			Assert.False(user.HasFlag("CollectedPush_iosOnly") || user.HasFlag("CollectedPush_variant9"));
 			Assert.Equal(105000, user.Credits);
 			ParseObject installation = ParseServer.Find("_Installation").Single(i => (string)i["rocketDeviceToken"] == PushHandler.Instance.DeviceToken);
 			Assert.Equal(PlatformConstants.GAME_VERSION, installation["gameVersion"]);
@@ -229,8 +226,7 @@ public class StartupJobTests
 		}
 		finally
 		{
-			push["isActive"] = false;
-			push.SaveAsync();
+			Environment.SetEnvironmentVariable("PARSE_DATA", null);
 		}
 	}
 
