@@ -328,11 +328,13 @@ namespace Engine
 
 		private void BindStops(List<WeightedSymbol> stops)
 		{
-			foreach (WeightedSymbol stop in stops)
+			for (int i = 0; i < stops.Count; i++)
 			{
+				WeightedSymbol stop = stops[i];
 				if (stop.SymbolName != null)
 				{
 					stop.Symbol = FindSymbol(stop.SymbolName) ?? new Symbol { Name = stop.SymbolName, ArtAsset = stop.SymbolName, Type = "Normal" };
+					stops[i] = stop;
 				}
 			}
 		}

@@ -1,7 +1,5 @@
-// Stand-in for the Bugsnag crash reporter: notified errors are recorded in Notified and printed as
-// warnings; nothing is sent.
+// Stand-in for the Bugsnag crash reporter: notified errors are printed as warnings; nothing is sent.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 public static class Bugsnag
@@ -14,12 +12,8 @@ public static class Bugsnag
 		Exception,
 	}
 
-	public static readonly List<string> Notified = new List<string>();
-
 	public static void Notify(Exception exception, string context)
 	{
-		string report = context + ": " + exception;
-		Notified.Add(report);
-		Debug.LogWarning("Bugsnag: " + report);
+		Debug.LogWarning("Bugsnag: " + context + ": " + exception);
 	}
 }

@@ -22,8 +22,6 @@ namespace Facebook.Unity
 	{
 		const string NotLoggedIn = "Not logged in to Facebook";
 
-		public static readonly List<string> LoggedEvents = new List<string>();
-
 		public static bool IsInitialized { get; private set; }
 
 		public static bool IsLoggedIn
@@ -73,7 +71,6 @@ namespace Facebook.Unity
 
 		static void Record(string e)
 		{
-			LoggedEvents.Add(e);
 			Debug.Log("Facebook: " + e);
 		}
 

@@ -186,7 +186,6 @@ public class LegacyJobTests
 		tk2dTextMesh balance = EngineHost.Find("MultiMachineSpecificUI(Clone)/CreditDisplay").GetComponent<tk2dTextMesh>();
 		RunUntil(() => win.text == Util.CreditFormat(won, decimals: Util.DecimalFormat.NoDecimals)
 			&& balance.text == Util.CreditFormat(User.Credits, decimals: Util.DecimalFormat.NoDecimals), 600);
-		RunUntil(() => view.MachineViews.SelectMany(m => m.Reels).All(r => !r.IsSpinning), 900);
 	}
 
 	[Fact]

@@ -70,11 +70,6 @@ public class ReelView : MonoBehaviour
 		}
 	}
 
-	public bool IsSpinning
-	{
-		get { return m_spinning; }
-	}
-
 	private float RowHeight
 	{
 		get { return VisibleSymbols > 0 ? Size.y / VisibleSymbols : 0f; }

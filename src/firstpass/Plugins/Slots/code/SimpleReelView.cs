@@ -426,7 +426,6 @@ public class SimpleReelView : MonoBehaviour
 
         if (weightedSymbol.Symbol.Name == "SuperStack")
         {
-            weightedSymbol = new WeightedSymbol { Symbol = weightedSymbol.Symbol, Weight = weightedSymbol.Weight, TotalPieces = weightedSymbol.TotalPieces, SubPiecePosition = weightedSymbol.SubPiecePosition };
             if (LastSpin == null)
             {
                 weightedSymbol.Symbol = SlotConfig.MechanicWeights[0][0].Symbol;

@@ -15,6 +15,8 @@ public abstract class LegacyBonusView : BonusView, IBonusView
 
 	public event Action OnComplete;
 
+	private bool m_hooked;
+
 	protected override ScreenStateMachine CreateStateMachine()
 	{
 		if (GameLogic == null)
@@ -74,6 +76,36 @@ public abstract class LegacyBonusView : BonusView, IBonusView
 		{
 			OnComplete();
 		}
+	}
+
+	/// <summary>
+	/// Hooks the screen's spin button once and shows it; a press hides it and spins while CanSpin.
+	/// </summary>
+	protected void ShowSpinButton(tk2dUIItem spinButton)
+	{
+		if (!m_hooked)
+		{
+			m_hooked = true;
+			spinButton.OnClick += () =>
+			{
+				if (CanSpin())
+				{
+					spinButton.gameObject.SetActive(false);
+					UnityRunner.Instance.StartCoroutine(Spin());
+				}
+			};
+		}
+		spinButton.gameObject.SetActive(true);
+	}
+
+	protected virtual bool CanSpin()
+	{
+		return false;
+	}
+
+	protected virtual IEnumerator Spin()
+	{
+		yield break;
 	}
 
 	protected void ShowTotal(double amount)

@@ -14,33 +14,22 @@ public class MegaWheelBonusView : LegacyBonusView
 
 	private int m_pick;
 	private Resource m_result;
-	private bool m_hooked;
 
 	public void Init(int pick, Resource result, List<double> payouts, double bet)
 	{
-		if (!m_hooked)
-		{
-			m_hooked = true;
-			SpinButton.OnClick += SpinButton_OnClick;
-		}
 		Reset();
 		m_pick = pick;
 		m_result = result;
 		Wheel.PopulateWheel(payouts.Select(p => new SpinningWheelSlice { Value = p, Text = p > 0 ? null : JackpotText }).ToList());
-		SpinButton.gameObject.SetActive(true);
+		ShowSpinButton(SpinButton);
 	}
 
-	private void SpinButton_OnClick()
+	protected override bool CanSpin()
 	{
-		if (m_result == null)
-		{
-			return;
-		}
-		SpinButton.gameObject.SetActive(false);
-		UnityRunner.Instance.StartCoroutine(Spin());
+		return m_result != null;
 	}
 
-	private IEnumerator Spin()
+	protected override IEnumerator Spin()
 	{
 		Wheel.SpinWheel(m_pick);
 		yield return null;

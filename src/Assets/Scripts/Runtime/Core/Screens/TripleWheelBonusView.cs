@@ -15,15 +15,9 @@ public class TripleWheelBonusView : LegacyBonusView
 
 	private TripleWheelResult m_result;
 	private Resource m_prize;
-	private bool m_hooked;
 
 	public void Init(TripleWheelResult result, Resource prize, double bet)
 	{
-		if (!m_hooked)
-		{
-			m_hooked = true;
-			SpinButton.OnClick += SpinButton_OnClick;
-		}
 		Reset();
 		m_result = result;
 		m_prize = prize;
@@ -36,20 +30,15 @@ public class TripleWheelBonusView : LegacyBonusView
 			MultiplierWheel.PopulateWheel(config.MultiplierWheel.Select(s => new SpinningWheelSlice { Value = s.Value }).ToList(), true);
 			JackpotWheel.PopulateWheel(config.JackpotWheel.Select(s => new SpinningWheelSlice { Text = string.IsNullOrEmpty(s.Name) ? NoJackpotText : s.Name }).ToList());
 		}
-		SpinButton.gameObject.SetActive(true);
+		ShowSpinButton(SpinButton);
 	}
 
-	private void SpinButton_OnClick()
+	protected override bool CanSpin()
 	{
-		if (m_result == null)
-		{
-			return;
-		}
-		SpinButton.gameObject.SetActive(false);
-		UnityRunner.Instance.StartCoroutine(Spin());
+		return m_result != null;
 	}
 
-	private IEnumerator Spin()
+	protected override IEnumerator Spin()
 	{
 		SpinningWheel[] wheels = { PrizeWheel, MultiplierWheel, JackpotWheel };
 		for (int i = 0; i < wheels.Length && i < m_result.Stops.Count; i++)

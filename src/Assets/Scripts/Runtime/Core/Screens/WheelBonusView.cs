@@ -16,15 +16,9 @@ public class WheelBonusView : LegacyBonusView
 	private Queue<WheelResult> m_results = new Queue<WheelResult>();
 	private double m_total;
 	private bool m_spinning;
-	private bool m_hooked;
 
 	public void InitSteps(Queue<WheelResult> results, List<WheelPosition> positions)
 	{
-		if (!m_hooked)
-		{
-			m_hooked = true;
-			SpinButton.OnClick += SpinButton_OnClick;
-		}
 		Reset();
 		m_results = new Queue<WheelResult>(results);
 		Wheel.PopulateWheel(positions.Select(p => new SpinningWheelSlice
@@ -32,22 +26,18 @@ public class WheelBonusView : LegacyBonusView
 			Value = p.Multiplier,
 			Text = p.SpinAgain && p.Multiplier == 0 ? SpinAgainText : null,
 		}).ToList(), true);
-		SpinButton.gameObject.SetActive(true);
+		ShowSpinButton(SpinButton);
 	}
 
-	private void SpinButton_OnClick()
+	protected override bool CanSpin()
 	{
-		if (m_spinning || m_results.Count == 0)
-		{
-			return;
-		}
-		UnityRunner.Instance.StartCoroutine(SpinTo(m_results.Dequeue()));
+		return !m_spinning && m_results.Count > 0;
 	}
 
-	private IEnumerator SpinTo(WheelResult result)
+	protected override IEnumerator Spin()
 	{
+		WheelResult result = m_results.Dequeue();
 		m_spinning = true;
-		SpinButton.gameObject.SetActive(false);
 		Wheel.SpinWheel(result.Index);
 		yield return null;
 		while (Wheel.IsWheelSpinning())
