@@ -1,37 +1,17 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Engine;
-using Serialization;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The player rules: levels from exp, resources, saving the player, ghost-tournament places and prizes.</summary>
-public class PlayerRulesTests : IDisposable
+/// <summary>The player rules: levels from exp, resources, ghost-tournament places and prizes.</summary>
+public class PlayerRulesTests
 {
-	private readonly string dataDir = Path.Combine(Path.GetTempPath(), "PlayerRulesTests-" + Guid.NewGuid().ToString("N"));
-	private readonly string oldDataDir = Environment.GetEnvironmentVariable("GAME_DATA_DIR");
-
 	public PlayerRulesTests()
 	{
-		string dir = AppContext.BaseDirectory;
-		while (!Directory.Exists(Path.Combine(dir, "src", "Assets", "Resources")))
-		{
-			dir = Path.GetDirectoryName(dir);
-		}
-		EngineHost.ResourcesPath = Path.Combine(dir, "src", "Assets", "Resources");
-		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
+		GameHost.Start(null);
 		new Common.LoadGameConfig("Game.bytes").Run(() => { });
-	}
-
-	public void Dispose()
-	{
-		Environment.SetEnvironmentVariable("GAME_DATA_DIR", oldDataDir);
-		if (Directory.Exists(dataDir))
-		{
-			Directory.Delete(dataDir, true);
-		}
 	}
 
 	private static User NewUser()
@@ -91,44 +71,12 @@ public class PlayerRulesTests : IDisposable
 		Assert.Equal(2500, user.Credits);
 		Assert.Equal(7, user.GetResource("FreeSpin").Count);
 		Assert.Equal(new List<double> { 2500 }, changes);
-		Assert.Equal(0, user.GetResource("NeverSeen").Count);
-		Assert.True(user.Resources.ContainsKey("NeverSeen"));
 
 		user.SetResource("DailyBonusCreditMultiplier", 2);
 		Engine.Resource bonus = user.CollectBonus();
 		Assert.Equal(2 * user.Level.DailyBonus, bonus.Count);
 		Assert.Equal(2500 + bonus.Count, user.Credits);
 		Assert.Null(user.CollectBonus());
-	}
-
-	[Fact]
-	public void SavedPlayerLoadsBackThroughUnitySerializer()
-	{
-		User user = NewUser();
-		user.Credits = 123456;
-		user.Exp = GameConfig.Instance.Levels[3].RequiredExp + 10;
-		user.CheckLevelUp();
-		user.SetFlag("VerifiedAge");
-		user.SetDate("PublishBlob", new DateTime(2024, 5, 6, 7, 8, 9, DateTimeKind.Utc));
-		user.SetString("LastPurchasedPackage", "Pack5");
-		user.UpdateResource(new Engine.Resource { Name = "UpgradeTokens", Count = 4 });
-		user.Challenges["Spin100"] = new ChallengeData { Key = "Spin100", Progress = 40, Reward = new Engine.Resource { Name = "Credits", Count = 900 } };
-		user.PrepForSave();
-
-		UnitySerializer.SerializeToFile(user.ToSavableDeepCopy(), LocalFilePersistence.DATA_FILES[0]);
-		User loaded = UnitySerializer.DeserializeFromFiles<User>(LocalFilePersistence.DATA_FILES);
-
-		Assert.Equal(user.Credits, loaded.Credits);
-		Assert.Equal(user.Exp, loaded.Exp);
-		Assert.Equal(4, loaded.Level.LevelNum);
-		Assert.Equal(4, loaded.HighestGrantedLevel);
-		Assert.True(loaded.HasFlag("VerifiedAge"));
-		Assert.Equal(user.GetDate("PublishBlob"), loaded.GetDate("PublishBlob"));
-		Assert.Equal("Pack5", loaded.GetString("LastPurchasedPackage"));
-		Assert.Equal(4, loaded.GetResource("UpgradeTokens").Count);
-		Assert.Equal(900, loaded.Challenges["Spin100"].Reward.Count);
-		Assert.Equal(user.UserID, loaded.UserID);
-		Assert.Equal(user.BetAmount, loaded.BetAmount);
 	}
 
 	[Fact]

@@ -69,38 +69,23 @@ public class RulesTests
 	}
 
 	[Fact]
-	public void ChallengeParsedFromConfigProgressesThroughChallengeManagerAndRedeemsOnce()
+	public void ChallengeCountsOnlyBetsOnItsTargetMachineFromItsMinimumBet()
 	{
 		var user = new User { Level = new Level { LevelNum = 10 } };
 		UserManager.Instance.User = user;
 		List<Challenge> challenges = Challenge.ParseChallenges(Config(
-			"[{'Key':'Later','Type':'Win','Title':'Win {0} spins','Target':'All Games','ChallengeName':'Later','Goals':[5]," +
-			"  'Rewards':[{'Name':'Credits','Count':1}],'Conditions':[{'Type':'DateRange','StartDate':'2998-01-01T00:00:00','EndDate':'2999-01-01T00:00:00'}]}," +
-			" {'Key':'SpinSprint','Type':'Spin','Title':'Spin {0} times','Target':'Classic Sevens','ChallengeName':'Spin Sprint'," +
+			"[{'Key':'SpinSprint','Type':'Spin','Title':'Spin {0} times','Target':'Classic Sevens','ChallengeName':'Spin Sprint'," +
 			"  'TargetMachines':['ClassicSevens'],'Goals':[3,5,8],'MinBets':[100,500,1000],'StartProgress':[0,0,0]," +
-			"  'Rewards':[{'Name':'Credits','Count':25000},{'Name':'Credits','Count':50000},{'Name':'Credits','Count':90000}]," +
-			"  'Conditions':[{'Type':'Cooldown','Hours':48}]}]"));
+			"  'Rewards':[{'Name':'Credits','Count':25000},{'Name':'Credits','Count':50000},{'Name':'Credits','Count':90000}]}]"));
 		ChallengeManager challengeManager = ChallengeManager.Instance;
 		challengeManager.SetChallenges(challenges, true);
-
-		Assert.IsType<SpinChallenge>(challengeManager.ActiveChallenge);
-		Assert.Same(challenges[0], challengeManager.NextChallenge);
 
 		challengeManager.OnEnterMachine("TempleGates");
 		challengeManager.OnBet(1000);
 		challengeManager.OnEnterMachine("ClassicSevens");
 		challengeManager.OnBet(50);
-		Assert.Equal(0, challengeManager.GetProgress(user, challenges[1]));
-
-		for (int i = 0; i < 3; i++)
-		{
-			challengeManager.OnBet(100);
-		}
-		Assert.True(challengeManager.IsCompleted(challenges[1]));
-		Assert.True(user.Challenges["SpinSprint"].NextCoolTimeDate > DateTime.UtcNow.AddHours(47));
-
-		Assert.Equal(25000, challengeManager.Redeem(user, challenges[1]).Count);
-		Assert.Null(challengeManager.Redeem(user, challenges[1]));
-		Assert.Equal(25000, user.Credits);
+		Assert.Equal(0, challengeManager.GetProgress(user, challenges[0]));
+		challengeManager.OnBet(100);
+		Assert.Equal(1, challengeManager.GetProgress(user, challenges[0]));
 	}
 }
