@@ -8,29 +8,8 @@ using Xunit;
 
 // Jobs G1-G8: game events, incentives and notifications, rate the app and the survey, Facebook friends, toasters,
 // cross promotion, remote assets, spin stats.
-public class EngagementJobTests : IDisposable
+public class EngagementJobTests
 {
-	readonly string m_DefaultServer = EngineHost.ServerAddress;
-
-	public void Dispose()
-	{
-		EngineHost.ServerAddress = m_DefaultServer;
-	}
-
-	// The content server on this machine (start/Server): the event banners and the cross promotions.
-	static string ServerFolder()
-	{
-		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-		{
-			string server = Path.Combine(dir.FullName, "start", "Server");
-			if (Directory.Exists(server))
-			{
-				return "file://" + server;
-			}
-		}
-		throw new DirectoryNotFoundException("start/Server");
-	}
-
 	static UILogic UI
 	{
 		get { return UnityEngine.Object.FindObjectOfType<UILogic>(); }
@@ -102,8 +81,7 @@ public class EngagementJobTests : IDisposable
 	[Fact]
 	public void G1_TheActiveEventOpensItsDialogInTheLobbyAndItsModifiersApply()
 	{
-		EngineHost.ServerAddress = ServerFolder();
-		GameHost.BootToLobby();
+		GameHost.BootToLobby(server: GameHost.ContentServer);
 		User user = UserManager.Instance.User;
 
 		GameEventDialog dialog = CloseDialogsUntil<GameEventDialog>();
@@ -273,8 +251,7 @@ public class EngagementJobTests : IDisposable
 	[Fact]
 	public void G6_TheCrossPromotionShowsInTheLobbyDialogCardCarouselAndOutOfCreditsDialog()
 	{
-		EngineHost.ServerAddress = ServerFolder();
-		GameHost.BootToLobby();
+		GameHost.BootToLobby(server: GameHost.ContentServer);
 		CrossPromotion promo = CrossPromotionManager.GetCrossPromotion();
 		Assert.Equal("VegasRoadtrip", promo.Id);
 
@@ -288,10 +265,10 @@ public class EngagementJobTests : IDisposable
 		Assert.Same(promo, banner.CrossPromotion);
 		Assert.Equal("Image", banner.GetComponentInChildren<tk2dSprite>().ScreenText);
 
+		// (the carousel's banner acts when the carousel shows it: B4)
 		Click(dialog.PromoButton);
 		GameHost.Click("PageContainer/CrossPromoLobbyCard(Clone)");
-		Click(banner);
-		Assert.Equal(new[] { promo.Url, promo.Url, promo.Url }, EngineHost.OpenedUrls);
+		Assert.Equal(new[] { promo.Url, promo.Url }, EngineHost.OpenedUrls);
 
 		// a spin the player cannot afford: the out-of-credits dialog is the one with the promotion
 		EnterClassicSevens();
@@ -302,7 +279,7 @@ public class EngagementJobTests : IDisposable
 		Assert.Equal("Image", outOfCredits.CrossPromoSprite.ScreenText);
 		Assert.True(outOfCredits.CrossPromoSprite.gameObject.activeSelf);
 		Click(outOfCredits.CrossPromoSprite);
-		Assert.Equal(4, EngineHost.OpenedUrls.Count(u => u == promo.Url));
+		Assert.Equal(3, EngineHost.OpenedUrls.Count(u => u == promo.Url));
 		EngineHost.RunFrames(5);
 		Assert.DoesNotContain(Dialogs, d => d is OutOfCreditsDialogXPromo);
 	}
@@ -336,7 +313,7 @@ public class EngagementJobTests : IDisposable
 		Assert.Null(UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>());
 
 		// with the content server the card downloads the bundle, the machine comes out of it and plays
-		EngineHost.ServerAddress = ServerFolder();
+		EngineHost.ServerAddress = GameHost.ContentServer;
 		GameHost.Click("LobbyOrthoLogic/NextPageButton");
 		EngineHost.RunFrames(20);
 		GameHost.Click("VegasNightsLobbyCard(Clone)");
@@ -412,6 +389,7 @@ public class EngagementJobTests : IDisposable
 		user.SetFlag("purchased_credits_1");
 		user.SetDate("purchased_credits_1", DateTime.UtcNow.AddHours(-2));
 		user.AddVIPPoints(600, "test");
+		string otherDays = string.Join(",", Enum.GetNames(typeof(DayOfWeek)).Where(d => d != DateTime.Now.DayOfWeek.ToString()).Select(d => "'" + d + "'"));
 
 		var cases = new Dictionary<string, bool>
 		{
@@ -441,13 +419,29 @@ public class EngagementJobTests : IDisposable
 			{ "{'Type':'Tenure','MaxDays':3}", false },
 			{ "{'Type':'VIPTier','VIP':1}", true },
 			{ "{'Type':'VIPTier','VIP':0}", false },
+			{ "{'Type':'DateRange','StartDate':'2000-01-01T00:00:00','EndDate':'2999-01-01T00:00:00'}", true },
+			{ "{'Type':'DateRange','StartDate':'2998-01-01T00:00:00','EndDate':'2999-01-01T00:00:00'}", false },
+			{ "{'Type':'Cooldown','Hours':24,'UseLocalTime':true}", true },
+			{ "{'Type':'DayOfTheWeek','Days':['" + DateTime.Now.DayOfWeek + "']}", true },
+			{ "{'Type':'DayOfTheWeek','Days':[" + otherDays + "]}", false },
 		};
 		foreach (KeyValuePair<string, bool> c in cases)
 		{
 			Condition condition = Condition.ParseConditions(Config("[" + c.Key + "]"), "test").Single();
 			Assert.True(c.Value == condition.IsValid(), c.Key);
 		}
-		Assert.Equal(13, cases.Keys.Select(k => Condition.ParseConditions(Config("[" + k + "]")).Single().GetType()).Distinct().Count());
+		Assert.Equal(16, cases.Keys.Select(k => Condition.ParseConditions(Config("[" + k + "]")).Single().GetType()).Distinct().Count());
+
+		// an unknown type is left out; a list holds only when each of its conditions does
+		Assert.Empty(Condition.ParseConditions(Config("[{'Type':'NoSuchRule'}]"), "test"));
+		Assert.True(Condition.AreConditionsValid(Condition.ParseConditions(Config("[" + string.Join(",", cases.Where(c => c.Value).Select(c => c.Key)) + "]"))));
+		Assert.False(Condition.AreConditionsValid(Condition.ParseConditions(Config("[" + string.Join(",", cases.Keys) + "]"))));
+
+		var symbols = Condition.ParseConditions(Config("[{'Type':'Symbol','Symbol':'Seven:RedSeven','Count':3}]")).Cast<SpinResultCondition>().ToList();
+		Func<string[], SpinResult> result = names => new SpinResult { Winnings = new List<Winning> { new WinningLine {
+			Symbols = names.Select((n, x) => new SymbolWithPosition(new Symbol { Name = n }, x, 1)).ToList() } } };
+		Assert.True(SpinResultCondition.AreConditionsValid(symbols, result(new[] { "Seven", "RedSeven", "Seven" }), null));
+		Assert.False(SpinResultCondition.AreConditionsValid(symbols, result(new[] { "Seven", "Bar", "Seven" }), null));
 	}
 
 	[Fact]
@@ -491,7 +485,7 @@ public class EngagementJobTests : IDisposable
 		Assert.DoesNotContain(Dialogs, d => d is GameEventDialog);
 		Assert.False(user.Dates.ContainsKey("Event_GoldRush_DialogSeen"));
 
-		EngineHost.ServerAddress = ServerFolder();
+		EngineHost.ServerAddress = GameHost.ContentServer;
 		Application.LoadLevel("LobbyLoader");
 		EngineHost.RunFrames(10);
 		Assert.Single(Dialogs.OfType<GameEventDialog>());
@@ -673,9 +667,8 @@ public class EngagementJobTests : IDisposable
 		File.WriteAllText(Path.Combine(content, "CrossPromotions.txt"),
 			"{'Promotions':[{'Id':'Later','Url':'market://later','Placements':{'CarouselTall':'https://cdn.example/ClassicQuest/Banner.png'}}," +
 			" {'Id':'Other','Url':'market://other','Placements':{'LobbyCard':'https://cdn.example/ClassicQuest/Card.png'}}]}".Replace('\'', '"'));
-		File.Copy(Path.Combine(new Uri(ServerFolder()).LocalPath, "ClassicQuest", "CrossPromo", "VegasRoadtrip_Banner.png"), Path.Combine(folder, "ClassicQuest", "Banner.png"));
-		EngineHost.ServerAddress = "file://" + folder;
-		GameHost.BootToLobby();
+		File.Copy(Path.Combine(GameHost.StartFile("Server"), "ClassicQuest", "CrossPromo", "VegasRoadtrip_Banner.png"), Path.Combine(folder, "ClassicQuest", "Banner.png"));
+		GameHost.BootToLobby(server: "file://" + folder);
 
 		Assert.Equal("Later", CrossPromotionManager.GetCrossPromotion().Id);
 		Assert.DoesNotContain(Dialogs, d => d is CrossPromoDialog);
@@ -712,7 +705,7 @@ public class EngagementJobTests : IDisposable
 		Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, PreLobbyLogic.DISK_GAME_BYTES_NAME)));
 
 		// what the content server has loads, the rest still fails
-		EngineHost.ServerAddress = ServerFolder();
+		EngineHost.ServerAddress = GameHost.ContentServer;
 		RemoteTexture banner = assets.Load<RemoteTexture>("https://cdn.example/ClassicQuest/Events/GoldRush.png");
 		RemoteTexture badge = assets.Load<RemoteTexture>("https://cdn.example/ClassicQuest/ChallengeBadges/SpinSprint");
 		Assert.Same(banner, assets.Load<RemoteTexture>(banner.Url));

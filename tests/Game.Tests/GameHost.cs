@@ -18,11 +18,13 @@ public static class GameHost
 	const BindingFlags AnyInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
 	static bool s_Registered;
+	static readonly string s_DefaultServer = EngineHost.ServerAddress;
 
 	public static string DataDir { get; private set; }
 
 	// firstScene null: no scene (rule tests that build what they need).
-	public static void Start(string firstScene = "PreLobby", bool newDataDir = true)
+	// server: where the game's requests go (GAME_SERVER), for a new data folder; else nothing listens.
+	public static void Start(string firstScene = "PreLobby", bool newDataDir = true, string server = null)
 	{
 		FinishSave(!newDataDir);
 		EngineHost.Reset();
@@ -33,6 +35,7 @@ public static class GameHost
 			DataDir = Path.Combine(Path.GetTempPath(), "gametests-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(DataDir);
 			Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
+			EngineHost.ServerAddress = server ?? s_DefaultServer;
 			NewDevice(0);
 		}
 		ResetDataFolderCaches();
@@ -63,9 +66,9 @@ public static class GameHost
 	}
 
 	// Boots from the first scene until the lobby has run its first frames.
-	public static void BootToLobby(bool newDataDir = true)
+	public static void BootToLobby(bool newDataDir = true, string server = null)
 	{
-		Start("PreLobby", newDataDir);
+		Start("PreLobby", newDataDir, server);
 		RunToLobby();
 	}
 
@@ -78,15 +81,21 @@ public static class GameHost
 		EngineHost.RunFrames(30);
 	}
 
-	// An example file of start/ (as the README names it), found from the tests' folder upward.
+	// An example file or folder of start/ (as the README names it), found from the tests' folder upward.
 	public static string StartFile(string name)
 	{
 		DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
-		while (!File.Exists(Path.Combine(dir.FullName, "start", name)))
+		while (!Directory.Exists(Path.Combine(dir.FullName, "start")))
 		{
 			dir = dir.Parent;
 		}
 		return Path.Combine(dir.FullName, "start", name);
+	}
+
+	// The content server on this machine (start/Server), as the README's GAME_SERVER names it.
+	public static string ContentServer
+	{
+		get { return "file://" + StartFile("Server"); }
 	}
 
 	public static void Click(string nameOrPath)

@@ -195,19 +195,17 @@ public class LegacyJobTests
 		tk2dTextMesh balance = EngineHost.Find("MultiMachineSpecificUI(Clone)/CreditDisplay").GetComponent<tk2dTextMesh>();
 		RunUntil(() => win.text == Util.CreditFormat(won, decimals: Util.DecimalFormat.NoDecimals)
 			&& balance.text == Util.CreditFormat(User.Credits, decimals: Util.DecimalFormat.NoDecimals), 600);
-		RunUntil(() => view.MachineViews.SelectMany(m => m.Reels).All(r => !r.IsSpinning), 900);
 
 		// a Seven locks reels of its own machine only: with no reel locked before a spin, the three machines are charged
 		bool locked = false;
 		for (int i = 0; i < 12; i++)
 		{
-			EngineHost.RunFrames(90);
+			EngineHost.RunFrames(180);
 			bool free = User.BuffManager.ActiveBuffs.OfType<LockedReelBuff>().Any(b => b.TurnsRemaining > 0);
 			double spins = User.GetResource("ClassicSevens_SpinCount").Count;
 			GameHost.Click("SpinButton");
 			Assert.True(free || User.GetResource("ClassicSevens_SpinCount").Count == spins + 3, "round " + i);
 			locked |= free;
-			RunUntil(() => view.MachineViews.SelectMany(m => m.Reels).All(r => !r.IsSpinning), 900);
 		}
 		Assert.True(locked);
 	}

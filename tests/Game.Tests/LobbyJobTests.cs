@@ -10,32 +10,11 @@ using Object = UnityEngine.Object;
 
 // Jobs B1-B8: the lobby (cards, opening a machine, daily bonus and wheel, carousel, high roller, VIP, map, feature
 // buttons), booted as start/ boots it and driven by clicks.
-public class LobbyJobTests : IDisposable
+public class LobbyJobTests
 {
-	readonly string m_DefaultServer = EngineHost.ServerAddress;
-
 	public LobbyJobTests()
 	{
 		EngagementPrefabs.Register();
-	}
-
-	public void Dispose()
-	{
-		EngineHost.ServerAddress = m_DefaultServer;
-	}
-
-	// The content server on this machine (start/Server): the carousel banners' images.
-	static string ServerFolder()
-	{
-		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-		{
-			string server = Path.Combine(dir.FullName, "start", "Server");
-			if (Directory.Exists(server))
-			{
-				return "file://" + server;
-			}
-		}
-		throw new DirectoryNotFoundException("start/Server");
 	}
 
 	static LobbyCard Card(string machine)
@@ -185,33 +164,55 @@ public class LobbyJobTests : IDisposable
 	[Fact]
 	public void B4_TheCarouselShowsTheConfiguredBannersAndEachActsOnClick()
 	{
-		EngineHost.ServerAddress = ServerFolder();
-		GameHost.BootToLobby();
+		GameHost.BootToLobby(server: GameHost.ContentServer);
 		EngineHost.RunFrames(30);
 		Transform banners = Lobby.Carousel.ScrollArea.contentContainer.transform;
 		string[] names = Enumerable.Range(0, banners.childCount).Select(i => banners.GetChild(i).name).OrderBy(n => n).ToArray();
 		Assert.Equal(UserManager.Instance.User.LastBundleConfig.LobbyCarouselItems.Select(item => item.CarouselPrefab + "(Clone)").OrderBy(n => n), names);
 		Assert.Equal("Temple Gates", banners.Find("MachineBanner(Clone)").GetComponent<MachineCarouselLogic>().NameText.text);
 
-		UI.DialogManager.CloseAllDialogs();
-		EngineHost.RunFrames(2);
-		GameHost.Click("SaleBanner(Clone)");
-		Assert.True(Opened<SaleDialog>());
-		GameHost.Click("ChallengeBanner(Clone)");
-		Assert.True(Opened<TimedChallengeDialog>());
-		GameHost.Click("PurchaseBanner(Clone)");
-		Assert.True(Opened<Assets.Payments.PurchaseExecutor>());
-		GameHost.Click("XPromoBanner(Clone)");
-		Assert.Single(EngineHost.OpenedUrls);
-
-		// the machine banner opens its machine once the player's level unlocks it
-		GameHost.Click("MachineBanner(Clone)");
-		Assert.Null(Object.FindObjectOfType<LoadTarget>());
+		// the machine banner opens its machine at the player's level 3; it is pressed last, as it leaves the lobby
 		User user = UserManager.Instance.User;
 		user.Exp = 460;
 		user.CheckLevelUp();
-		GameHost.Click("MachineBanner(Clone)");
-		Assert.Equal("TempleGates", Object.FindObjectOfType<LoadTarget>().MachineName);
+		UI.DialogManager.CloseAllDialogs();
+
+		// one banner at a time is on show and takes a press: the carousel moves on every 12 s (of the game's time,
+		// once as many have passed on the wall clock), so the game runs at the wall clock's pace
+		List<Transform> pending = Enumerable.Range(0, banners.childCount).Select(i => banners.GetChild(i)).ToList();
+		System.Diagnostics.Stopwatch waited = System.Diagnostics.Stopwatch.StartNew();
+		while (pending.Count > 0 && waited.Elapsed < TimeSpan.FromMinutes(3))
+		{
+			EngineHost.RunFrames(3);
+			System.Threading.Thread.Sleep(100);
+			Transform shown = pending.FirstOrDefault(b => b.GetComponent<Collider>().enabled && (b.name != "MachineBanner(Clone)" || pending.Count == 1));
+			if (shown == null)
+			{
+				continue;
+			}
+			pending.Remove(shown);
+			GameHost.Click(shown.name);
+			switch (shown.name)
+			{
+				case "SaleBanner(Clone)":
+					Assert.True(Opened<SaleDialog>());
+					break;
+				case "ChallengeBanner(Clone)":
+					Assert.True(Opened<TimedChallengeDialog>());
+					break;
+				case "PurchaseBanner(Clone)":
+					Assert.True(Opened<Assets.Payments.PurchaseExecutor>());
+					break;
+				case "XPromoBanner(Clone)":
+					Assert.Single(EngineHost.OpenedUrls);
+					break;
+				default:
+					Assert.Equal("TempleGates", Object.FindObjectOfType<LoadTarget>().MachineName);
+					break;
+			}
+			UI.DialogManager.CloseAllDialogs();
+		}
+		Assert.Empty(pending);
 	}
 
 	[Fact]
@@ -439,8 +440,7 @@ public class LobbyJobTests : IDisposable
 	[Fact]
 	public void TheCarouselDropsBannersWhoseExperimentCardSaleOrImageIsMissing()
 	{
-		EngineHost.ServerAddress = ServerFolder();
-		GameHost.BootToLobby();
+		GameHost.BootToLobby(server: GameHost.ContentServer);
 		string image = "https://cdn.example/ClassicQuest/Carousel/TempleGates.png";
 		Func<string, string, int, CarouselType, string, LobbyCarouselItem> item = (prefab, itemName, variant, type, url) => new LobbyCarouselItem
 		{

@@ -7,14 +7,11 @@ using Xunit;
 // Jobs C1-C12: playing a slot machine.
 public class MachineJobTests
 {
-	// Boots to the lobby and loads the machine scene as a lobby card does (a LoadTarget, then "SlotLoader").
+	// Boots to the lobby and presses the machine's lobby card (it loads "SlotLoader").
 	static SimpleMachineRoot EnterMachine(string name)
 	{
 		GameHost.BootToLobby();
-		LoadTarget target = new GameObject("LoadTarget").AddComponent<LoadTarget>();
-		target.MachineName = name;
-		target.LoadType = "Local";
-		Util.LoadSlotLevel(name);
+		PressCard(name);
 		SimpleMachineRoot root = null;
 		if (!EngineHost.RunUntil(() => (root = UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>()) != null && root.Logic != null, 300))
 		{
@@ -25,6 +22,19 @@ public class MachineJobTests
 		root.UI.DialogManager.CloseAllDialogs();
 		EngineHost.RunFrames(30);
 		return root;
+	}
+
+	// The player presses the machine's lobby card, having reached the level that unlocks it.
+	static void PressCard(string name)
+	{
+		User user = UserManager.Instance.User;
+		int level = user.LastBundleConfig.Bundles.Single(b => b.Name == name).Level;
+		if (user.Level.LevelNum < level)
+		{
+			user.Exp = GameConfig.Instance.Levels[level - 1].RequiredExp;
+			user.CheckLevelUp();
+		}
+		GameHost.Click(name + "LobbyCard(Clone)");
 	}
 
 	// A click on the spin button, then a second one that stops the reels at once (the game's quick stop), and
@@ -350,9 +360,8 @@ public class MachineJobTests
 		Assert.InRange(left.TotalSeconds, 25, 30);
 		Spin spin = SpinAndWait(root);
 		Assert.Equal(0, spin.Result.SpinCost.Count);
-		// the rest of the 30 seconds pass (the session timer counts the wall clock)
-		hud.SessionTimer.SetEnd(DateTime.UtcNow);
-		Assert.True(RunUntilInRealTime(() => dialogs.GetCurrentDialogs().Any(d => d is SpinStatsDialog), 5), "no spin stats after the session");
+		// the rest of the 30 seconds pass
+		Assert.True(EngineHost.RunUntil(() => dialogs.GetCurrentDialogs().Any(d => d is SpinStatsDialog), 900), "no spin stats after the session");
 		Assert.True(user.Credits >= credits);
 
 		GameHost.Click("CollectButton");
@@ -440,11 +449,8 @@ public class MachineJobTests
 	{
 		GameHost.BootToLobby();
 		User user = UserManager.Instance.User;
+		PressCard("TempleGates");
 		user.Credits = 10000;
-		LoadTarget target = new GameObject("LoadTarget").AddComponent<LoadTarget>();
-		target.MachineName = "TempleGates";
-		target.LoadType = "Local";
-		Util.LoadSlotLevel("TempleGates");
 		Assert.True(EngineHost.RunUntil(() => EngineHost.Find("QualifyingBtn") != null, 300), "no progressive bet choice");
 		SimpleMachineRoot root = UnityEngine.Object.FindObjectOfType<SimpleMachineRoot>();
 		BaseMachineSpecificUI hud = root.UI.CurrentSlotMachineUI;

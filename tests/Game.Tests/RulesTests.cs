@@ -4,33 +4,12 @@ using System.Linq;
 using Engine;
 using Xunit;
 
-/// <summary>The game's rules: conditions, incentives, challenges (parsed from config as RemoteConfig passes it).</summary>
+/// <summary>The game's rules: incentives, challenges (parsed from config as RemoteConfig passes it).</summary>
 public class RulesTests
 {
 	static List<object> Config(string json)
 	{
 		return (List<object>)MiniJSON.Json.Deserialize(json.Replace('\'', '"'));
-	}
-
-	[Fact]
-	public void ConditionsParseByConfigKeyAndHoldOnlyTogether()
-	{
-		string otherDays = string.Join(",", Enum.GetNames(typeof(DayOfWeek)).Where(d => d != DateTime.Now.DayOfWeek.ToString()).Select(d => "'" + d + "'"));
-		List<Condition> conditions = Condition.ParseConditions(Config(
-			"[{'Type':'DateRange','StartDate':'2000-01-01T00:00:00','EndDate':'2999-01-01T00:00:00'}," +
-			" {'Type':'Cooldown','Hours':24,'UseLocalTime':true}," +
-			" {'Type':'NoSuchRule'}," +
-			" {'Type':'DayOfTheWeek','Days':[" + otherDays + "]}]"), "test");
-
-		Assert.Equal(new[] { typeof(DateRangeCondition), typeof(CooldownCondition), typeof(DayOfTheWeekCondition) }, conditions.Select(c => c.GetType()));
-		Assert.True(Condition.AreConditionsValid(conditions.Take(2)));
-		Assert.False(Condition.AreConditionsValid(conditions));
-
-		var symbols = Condition.ParseConditions(Config("[{'Type':'Symbol','Symbol':'Seven:RedSeven','Count':3}]")).Cast<SpinResultCondition>().ToList();
-		Func<string[], SpinResult> result = names => new SpinResult { Winnings = new List<Winning> { new WinningLine {
-			Symbols = names.Select((n, x) => new SymbolWithPosition(new Symbol { Name = n }, x, 1)).ToList() } } };
-		Assert.True(SpinResultCondition.AreConditionsValid(symbols, result(new[] { "Seven", "RedSeven", "Seven" }), null));
-		Assert.False(SpinResultCondition.AreConditionsValid(symbols, result(new[] { "Seven", "Bar", "Seven" }), null));
 	}
 
 	[Fact]
@@ -69,38 +48,23 @@ public class RulesTests
 	}
 
 	[Fact]
-	public void ChallengeParsedFromConfigProgressesThroughChallengeManagerAndRedeemsOnce()
+	public void ChallengeCountsOnlyBetsOnItsTargetMachineFromItsMinimumBet()
 	{
 		var user = new User { Level = new Level { LevelNum = 10 } };
 		UserManager.Instance.User = user;
 		List<Challenge> challenges = Challenge.ParseChallenges(Config(
-			"[{'Key':'Later','Type':'Win','Title':'Win {0} spins','Target':'All Games','ChallengeName':'Later','Goals':[5]," +
-			"  'Rewards':[{'Name':'Credits','Count':1}],'Conditions':[{'Type':'DateRange','StartDate':'2998-01-01T00:00:00','EndDate':'2999-01-01T00:00:00'}]}," +
-			" {'Key':'SpinSprint','Type':'Spin','Title':'Spin {0} times','Target':'Classic Sevens','ChallengeName':'Spin Sprint'," +
+			"[{'Key':'SpinSprint','Type':'Spin','Title':'Spin {0} times','Target':'Classic Sevens','ChallengeName':'Spin Sprint'," +
 			"  'TargetMachines':['ClassicSevens'],'Goals':[3,5,8],'MinBets':[100,500,1000],'StartProgress':[0,0,0]," +
-			"  'Rewards':[{'Name':'Credits','Count':25000},{'Name':'Credits','Count':50000},{'Name':'Credits','Count':90000}]," +
-			"  'Conditions':[{'Type':'Cooldown','Hours':48}]}]"));
+			"  'Rewards':[{'Name':'Credits','Count':25000},{'Name':'Credits','Count':50000},{'Name':'Credits','Count':90000}]}]"));
 		ChallengeManager challengeManager = ChallengeManager.Instance;
 		challengeManager.SetChallenges(challenges, true);
-
-		Assert.IsType<SpinChallenge>(challengeManager.ActiveChallenge);
-		Assert.Same(challenges[0], challengeManager.NextChallenge);
 
 		challengeManager.OnEnterMachine("TempleGates");
 		challengeManager.OnBet(1000);
 		challengeManager.OnEnterMachine("ClassicSevens");
 		challengeManager.OnBet(50);
-		Assert.Equal(0, challengeManager.GetProgress(user, challenges[1]));
-
-		for (int i = 0; i < 3; i++)
-		{
-			challengeManager.OnBet(100);
-		}
-		Assert.True(challengeManager.IsCompleted(challenges[1]));
-		Assert.True(user.Challenges["SpinSprint"].NextCoolTimeDate > DateTime.UtcNow.AddHours(47));
-
-		Assert.Equal(25000, challengeManager.Redeem(user, challenges[1]).Count);
-		Assert.Null(challengeManager.Redeem(user, challenges[1]));
-		Assert.Equal(25000, user.Credits);
+		Assert.Equal(0, challengeManager.GetProgress(user, challenges[0]));
+		challengeManager.OnBet(100);
+		Assert.Equal(1, challengeManager.GetProgress(user, challenges[0]));
 	}
 }

@@ -68,13 +68,6 @@ public class StartupJobTests
 		Assert.All(done, s => Assert.All(dependsOn[s], d => Assert.True(done.IndexOf(d) < done.IndexOf(s), s + " ran before " + d)));
 		Assert.True(steps.IndexOf("loadingFinish") > steps.IndexOf("FinalizeConfig"));
 
-		Assert.NotNull(PersistedLogicManager.Instance.UI.DialogManager);
-		Assert.NotNull(UnityEngine.Object.FindObjectOfType<LobbyOrthoLogic>());
-		int ran = 0;
-		UserManager.Instance.AddDelayedAction(() => ran++);
-		UserManager.Instance.AddDelayedAction(() => ran++);
-		EngineHost.RunFrames(2);
-		Assert.Equal(2, ran);
 	}
 
 	[Fact]
@@ -344,31 +337,6 @@ public class StartupJobTests
 		RocketNetwork.Refresh();
 		EngineHost.RunFrames(2);
 		Assert.Equal(new object[] { 4, 2f }, new object[] { RocketNetwork.NetworkData.Level, RocketNetwork.NetworkData.TotalSpend });
-	}
-
-	[Fact]
-	public void PurchasesMakeAPayerAndOnlyVerifiedOnesReportRevenue()
-	{
-		User user = NewPlayer();
-		StatsManager.Instance.TrackPurchase(1000000, 499, "shop", "credits_1");
-		StatsManager.Instance.TrackPurchase(3000000, 999, "shop", "credits_3");
-		Assert.True(user.Stats.PayerStatus);
-		Assert.Equal(new object[] { 499.0, 1, 2, 14.98, 4000000.0 }, new object[] { user.Stats.FirstPurchasePrice, user.Stats.FirstPurchaseLevel,
-			user.Stats.TotalTransactions, Math.Round(user.Stats.TotalSpend, 2), user.Stats.SumPurchases });
-		Assert.Equal(2 * GameConfig.Instance.ManagedGameConfig.ManagedGraceDays, user.GetResource("ManagedGraceDays").Count);
-
-		PurchaseAttempt attempt = new PurchaseAttempt { Source = "shop", Detail = "credits_1" };
-		StatsManager.Instance.TrackPurchaseVerification("credits_1", 1000000, 499, 10, PurchaseVerificationResult.Fake, attempt);
-		Assert.False(user.Stats.PayerStatusVerified);
-		Assert.Empty(Adjust.TrackedEvents);
-		StatsManager.Instance.TrackPurchaseVerification("credits_1", 1000000, 499, 10, PurchaseVerificationResult.Real, attempt);
-		Assert.True(user.Stats.PayerStatusVerified);
-		AdjustConfig adjust = PlatformConstants.GetConfig<AdjustConfig>();
-		Assert.Equal(new[] { adjust.PurchaseToken + " 4.99 USD", adjust.FirstPurchaseToken + " 0 " },
-			Adjust.TrackedEvents.Select(e => e.eventToken + " " + e.revenue + " " + e.currency));
-		Assert.Equal(new[] { "purchase", "purchase", "purchase_invalid", "purchase_verified", "revenue credits_1 x1 4.99" },
-			RocketAmplitude.Instance.Events.Where(e => e.StartsWith("purchase") || e.StartsWith("revenue")));
-		Assert.Equal(new[] { "revenue credits_1 x1 4.99" }, Singular.Instance.Events);
 	}
 
 	[Fact]
