@@ -86,6 +86,7 @@ public class AssetBundleLoader
 					m_WWW.Dispose();
 					m_WWW = WWW.LoadFromCacheOrDownload(url, version, crc);
 					yield return m_WWW;
+					success = m_WWW.error == null && m_WWW.assetBundle != null;
 				}
 				else
 				{
