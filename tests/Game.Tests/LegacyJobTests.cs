@@ -196,6 +196,16 @@ public class LegacyJobTests
 		RunUntil(() => win.text == Util.CreditFormat(won, decimals: Util.DecimalFormat.NoDecimals)
 			&& balance.text == Util.CreditFormat(User.Credits, decimals: Util.DecimalFormat.NoDecimals), 600);
 
+		// an instant balance stops a running roll-up, and a large drop shows at once
+		BaseMachineSpecificUI hud = view.UI.CurrentSlotMachineUI;
+		hud.UpdateCredits(User.Credits + bet, false, true);
+		hud.UpdateCredits(User.Credits, true);
+		EngineHost.RunFrames(60);
+		Assert.Equal(User.Credits, hud.Credits);
+		hud.UpdateCredits(User.Credits - 300000);
+		Assert.Equal(User.Credits - 300000, hud.Credits);
+		hud.UpdateCredits(User.Credits, true);
+
 		// a Seven locks reels of its own machine only: with no reel locked before a spin, the three machines are charged
 		bool locked = false;
 		for (int i = 0; i < 12; i++)

@@ -124,7 +124,9 @@ public abstract class BaseMachineSpecificUI : MonoBehaviour
             }
             if (ChallengeProgressBarDimensions.x > 0) {
                 ChallengeProgressSprite.dimensions = new Vector2(ChallengeProgressBarDimensions.x * pct, ChallengeProgressBarDimensions.y);
-                ChallengeProgressGlow.dimensions = new Vector2(ChallengeProgressBarDimensions.x * pct, ChallengeProgressBarDimensions.y);
+                if (ChallengeProgressGlow != null) {
+                    ChallengeProgressGlow.dimensions = new Vector2(ChallengeProgressBarDimensions.x * pct, ChallengeProgressBarDimensions.y);
+                }
             }
 
             if (ChallengeProgressPercent != null) {
@@ -267,7 +269,10 @@ public abstract class BaseMachineSpecificUI : MonoBehaviour
             ChallengeProgressBarDimensions = ChallengeProgressSprite.dimensions;
         }
 
-        ChallengeUI.gameObject.SetActive(false);
+        if (ChallengeUI != null)
+        {
+            ChallengeUI.gameObject.SetActive(false);
+        }
         UpdateChallengeUI();
     }
 
@@ -390,9 +395,11 @@ public abstract class BaseMachineSpecificUI : MonoBehaviour
     {
         if (existingChallengeBarGrow != null) {
             existingChallengeBarGrow.Kill();
+            existingChallengeBarGrow = null;
         }
         if (existingChallengeBarTween != null) {
             existingChallengeBarTween.Kill();
+            existingChallengeBarTween = null;
         }
     }
 
@@ -667,6 +674,10 @@ public abstract class BaseMachineSpecificUI : MonoBehaviour
             }
 
             if (value < Credits || instant) {
+                if (CreditTween != null) {
+                    CreditTween.Kill();
+                    CreditTween = null;
+                }
                 Credits = value;
             } else {
                 UpdateCreditsManual(value, myBetAmount, true /* isSpeedBased */);
@@ -679,6 +690,9 @@ public abstract class BaseMachineSpecificUI : MonoBehaviour
             }
 
             UpdateCreditsManual(value, duration);
+            if (duration <= 0) {
+                Credits = value;
+            }
         }
     }
 
