@@ -403,6 +403,8 @@ public class EngagementJobTests
 			{ "{'Type':'LastPurchase','MinDays':4}", false },
 			{ "{'Type':'MinGameVersion','MinGameVersion':'1.0.9'}", true },
 			{ "{'Type':'MinGameVersion','MinGameVersion':'1.10.0'}", false },
+			{ "{'Type':'MinGameVersion','MinGameVersion':'1.2'}", false },
+			{ "{'Type':'MinGameVersion','MinGameVersion':'1.0.9.9'}", true },
 			{ "{'Type':'Platform','Platform':'android'}", true },
 			{ "{'Type':'Platform','Platform':'ios'}", false },
 			{ "{'Type':'PlayerCredits','MinCredits':200000}", true },

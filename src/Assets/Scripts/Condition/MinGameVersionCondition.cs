@@ -21,11 +21,11 @@ public class MinGameVersionCondition : Condition
 
         if (gameVersionParts.Length > minGameVersionParts.Length)
         {
-            return true;
+            minGameVersionParts = minGameVersionParts.Concat(Enumerable.Repeat("0", gameVersionParts.Length - minGameVersionParts.Length)).ToArray();
         }
         else if (minGameVersionParts.Length > gameVersionParts.Length)
         {
-            return false;
+            gameVersionParts = gameVersionParts.Concat(Enumerable.Repeat("0", minGameVersionParts.Length - gameVersionParts.Length)).ToArray();
         }
 
         int i = 0;
