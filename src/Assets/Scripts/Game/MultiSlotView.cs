@@ -382,7 +382,7 @@ public class MultiSlotView : MonoBehaviour
         PlaySpinSound();
 
         // Start all of the reels up
-        foreach (var machineView in this.MachineViews)
+        foreach (var machineView in this.MachineViews.Where(view => view != null).Take(spinResults.Count))
         {
             machineView.ResetEverything();
             machineView.StartSpinning();
@@ -430,9 +430,10 @@ public class MultiSlotView : MonoBehaviour
         Double creditWinnings = 0;
         Int32 machineIndexWithBiggestWin = 0;
         Double biggestWinForMachine = 0;
-        for (Int32 machineIndex = 0; machineIndex < this.MachineViews.Count; ++machineIndex)
+        List<SingleMachineView> machineViews = this.MachineViews.Where(view => view != null).ToList();
+        for (Int32 machineIndex = 0; machineIndex < Math.Min(machineViews.Count, spinResults.Count); ++machineIndex)
         {
-            SingleMachineView machineView = this.MachineViews[machineIndex];
+            SingleMachineView machineView = machineViews[machineIndex];
             
             // Stop remaining reels at their predetermined positions
             SpinResult spinResult = spinResults[machineIndex].Result;
@@ -476,9 +477,9 @@ public class MultiSlotView : MonoBehaviour
         
         // SHOW RESULTS
         Int32 largestWinMultiplier = 0;
-        for (Int32 machineIndex = 0; machineIndex < this.MachineViews.Count; ++machineIndex)
+        for (Int32 machineIndex = 0; machineIndex < Math.Min(machineViews.Count, spinResults.Count); ++machineIndex)
         {
-            SingleMachineView machineView = this.MachineViews[machineIndex];
+            SingleMachineView machineView = machineViews[machineIndex];
 
             // Check win
             List<Resource> winnings = spinResults[machineIndex].AllWinnings();
