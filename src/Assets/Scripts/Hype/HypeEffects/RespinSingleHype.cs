@@ -24,7 +24,7 @@ public class RespinSingleHype : HypeEffect
 		{
 			hintReelIndex = Result.HypeHint.NearHit.ReelIndex;
 		}
-		else if (Result.HypeHint.Payout is OrderedLinePayout)
+		else if (Result.HypeHint != null && Result.HypeHint.Payout is OrderedLinePayout)
 		{
 			hintReelIndex = SlotConfig.ReelCount - 1; // Put the easy bonus hint on the last reel
 		}
