@@ -70,6 +70,7 @@ public class PlayingGameState : GameState
         Debug.Log("TRANSITION COMPLETE TO BONUS");
 
         Game.OnGotoLobby -= Game_OnGotoLobby;
+        Game.OnDirectSlotJump -= Game_OnDirectSlotJump;
         Game.TransitionComplete -= Bonus_TransitionComplete;
         StateMachine.TransitionTo(new BonusGameState());
     }
@@ -88,6 +89,8 @@ public class PlayingGameState : GameState
         
         if (Game != null)
         {
+            Game.OnGotoLobby -= Game_OnGotoLobby;
+            Game.OnDirectSlotJump -= Game_OnDirectSlotJump;
             Game.LoadLobby();
         }
         else
@@ -174,6 +177,7 @@ public class PlayingGameState : GameState
     private void FreeSpin_TransitionComplete(object sender, EventArgs e)
     {
         Game.OnGotoLobby -= Game_OnGotoLobby;
+        Game.OnDirectSlotJump -= Game_OnDirectSlotJump;
         Game.TransitionComplete -= FreeSpin_TransitionComplete;
         StateMachine.TransitionTo(new FreeSpinGameState());
     }
