@@ -87,6 +87,13 @@ public class MissionMachineSpecificUI : BaseMachineSpecificUI
     }
   }
 
+  protected override void OnDestroy()
+  {
+    base.OnDestroy();
+    MissionManager.Instance.OnMissionProgress -= OnMissionProgress;
+    MissionManager.Instance.OnMissionLimitUpdated -= OnMissionLimitUpdated;
+  }
+
   public override string GetType()
   {
     return "Classic";
@@ -388,7 +395,10 @@ public class MissionMachineSpecificUI : BaseMachineSpecificUI
       if (MissionProgressBarDimensions.x > 0)
       {
         MissionProgressSprite.dimensions = new Vector2(MissionProgressBarDimensions.x * percent, MissionProgressBarDimensions.y);
-        MissionProgressGlow.dimensions = new Vector2(MissionProgressGlowDimensions.x * percent, MissionProgressGlowDimensions.y);
+        if (MissionProgressGlow != null)
+        {
+          MissionProgressGlow.dimensions = new Vector2(MissionProgressGlowDimensions.x * percent, MissionProgressGlowDimensions.y);
+        }
       }
 
       if (MissionProgressPercent != null)

@@ -1341,7 +1341,7 @@ public abstract class BaseMachineSpecificUI : MonoBehaviour
         }
     }
 
-    void OnDestroy()
+    protected virtual void OnDestroy()
     {
         if (BetTooltipInstance != null)
         {
