@@ -190,14 +190,14 @@ public class StartupJobTests
 			EngineHost.Pause(false);
 			EngineHost.RunFrames(5);
 			Assert.Equal(new object[] { 4.99f, 2, 5 }, new object[] { RocketNetwork.NetworkData.TotalSpend, RocketNetwork.NetworkData.VipTier, RocketNetwork.NetworkData.Level });
-			Assert.Equal(3, NetworkConfig.Experiments.GetVariant("NetFixed"));
+			Assert.Equal(2, NetworkConfig.Experiments.GetVariant("NetFixed")); // a loaded config is not fetched again
 
 			GameHost.Start(newDataDir: false);
 			EngineHost.RunFrames(1);
 			Assert.Equal(RocketNetwork.State.NotAuthenticated, RocketNetwork.AuthenticationState);
 			Assert.Equal(id, RocketNetwork.Id);
 			Assert.Equal(4.99f, RocketNetwork.NetworkData.TotalSpend);
-			Assert.Equal(3, NetworkConfig.Experiments.GetVariant("NetFixed"));
+			Assert.Equal(2, NetworkConfig.Experiments.GetVariant("NetFixed"));
 		}
 		finally
 		{

@@ -95,6 +95,8 @@ namespace Talvirio
                 networkConfigResponse);
 
             TalvirioCore.Cache.UpdateConfigVersion(networkConfigResponse.FileVersion);
+
+            ConfigState = State.Initialized;
         }
     }
 }
