@@ -76,7 +76,7 @@ namespace Talvirio
                 code = TalvirioConfig.GameToNetworkCodes[name];
             }
 
-            return AllGameData.ContainsKey(code);
+            return AllGameData != null && AllGameData.ContainsKey(code);
         }
 
         public static NetworkGameData GetGameData(string name)
@@ -92,7 +92,7 @@ namespace Talvirio
                 code = TalvirioConfig.GameToNetworkCodes[name];
             }
 
-            return AllGameData.ContainsKey(code) ? AllGameData[code] : null;
+            return AllGameData != null && AllGameData.ContainsKey(code) ? AllGameData[code] : null;
         }
 
         #endregion
@@ -358,7 +358,7 @@ namespace Talvirio
                     return;
                 }
 
-                if (value <= NetworkData.TotalSpend) //Don't decrement the money either
+                if (value <= GameData.TotalSpend) //Don't decrement the money either
                 {
                     return;
                 }
