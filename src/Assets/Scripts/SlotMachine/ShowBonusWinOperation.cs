@@ -56,6 +56,7 @@ public class ShowBonusWinOperation : MachineViewOperation
 		}
 		if (AnimationToUse == null)
 		{
+			Complete();
 			yield break;
 		}
 		TransitionToUse = View.Root.FindTransition("EnterBigWin");
