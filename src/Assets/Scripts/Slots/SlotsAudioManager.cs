@@ -85,10 +85,11 @@ public class SlotsAudioManager : MonoBehaviour
 					playingSources.Add(src);
 
 					src.clip = clip;
+					src.volume = vol;
 					src.time = offset;
 					src.Play();
 
-					this.StartCoroutine(LoopEnd(src, length, vol));
+					this.StartCoroutine(LoopEnd(src, length == -1 ? clip.length - offset : length, vol));
 
 					return clip.length - offset;
 				}
@@ -156,7 +157,7 @@ public class SlotsAudioManager : MonoBehaviour
                 src.time = offset;
                 src.Play();
 
-                this.StartCoroutine(LoopEnd(src, length, vol));
+                this.StartCoroutine(LoopEnd(src, length == -1 ? src.clip.length - offset : length, vol));
 
                 return src.clip.length - offset;
             }
