@@ -70,9 +70,10 @@ public class BelveTecPersistence : IPersistence
             Facebook.Unity.AccessToken.CurrentAccessToken.TokenString, 
             Facebook.Unity.AccessToken.CurrentAccessToken.ExpirationTime, (request, parseUser) =>
             {
-                if (!string.IsNullOrEmpty(request.Error))
+                if (!string.IsNullOrEmpty(request.Error) || parseUser == null)
                 {
                     Debug.LogError("BelveTec Login task failed: " + request.Error);
+                    UserManager.Instance.AddDelayedAction(() => onComplete(null));
                 }
                 else
                 {
