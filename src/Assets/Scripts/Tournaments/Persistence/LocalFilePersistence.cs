@@ -135,7 +135,7 @@ public class LocalFilePersistence : IPersistence
 		lock (SaveLock) {
 			//queue up our item to save... the save thread will pick it up.
 			UserToSave = user.ToSavableDeepCopy ();
-			SaveCompleteAction = onComplete;
+			SaveCompleteAction += onComplete;
 
 			if(LastSaveError != null) {
 				UnityEngine.Debug.LogWarning("SaveUser exception: " + LastSaveError.ToString());
