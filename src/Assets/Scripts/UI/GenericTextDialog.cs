@@ -115,5 +115,6 @@ public class GenericTextDialog : DialogView
 
         OnClose = null;
         ClickAction = null;
+        ClickClose = null;
     }
 }
