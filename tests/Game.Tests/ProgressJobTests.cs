@@ -510,14 +510,14 @@ public class ProgressJobTests
 		Assert.Equal(2, progress(ownThreshold));
 		Assert.Equal(1, progress(machineThreshold));
 
-		// Streaks count each spin once the streak is long enough; a losing streak starts again after it counts.
+		// A streak counts once it is long enough, and starts again after it counts.
 		Challenge winStreak = ParseChallenge("{'Key':'Hot','Type':'WinStreak','StreakLength':2," + common + "}");
 		challenges.SetChallenges(new List<Challenge> { winStreak }, true);
 		foreach (double credits in new[] { 0.0, 10, 10, 10, 0, 10 })
 		{
 			challenges.OnSpinResult(win(credits), temple);
 		}
-		Assert.Equal(2, progress(winStreak));
+		Assert.Equal(1, progress(winStreak));
 		Challenge loseStreak = ParseChallenge("{'Key':'Cold','Type':'LoseStreak','StreakLength':2," + common + "}");
 		challenges.SetChallenges(new List<Challenge> { loseStreak }, true);
 		foreach (double credits in new[] { 0.0, 0, 0, 0, 0 })

@@ -120,7 +120,7 @@ public class BigWinChallenge : Challenge
 /// <summary>+the credits won.</summary>
 public class WinningsChallenge : Challenge { }
 
-/// <summary>+1 per spin once StreakLength wins follow each other.</summary>
+/// <summary>+1 for each StreakLength winning spins in a row.</summary>
 public class WinStreakChallenge : Challenge
 {
 	public int StreakLength { get; set; }

@@ -417,6 +417,7 @@ public class ChallengeManager {
 			AddProgress(UserManager.Instance.User, activeChallenge, (int)Math.Round(creditsEarned), ui);
 		} else if (activeChallenge is WinStreakChallenge && WinStreak >= (activeChallenge as WinStreakChallenge).StreakLength) {
 			AddProgress(UserManager.Instance.User, activeChallenge, 1, ui);
+			WinStreak = 0;
 		} else if (activeChallenge is LoseStreakChallenge && LoseStreak >= (activeChallenge as LoseStreakChallenge).StreakLength) {
 			AddProgress(UserManager.Instance.User, activeChallenge, 1, ui);
 			LoseStreak = 0;
@@ -634,6 +635,8 @@ public class ChallengeManager {
 				}
 
 				ChallengeData chData = FetchOrCreateUserData(user, chal);
+				chData.GoalTier = goalTier;
+				chData.Reward = chal.Rewards[Math.Min(goalTier, chal.Rewards.Count - 1)];
 				chData.Progress = chal.StartProgress[Math.Min(goalTier, chal.StartProgress.Count - 1)];
 				chData.Completed = false;
 				chData.CompletedTime = now;
