@@ -38,9 +38,8 @@ public static class LobbyScene
 		PurchaseUILogic purchase = lobby.GetComponent<PurchaseUILogic>();
 		Object.Destroy(purchase.PurchaseButtonLong.gameObject);
 		purchase.PurchaseButtonLong = null;
-		// the VIP lounge button enters the lounge as the pages' VIP banner does; the VIP button opens the VIP dialogs
+		// the VIP button opens the VIP dialogs
 		VIPLobbyLogic vip = lobby.GetComponent<VIPLobbyLogic>();
-		vip.VIPLoungeButton.gameObject.AddComponent<VIPBannerLogic>().Button = vip.VIPLoungeButton;
 		vip.VIPCardButton.sendMessageTarget = lobby;
 		vip.VIPCardButton.SendMessageOnClickMethodName = "VIPCardButtonClick";
 

@@ -24,20 +24,24 @@ public class VIPLobbyLogic : MonoBehaviour
 
     if (VIPLoungeButton == null)
     {
-      VIPCardView.Initialize(false);
+      if (VIPCardView != null)
+        VIPCardView.Initialize(false);
     }
     else
     {
-      VIPCardView.Initialize(true);
+      if (VIPCardView != null)
+        VIPCardView.Initialize(true);
       bool experiment = UserManager.Instance.GetExperiment("VIPLobby") == 1;
       VIPLoungeButton.gameObject.SetActive(experiment);
-      if (VIPCardView != null && VIPCardView.VIPCardButton != null && VIPCardView.VIPCardButton.gameObject != null)
+      if (!experiment && VIPCardView != null && VIPCardView.VIPCardButton != null && VIPCardView.VIPCardButton.gameObject != null)
       {
         VIPCardView.VIPCardButton.gameObject.SetActive(!experiment);
         VIPCardView.VIPCardButton.OnClick += VIPCardButtonClick;
       }
       else if (experiment)
       {
+        if (VIPCardView != null && VIPCardView.VIPCardButton != null && VIPCardView.VIPCardButton.gameObject != null)
+          VIPCardView.VIPCardButton.gameObject.SetActive(false);
         VIPLoungeButton.OnClick += (() =>
         {
           StatsManager.Instance.LogEvent("vipLobbyEnterClick", new Dictionary<string, object>()
