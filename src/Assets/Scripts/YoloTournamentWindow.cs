@@ -448,6 +448,7 @@ public class YoloTournamentWindow : MonoBehaviour
     {
         CurrentTournament = tournament;
         if (tournament == null) return;
+        TournamentTime = tournament.Info.DurationSeconds;
 
         UpdatePlaceDisplay(UserManager.Instance.User, tournament);
         if (TitleText != null)
