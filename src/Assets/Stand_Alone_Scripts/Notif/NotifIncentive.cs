@@ -30,6 +30,6 @@ public class NotifIncentive : Incentive
 									CreationTime = CreationTime,
                                     TargetTime = TargetTime,
                                     ExpireTime = ExpireTime,
-									Notif = Notif.DeepCopy() };
+									Notif = Notif == null ? null : Notif.DeepCopy() };
 	}
 }
