@@ -66,6 +66,7 @@ public class SpecialOfferDialog : DialogView
         if (Package == null)
         {
             Debug.LogError("Invalid package set in Special Offer: " + offer.PackageName);
+            CloseButton.OnClick += new Action(CloseButton_OnClick);
             return;
         }
 
