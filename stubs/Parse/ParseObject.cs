@@ -84,6 +84,8 @@ namespace Parse
 					s_Current = new ParseInstallation();
 					s_Current["installationId"] = Guid.NewGuid().ToString();
 					s_Current["deviceToken"] = ParseServer.RegisterForPush();
+					// The device of the game's Android build (PlatformConstants holds Google Play's config).
+					s_Current["deviceType"] = "android";
 				}
 				return s_Current;
 			}
@@ -92,6 +94,11 @@ namespace Parse
 		public string DeviceToken
 		{
 			get { return ContainsKey("deviceToken") ? (string)this["deviceToken"] : null; }
+		}
+
+		public string DeviceType
+		{
+			get { return (string)this["deviceType"]; }
 		}
 
 		public int Badge

@@ -32,7 +32,7 @@ public class PushData
 
     public bool IsUserEligible(Engine.User user)
     {
-        string deviceOS = "android";
+        string deviceOS = ParseInstallation.CurrentInstallation != null ? ParseInstallation.CurrentInstallation.DeviceType : "android";
 
         DateTime now = DateTime.UtcNow;
 
