@@ -125,7 +125,7 @@ namespace BelveTec
 			
 			Debug.Log(request.ResponseBody);
 			Dictionary<string, object> responseDict = MiniJSON.Json.Deserialize(request.ResponseBody) as Dictionary<string, object>;
-			if(responseDict.ContainsKey("objectId"))
+			if(responseDict != null && responseDict.ContainsKey("objectId"))
 			{
 				data["objectId"] = responseDict["objectId"];	
 			}
@@ -156,7 +156,7 @@ namespace BelveTec
 			
 			Debug.Log(request.ResponseBody);
 			Dictionary<string, object> responseDict = MiniJSON.Json.Deserialize(request.ResponseBody) as Dictionary<string, object>;
-			List<object> results = responseDict.ContainsKey("results")?responseDict["results"] as List<object>:new List<object>();
+			List<object> results = responseDict != null && responseDict.ContainsKey("results")?responseDict["results"] as List<object>:new List<object>();
 			
 			RPObject firstResult	=	results.Count > 0?new RPObject(className, results[0] as Dictionary<string, object>):null;
 			
