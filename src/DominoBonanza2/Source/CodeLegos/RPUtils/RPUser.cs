@@ -62,6 +62,7 @@ namespace BelveTec
 				{
 					Debug.LogError("Error processing response for user: "+e);
 					Debug.LogError("Response was: "+request.ResponseBody);
+					break;
 				}
 			}while(user == null);
 
