@@ -35,8 +35,11 @@ public class RocketCardManager
 	
 	public void RegisterAlbum(RocketCardAlbum album)
 	{
-		this.Albums = new Dictionary<string, RocketCardAlbum>();
-		this.Albums.Add(album.Name, album);
+		if (this.Albums == null)
+		{
+			this.Albums = new Dictionary<string, RocketCardAlbum>();
+		}
+		this.Albums[album.Name] = album;
 	}
 	
 	public bool IsFeatureEnabled()
