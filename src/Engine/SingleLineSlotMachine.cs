@@ -16,6 +16,7 @@ namespace Engine
 		private readonly CrossFeatureStateContainer featureState;
 		private readonly List<object> features = new List<object>();
 		private List<int> lastStops;
+		private List<int> lastShifts;
 		private List<int> lastLossStops;
 
 		public SlotConfig Config { get; private set; }
@@ -91,6 +92,13 @@ namespace Engine
 
 			List<int> stops = respin ? RespinStops(locked) : ChooseStops();
 			List<int> shifts = Nudge(stops);
+			if (respin && lastShifts != null)
+			{
+				foreach (LockedReelBuff buff in locked)
+				{
+					shifts[buff.ReelIndex] = lastShifts[buff.ReelIndex];
+				}
+			}
 			result.FinalPositions = stops;
 			result.PositionShifts = shifts;
 
@@ -120,6 +128,7 @@ namespace Engine
 			result.FlushVFXResults = GetFlushResults(grid);
 
 			lastStops = stops;
+			lastShifts = shifts;
 			return spin;
 		}
 
@@ -945,7 +954,8 @@ namespace Engine
 						reelsWith.Add(reel);
 					}
 				}
-				if (reelsWith.Count == payout.Count - 1)
+				if (reelsWith.Count == payout.Count - 1 && reelsWith.Count < grid.Count
+					&& !result.Winnings.Any(w => w.Payout.Type == payout.Type && w.Payout.SymbolName == payout.SymbolName))
 				{
 					int missing = Enumerable.Range(0, grid.Count).Last(r => !reelsWith.Contains(r));
 					return new HypeHint
