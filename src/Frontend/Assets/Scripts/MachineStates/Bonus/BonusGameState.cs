@@ -176,12 +176,13 @@ public class MegaWheelGameState : BonusState
         int pick;
         string jack;
 
-        Resource result = machine.GetResult(GetAnteOrBet(machine.Config), out pick, out jack, UserManager.Instance.User);
+        double bet = GetAnteOrBet(machine.Config);
+        Resource result = machine.GetResult(bet, out pick, out jack, UserManager.Instance.User);
         jackpot = jack;
 
-        List<double> payouts = machine.GetPayouts(GetAnteOrBet(machine.Config));
+        List<double> payouts = machine.GetPayouts(bet);
 
-        view.Init(pick, result, payouts, GetAnteOrBet(machine.Config));
+        view.Init(pick, result, payouts, bet);
 
         view.OnComplete += new System.Action(ExitState);
 
@@ -230,12 +231,13 @@ public class TripleWheelGameState : BonusState
         ProgressiveJackpotsConfig config = (Machine as TripleWheelBonusMachine).Config;
         machineName = config.Name;
 
-        TripleWheelResult result = machine.GetResult(GetAnteOrBet(machine.Config), UserManager.Instance.User);
+        double bet = GetAnteOrBet(machine.Config);
+        TripleWheelResult result = machine.GetResult(bet, UserManager.Instance.User);
         Resource prize = machine.CalculateWins(result);
 
         jackpot = result.JackpotType;
 
-        view.Init(result, prize, GetAnteOrBet(machine.Config));
+        view.Init(result, prize, bet);
 
         view.OnComplete += new System.Action(ExitState);
 
@@ -254,10 +256,11 @@ public class TripleWheelGameState : BonusState
     {
         bool isProgressive = GameLogic.IsMachineProgressive(machineName);
 
+        BonusStateMachine stateMachine = (BonusStateMachine)StateMachine;
+        stateMachine.UI.UI.ShowDialogLayer();
+
         if (isProgressive)
         {
-            BonusStateMachine stateMachine = (BonusStateMachine)StateMachine;
-            stateMachine.UI.UI.ShowDialogLayer();
             User.IncrementJackpotSessions(machineName);
             if (!string.IsNullOrEmpty(jackpot))
             {
