@@ -124,6 +124,7 @@ public sealed class ParseRequestManager : MonoBehaviour
     if (! IsInitialized) {
       if (! deferredRequestIds.Contains(requestIdString + " " + requestUniqueId)) {
         deferredRequests.Enqueue(new DeferredRequest(requestIdString, args, onSuccess, onFailure, requestUniqueId));
+        deferredRequestIds.Add(requestIdString + " " + requestUniqueId);
       }
       return;
     }
@@ -137,7 +138,7 @@ public sealed class ParseRequestManager : MonoBehaviour
       {
         QueueForMainThread(delegate { onSuccess(t.Result); });
       }
-      else
+      else if (requestStatus != StatusCode.Timeout)
       {
         // An exception will be thrown as a result, so handle the failure appropriately.
         QueueForMainThread(delegate { onFailure(requestStatus); }); 
