@@ -97,7 +97,7 @@ public class PersistedLogicManager : MonoBehaviour {
 		int TournamentExperimentID = UserManager.Instance.GetExperiment("TournamentsV2");
 		
 		bool TournamentsV2Enabled = (TournamentExperimentID == 1 ? true : false);
-		if (!TournamentsV2Enabled) {
+		if (TournamentsV2Enabled) {
 			return;
 		}
 		
