@@ -50,6 +50,7 @@ public class PlayerImage
             if (! ProfilePictures.ContainsKey(pictureUrl)) {
               ProfilePictures[pictureUrl] = texture2D;
             }
+            if (FacebookId != facebookId) { return; }
             profilePicId = FacebookId;            
             SetupProfilePicture(texture2D);
           } else {
@@ -130,6 +131,7 @@ public class PlayerImage
               if (! ProfilePictures.ContainsKey(pictureUrl)) {
                 ProfilePictures[pictureUrl] = texture2D;
               }
+              if (Name != playerName || ! String.IsNullOrEmpty(FacebookId)) { return; }
               profilePicId = Name;
               SetupProfilePicture(texture2D);
             } else {
