@@ -100,7 +100,7 @@ public class TournamentManger
         ParseRequestManager requestManager = PersistedLogicManager.Instance.RequestManager;
         if (requestManager == null)
         {
-            tournamentsRequested[machineName].Add(success);
+            tournamentsRequested.Remove(machineName);
             return;
         }
 
@@ -136,6 +136,7 @@ public class TournamentManger
 
             if (t.Opponents == null)
             {
+                tournamentsRequested.Remove(machineName);
                 if(error != null) error();
                 return;
             }
