@@ -92,6 +92,11 @@ public class FlushVFXComponent
                         finalFlushSpawnData.Add(new FlushSpawnDatum(flushConfig.Symbol, reelIndex, firstConsecutiveSymbolIndex, flushConfig.Height, flushConfig.Width));
                     }
                 }
+                else
+                {
+                    consecutiveSymbolCount = 0;
+                    firstConsecutiveSymbolIndex = -1;
+                }
             }
         }
         return finalFlushSpawnData;
