@@ -163,7 +163,12 @@ public class StickyWildsFeatureView : MonoBehaviour
 
             StickyWildSymbols.Clear();
             StickyWildPoints.Clear();
+            foreach (var overlay in StickyWildOverlayGraphics)
+            {
+                Destroy(overlay);
+            }
             StickyWildOverlayGraphics.Clear();
+            ReelIndexesToOverlay.Clear();
             StickyWildSymbols.Clear();
 
             foreach(var reel in MachineView.Reels)
