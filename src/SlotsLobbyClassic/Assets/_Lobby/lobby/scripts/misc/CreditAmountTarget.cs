@@ -32,14 +32,16 @@ public class CreditAmountTarget : MonoBehaviour {
 	public void SetAmount(double creditAmount) {
 		if(this.TweenSequence != null) {
 			this.TweenSequence.Kill();
+			this.CleanSound();
 		}
 		this.TargetAmount = creditAmount;
-		this.FormatAmount(creditAmount);
+		this.RollupAmount = creditAmount;
 	}
 
 	public void Increment(double creditAmount, bool delta = false, float durationSeconds = 1) {
 		if(this.TweenSequence != null) {
 			this.TweenSequence.Kill();
+			this.CleanSound();
 		}
 
 		// Calculate new target
