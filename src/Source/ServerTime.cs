@@ -80,6 +80,8 @@ public static class ServerTime
         {
             Thread thread = LastThread = new Thread(() =>
                 {
+                  try
+                  {
                     var request = new SocketRequest
                         {
                             Socket =
@@ -93,6 +95,12 @@ public static class ServerTime
                     request.Socket.ReceiveTimeout = 3000;
                     
                     request.Socket.BeginConnect(GetNextEndpoint(), OnConnectCallback, request);
+                  }
+                  catch (Exception ex)
+                  {
+                    Debug.LogError(ex.Message);
+                    callback(null);
+                  }
                 });
             thread.Start();
         }
@@ -132,7 +140,7 @@ public static class ServerTime
     {
         //Get the Endpoint of the time server using DNS resolution.
         //Getting the host address list chooses at random what DNS server IP to grab.
-        return new IPEndPoint(System.Net.Dns.GetHostEntry(ServerTime.GetNextAddress()).AddressList[0], 123);
+        return new IPEndPoint(Array.Find(System.Net.Dns.GetHostEntry(ServerTime.GetNextAddress()).AddressList, a => a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork), 123);
     }
 
     private static void OnConnectCallback(IAsyncResult asyncResult)
@@ -178,7 +186,11 @@ public static class ServerTime
                 return;
             }
 
-            socket.BeginReceive(request.Buffer, 0, request.Buffer.Length, System.Net.Sockets.SocketFlags.None, OnReceiveCallback, request);
+            IAsyncResult receiveResult = socket.BeginReceive(request.Buffer, 0, request.Buffer.Length, System.Net.Sockets.SocketFlags.None, OnReceiveCallback, request);
+            if (!receiveResult.AsyncWaitHandle.WaitOne(socket.ReceiveTimeout))
+            {
+                socket.Close();
+            }
         }
         catch (Exception e)
         {
