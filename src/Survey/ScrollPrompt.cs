@@ -16,6 +16,7 @@ public class ScrollPrompt : MonoBehaviour
     void Start()
     {
         this.startPos = transform.localPosition;
+        this.Area.OnPageLanded += this.Area_OnPageLanded;
         if(this.pageNumber == 0)
         {
             this.Activate();
@@ -24,6 +25,12 @@ public class ScrollPrompt : MonoBehaviour
         {
             this.Deactivate();
         }
+    }
+
+    void OnDestroy()
+    {
+        if (this.Area != null)
+            this.Area.OnPageLanded -= this.Area_OnPageLanded;
     }
 
     void Area_OnPageLanded(int page)

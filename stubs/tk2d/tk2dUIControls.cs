@@ -23,6 +23,8 @@ public class tk2dUIScrollableArea : MonoBehaviour
 
 	public float PageSize { get; set; }
 
+	public event Action<int> OnPageLanded;
+
 	public float Value
 	{
 		get { return m_Value; }
