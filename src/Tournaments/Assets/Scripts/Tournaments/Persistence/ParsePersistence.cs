@@ -61,9 +61,11 @@ public class ParsePersistence : IPersistence
                     Debug.LogError("Parse Login Async Exception: " + e.Message);
                     Debug.LogError(e.StackTrace);
                 }
+                UserManager.Instance.AddDelayedAction(() => onComplete(null));
             }  
             else if ( u.IsCanceled ) {
                 Debug.Log("Parse Login Aysnc task was cancelled");
+                UserManager.Instance.AddDelayedAction(() => onComplete(null));
             }else {
                 // We want this check to happen on the main thread. LogInAsync will run with a system thread,
                 // and Unity's HTTPClient object has a concurrent execution issue that can trigger an exception
