@@ -258,7 +258,9 @@ public class ShowPaylinesOperation : MachineViewOperation
         {
             if (win is WinningScatter)
             {
-                GlobalAnimations.Add(ShowWin(win, cycleIndex));
+                AnimatedEffect scatterAnimation = ShowWin(win, cycleIndex);
+                AnimatingLines.Remove(scatterAnimation);
+                GlobalAnimations.Add(scatterAnimation);
             }
             else if (win is WinningLine)
             {
@@ -352,7 +354,10 @@ public class ShowPaylinesOperation : MachineViewOperation
                     for (int row = 0; row < payline.Mask[reel].Count; row++)
                     {
                         SimpleSymbol symbol = View.Reels[reel].GetSymbolAtIndex(row);
-                        winningSymbols.Add(symbol);
+                        if (payline.Mask[reel][row])
+                        {
+                            winningSymbols.Add(symbol);
+                        }
                         mask[reel][row] = payline.Mask[reel][row];
                     }
                 }
