@@ -218,7 +218,7 @@ public class UserManager {
     public IEnumerator Initialize() {
 
         if(!string.IsNullOrEmpty(PlatformConstants.FACEBOOK_APP_ID)) {
-            bool waitingForFBAuth = false;
+            bool waitingForFBAuth = true;
             FB.Init(PlatformConstants.FACEBOOK_APP_ID, true, true, true, true, true, null, null, () => 
             {
                 waitingForFBAuth = false;
@@ -1161,9 +1161,10 @@ public class UserManager {
 			} else {
 				dialog = uiLogic.ShowVIPMemberDialog(true, new Vector3(-340, 220, 0), "VIPLevelUp");
 			}
+			var previousTier = LastVipTier;
 			dialog.OnDialogClosed += () => {
 				var vipConfig = PlatformConstants.GetConfig<VIPConfig>().Tiers;
-				var oldPoints = vipConfig[LastVipTier].PointRequirement;
+				var oldPoints = vipConfig[Math.Max(previousTier, 0)].PointRequirement;
 				var newPoints = vipConfig[currentTier].PointRequirement;
 
 				var lobbyCards = Util.FindAllLobbyCards();
