@@ -330,17 +330,11 @@ public class StopAllReelsOperation : MachineViewOperation
 			alwaysShowOnLine = true;
 
 			// NOTE: This only works for specific machines. If you need to use this in a different machine type, re-evaluate this check
-			foreach ( ReelSymbols reelSymbols in machineSymbols )
-			{
-				foreach ( Symbol symbol in reelSymbols )
-				{
-					if ( symbol.Name != anticipationType.Name )
-						continue;
+			Symbol symbolToAdd = machineSymbols[ reelIndex ][ centerValue ];
+			if ( symbolToAdd == null || symbolToAdd.Name != anticipationType.Name )
+				continue;
 
-					Symbol symbolToAdd = machineSymbols[ reelIndex ][ centerValue ];
-					SpawnAnticipationPrefab( new Point2( reelIndex, centerValue ), symbolToAdd );
-				}
-			}
+			SpawnAnticipationPrefab( new Point2( reelIndex, centerValue ), symbolToAdd );
 		}
 
 		// Symbols that always show on the line replace the regular anticipation symbols
