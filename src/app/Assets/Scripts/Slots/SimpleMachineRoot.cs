@@ -888,7 +888,10 @@ public class SimpleMachineRoot : MonoBehaviour
                                                                 UserManager.Instance.User.Level.LevelNum +
                                                                 10).Count;
 
-        UI.TournamentWindow.StartTournament("null");
+        if (UI.TournamentWindow != null)
+        {
+            UI.TournamentWindow.StartTournament("null");
+        }
 
         // Determine the sound to use based on whether we've hit the min or max bet level, and the sign of the bet change
         switch (RecentBetButtonPressed)
