@@ -79,11 +79,11 @@ public class SimpleReelView : MonoBehaviour
         SymbolHeight = ReelHeight / visibleSymbolHeight;
 
         HalfSymbolHeight = SymbolHeight / 2;
-        ExtendedReelHeight = (visibleSymbolHeight + 2 * BUFFER_SYMBOL_COUNT) * SymbolHeight;
 
         SlotConfig = config;
         if (this.SlotConfig.SuperSymbols != null)
             this.BUFFER_SYMBOL_COUNT = 2;
+        ExtendedReelHeight = (visibleSymbolHeight + 2 * BUFFER_SYMBOL_COUNT) * SymbolHeight;
 
 
 
@@ -590,14 +590,14 @@ public class SimpleReelView : MonoBehaviour
         {
             //Translate symbol to top of strip and get next weighted symbol
             symbolPosition.y += SymbolViews.Count * SymbolHeight;
-            visibleIndex = symbolView.VisibleIndex - SymbolViews.Count;
+            visibleIndex = visibleIndex - SymbolViews.Count;
             symbolView.WeightedSymbol = GetSymbolSafely(CurrentIndex + visibleIndex);
         }
         else if (visibleIndex < -BUFFER_SYMBOL_COUNT)
         {
             //Translate symbol to bottom of strip and get next weighted symbol
             symbolPosition.y -= SymbolViews.Count * SymbolHeight;
-            visibleIndex = symbolView.VisibleIndex + SymbolViews.Count;
+            visibleIndex = visibleIndex + SymbolViews.Count;
             symbolView.WeightedSymbol = GetSymbolSafely(CurrentIndex + visibleIndex);
         }
 
