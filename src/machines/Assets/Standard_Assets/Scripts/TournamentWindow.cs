@@ -560,8 +560,9 @@ public class TournamentWindow : MonoBehaviour
 						}
 						else
 						{
-							var tier = Util.CalculateVIPTierByPoints(tournament.Opponents[i].VIPPoints);
-							containers[i].SetInfoResult(tournament.Opponents[i].Player, i, tier, (int)tournament.Opponents[i].CurrentScore, false, o);
+							int oi = i > rank ? i - 1 : i;
+							var tier = Util.CalculateVIPTierByPoints(tournament.Opponents[oi].VIPPoints);
+							containers[i].SetInfoResult(tournament.Opponents[oi].Player, i, tier, (int)tournament.Opponents[oi].CurrentScore, false, o);
 						}
 					}
 
@@ -574,8 +575,8 @@ public class TournamentWindow : MonoBehaviour
 					{
 						int index = containers.Count - 1;
 						double o = user.CalculateTournamentRewardForPlace(machineName, index);
-						var tier = Util.CalculateVIPTierByPoints(tournament.Opponents[index].VIPPoints);
-						ResultPlayerContainer4.SetInfoResult(tournament.Opponents[index].Player, index, tier, (int)tournament.Opponents[index].CurrentScore, false, o);
+						var tier = Util.CalculateVIPTierByPoints(tournament.Opponents[index - 1].VIPPoints);
+						ResultPlayerContainer4.SetInfoResult(tournament.Opponents[index - 1].Player, index, tier, (int)tournament.Opponents[index - 1].CurrentScore, false, o);
 					}
 
 				}
