@@ -424,6 +424,7 @@ public class GameLogic : MonoBehaviour
 	}
 	private void UI_OnDialogBlockComplete()
 	{
+		UI.OnDialogBlockComplete -= UI_OnDialogBlockComplete;
 		if(CurrentScreen != null && CurrentScreen.GetComponent<SlotMachineView>() != null)
 		{
 			CurrentScreen.GetComponent<SlotMachineView>().RaiseAnimationComplete();
