@@ -17,7 +17,7 @@ public class SlowTeaseHype : HypeEffect
 		var randomReel = Rand.Next(SlotConfig.ReelCount);
 		if( Result.HypeHint != null && Result.HypeHint.NearHit != null ) {
 			randomReel = Result.HypeHint.NearHit.ReelIndex;		
-		} else if( Result.HypeHint.Payout is OrderedLinePayout ) {
+		} else if( Result.HypeHint != null && Result.HypeHint.Payout is OrderedLinePayout ) {
 			randomReel = SlotConfig.ReelCount-1; // Put the easy bonus hint on the last reel
 		}
 		
