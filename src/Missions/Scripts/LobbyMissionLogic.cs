@@ -25,7 +25,7 @@ public class LobbyMissionLogic : MonoBehaviour
 		}
 		foreach (Stage stage in stages.Stages)
 		{
-			StageCard card = (StageCard)Instantiate(StageCardPrefab);
+			StageCard card = Instantiate(StageCardPrefab);
 			card.name = "Stage" + stage.ID;
 			card.transform.parent = StageMap;
 			card.transform.localPosition = stage.PathData.Count > 0 ? (Vector3)stage.PathData[0].Coords : Vector3.zero;

@@ -400,7 +400,7 @@ public static class Util
 
 	public static GameObject InstantiateOnParent(GameObject prefab, Transform parent)
 	{
-		var instance = (GameObject)Object.Instantiate(prefab);
+		var instance = Object.Instantiate(prefab);
 		instance.transform.parent = parent;
 		instance.transform.localPosition = prefab.transform.localPosition;
 		instance.transform.localRotation = prefab.transform.localRotation;

@@ -580,7 +580,7 @@ public class SlotMachineView : ScreenBehavior
 	public GameObject TakeSnapshot(Camera camera)
 	{
 		GameObject source = Content != null ? Content : gameObject;
-		GameObject snapshot = (GameObject)Instantiate(source, source.transform.position, source.transform.rotation);
+		GameObject snapshot = Instantiate(source, source.transform.position, source.transform.rotation);
 		foreach (MonoBehaviour behaviour in snapshot.GetComponentsInChildren<MonoBehaviour>(true))
 		{
 			behaviour.enabled = false;
