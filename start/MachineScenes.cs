@@ -8,7 +8,7 @@ public static class MachineScenes
 {
 	public static void Register()
 	{
-		EngineHost.RegisterScene("SlotLoader", () =>
+		EngineHost.RegisterScene(Util.SLOT_LOADER_SCENE, () =>
 		{
 			Scenes.CreateCamera();
 			LevelUpToaster();
