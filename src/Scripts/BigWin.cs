@@ -73,9 +73,9 @@ public class BigWin : MonoBehaviour
 		{
 			BigWinSequence.Kill();
 			BigWinSequence = null;
+			transform.localScale = ShownScale;
 		}
 
-		transform.localScale = ShownScale;
 		gameObject.SetActive(false);
 	}
 

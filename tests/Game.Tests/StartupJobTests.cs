@@ -116,6 +116,13 @@ public class StartupJobTests
 		EngineHost.Pause(false);
 		Assert.Contains("endSession", amplitude.Skip(before));
 		Assert.Equal(new[] { "pause", "resume" }, Singular.Instance.Events);
+
+		// Back after the session timeout: the analytics start a new session.
+		before = amplitude.Count;
+		EngineHost.Pause(true);
+		UserManager.Instance.User.Stats.LastPossibleSessionEnd = DateTime.UtcNow.AddDays(-1);
+		EngineHost.Pause(false);
+		Assert.Equal(new[] { "init", "startSession" }, amplitude.Skip(before).Where(e => e == "init" || e == "startSession"));
 	}
 
 	[Fact]

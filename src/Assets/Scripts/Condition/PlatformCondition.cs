@@ -1,3 +1,5 @@
+using UnityEngine;
+
 public class PlatformCondition : Condition
 {
     public const string ConfigKey = "Platform";
@@ -16,6 +18,22 @@ public class PlatformCondition : Condition
 
     public override bool IsValid()
     {
-        return (Platform == Android);
+        return (Platform == CurrentPlatform);
+    }
+
+    static string CurrentPlatform
+    {
+        get
+        {
+            switch (Application.platform)
+            {
+                case RuntimePlatform.IPhonePlayer:
+                    return IOS;
+                case RuntimePlatform.WebGLPlayer:
+                    return Web;
+                default:
+                    return Android;
+            }
+        }
     }
 }

@@ -275,8 +275,8 @@ public class StatsManager
             // Re-initialize Amplitude for the new session
             Initialized = false;
             Init();
-            InitializedByLoad = false;
         }
+        InitializedByLoad = false;
 
         // Attach stats that must be sent with EVERY event
         LogEventHook -= LogSeedStats;
